@@ -1,0 +1,5 @@
+namespace DorlaFen.Droid
+{
+    public enum ActivityEventIDSub { camera, gallery };
+    
+}

@@ -1,0 +1,4 @@
+namespace DorlaFen.Droid
+{
+    public enum CategoryCopyToServerStatus { doNotCopy, needsToBeCopied, wasCopied};
+}

@@ -1,0 +1,4 @@
+namespace DorlaFen.Droid
+{
+    public enum PageSliderPosition { Pending, MyTasks, doneTasks, Managing };
+}

@@ -1,0 +1,4 @@
+namespace DorraVio
+{
+	public delegate void PushRequestDelegate(HRPushServiceResponse hrPushServiceResponse);
+}
