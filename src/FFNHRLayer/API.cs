@@ -43,7 +43,7 @@ namespace FFNHRLayer
         public static readonly string dateTimeFormat = "MM/dd/yyyy h:mm:ss tt";
         public static readonly CultureInfo dateTimeCultureInfo = CultureInfo.CreateSpecificCulture("en-US");
 
-        private static string lambdaEndPoint = "https://bundle-api.example/bundle";
+        private static string lambdaEndPoint = System.Environment.GetEnvironmentVariable("DORLAFEN_BUNDLE_URL") ?? "https://bundle-api.example/bundle";
 
         static API()
         {
@@ -2285,7 +2285,7 @@ namespace FFNHRLayer
             Anlaytics.CreateTaskEventTracker(note, fromUserEmail, toUserEmails);
         }
 
-        public static void postReply(string fromUserEmail, Note note, ServiceRequestOptions serviceRequestOptions)
+        public static void postReply(string fromUserEmail, Note note, ServiceRequestOptions serviceRequestOptions = null)
         {
             // A reply carries the conversation's current accept status instead of Owner.
             primeTheNote(note, 1, Utilities.getConversationAcceptStatus(note.conversationKey));
@@ -3014,7 +3014,7 @@ namespace FFNHRLayer
                 {
                     // A participant is kept when not equal to the sender's email, or when the
                     // sender also participates, and only if the add did not fail.
-                    if (!addUserResponse.Equals(fromUserEmail) | isSenderParticipating && wasUserAddedToConversation(addUserResponse, addUserToConversationErrorList))
+                    if (!addUserResponse.userEmail.Equals(fromUserEmail) | isSenderParticipating && wasUserAddedToConversation(addUserResponse, addUserToConversationErrorList))
                     {
                         CurrentUser currentUser = await API.getPublicUserInfo(addUserResponse.userPrimaryKey);
                         if (currentUser.hrResponse.processingCode == 0 &&

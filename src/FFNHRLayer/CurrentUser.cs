@@ -23,14 +23,29 @@ namespace FFNHRLayer
         public HRResponse hrResponse = new HRResponse();
 
         public long userPrimaryKey;
-        public long userKey;
-        public long apiKey;
+        public string userKey;
+        public string apiKey;
+        public long datePosted;
+        public string editRecordID;
+        public string editRecordPassword;
+        public List<string> androidDeviceID = new List<string>();
+        public List<string> iosDeviceID = new List<string>();
       
         public string password;
         public string userName;
         public string name;
      
         public string hex;
+
+        public CurrentUser() { }
+
+        public CurrentUser(string name, string userName)
+        {
+            this.name = name;
+            this.userName = userName;
+        }
+
+        public class Notification { }
 
     }
 }

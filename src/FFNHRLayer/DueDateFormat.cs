@@ -7,10 +7,10 @@ namespace FFNHRLayer
 
     public enum DueDateFormat { CountDown, Date }
     
-        public enum FootNoteSubType { Default, Rejected, Completed, Reopened, participatingSender, rejectAlways, DueDateChange, TaskPriorityChange, Blocked}
+        public enum FootNoteSubType { Default, Rejected, Completed, Reopened, participatingSender, rejectAlways, DueDateChange, TaskPriorityChange, Blocked, Reassigned = participatingSender}
     
 
-        public enum FootNoteType { Original, Reply }
+        public enum FootNoteType { Original, Reply, ZERO_USER_TYPE, FromLoop = Reply }
        
             /// <summary>
             /// Note.footNoteFileType stores these values as long and compares them after casting to
@@ -42,7 +42,9 @@ namespace FFNHRLayer
         /// </summary>
         public enum StatusTypes
     {
-        WaitingSending, WaitingTransit, WaitingDelivered, Viewing, Viewed, Accepting, Accepted, Rejecting, Rejected, Terminating, Terminated, OptingOut, OptedOut, Completing, Completed, Owner, Resetting, Reset, DeliveryTimeout, Unknown, WaitingDeliveredUnconfirmed, Pausing, Paused, Blocking, Blocked
+        WaitingSending, WaitingTransit, WaitingDelivered, Viewing, Viewed, Accepting, Accepted, Rejecting, Rejected, Terminating, Terminated, OptingOut, OptedOut, Completing, Completed, Owner, Resetting, Reset, DeliveryTimeout, Unknown, WaitingDeliveredUnconfirmed, Pausing, Paused, Blocking, Blocked,
+        AcceptedBySender, Unblocked, UserCheck, managingRejected,
+        WaitingInTransit = WaitingTransit, Sent = WaitingSending, Delivered = WaitingDelivered, Deleted = Terminated
     }
 
 

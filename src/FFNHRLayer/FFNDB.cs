@@ -2438,6 +2438,20 @@ namespace FFNHRLayer
             performUpdate("updateActiveNoteCaption", parameterValues);
         }
 
+        /// <summary>
+        /// Stores a fetched copy of a note over the local one; a failed fetch (no key) changes nothing.
+        /// </summary>
+        internal static void updateTask(Note note)
+        {
+            if (note.footNotePrimaryKey == null)
+                return;
+            updateActiveNoteCaption(note);
+            renameNote(note.footNoteName, note.footNotePrimaryKey);
+            updateActiveNoteExpirationDate(note.expirationDate.Ticks, note.footNotePrimaryKey, note.expirationDate);
+            updateActiveNoteTaskCategory(note.taskCategory, note.footNotePrimaryKey);
+            updateActiveNotePriority(note.rotation, note.footNotePrimaryKey);
+        }
+
         internal static void updateActiveNoteActiveStatus(Note note) {
             ArrayList parameterValues = new ArrayList();
             parameterValues.Add(note.statusType);

@@ -43,8 +43,8 @@ namespace FFNHRLayer
         public long participatingSenderStatus;
         public long dueDate;
         public long responseCount;
-        public long conversationKey;
-        public long footNoteType;
+        public string conversationKey;
+        public int footNoteType;
         public long parentKey;
         public long defaultCategory;
         public long footNoteSubType;
@@ -100,6 +100,28 @@ namespace FFNHRLayer
         public bool markAllOriginalCreatorNotesRead;
 
         public List<string> requestedHrPackageKey = new List<string>();
+
+        public string footNotePrimaryKey;
+        public DateTime datePosted;
+        public DateTime expirationDate;
+        public long lifetimeInMillis;
+        public string fileNameFull;
+        public string fileURL;
+        public string thumbnailURL;
+        public string footNoteFile;
+        public string footNoteName;
+        public string fromUserName;
+        public string userKey;
+        /// <summary>
+        /// Picture rotation; its low two bits also hold the task priority.
+        /// </summary>
+        public int rotation;
+        public string tNailPath;
+        public bool wasViewed;
+        public long lastSentMessageTimeTicks;
+        public string recordID;
+        public string editRecordPswd;
+        public HRResponse hrResponse = new HRResponse();
 
 
         /// <summary>

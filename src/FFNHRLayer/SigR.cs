@@ -206,7 +206,7 @@ namespace FFNHRLayer
 			Dictionary<string, string> queryString = new Dictionary<string, string>();
 			queryString.Add("userName", sigRUser);
 
-			hubConnection = new HubConnection("http://hub.example:49535/signalr", queryString);
+			hubConnection = new HubConnection(Environment.GetEnvironmentVariable("DORLAFEN_HUB_URL") ?? "http://hub.example:49535/signalr", queryString);
 			hubConnection.Closed += RestartSignalR;
 			hubConnection.Error += Logging.logExtendedSigRMessage;
 			hubConnection.StateChanged += sigrStateChanged;
@@ -354,7 +354,7 @@ namespace FFNHRLayer
 					int alexaType = int.Parse(data["footNoteType"]);
 					if (!FFNDB.isNoteInActiveTable(footNotePK) && alexaType == (int)FootNoteType.ZERO_USER_TYPE)
 					{
-						NoteStatus noteStatus = await API.startAlexaConversation(data);
+						Note noteStatus = await API.startAlexaConversation(data);
 						if (noteStatus != null)
 						{
 							DataManager.LoadMyManagingData();

@@ -259,7 +259,7 @@ namespace DorlaFen.Droid
 				}
 				else
 				{
-					Utils.generalMessageDialog(activity, Android.App.Application.Context.Resources.GetString(Resource.String.general_message_info), Android.App.Application.Context.Resources.GetString(Resource.String.message_no_name_ated_name));
+					Utils.generalMessageDialog(activity, Android.App.Application.Context.Resources.GetString(Resource.String.message_no_name_ated_name), Android.App.Application.Context.Resources.GetString(Resource.String.general_message_info));
 				}
 			};
 
@@ -274,7 +274,7 @@ namespace DorlaFen.Droid
 
 		void taskCategoriesHelp(Activity activity)
 		{
-			Utils.generalMessageDialog(activity, Android.App.Application.Context.Resources.GetString(Resource.String.title_pop_help), Android.App.Application.Context.Resources.GetString(Resource.String.body_pop_help));
+			Utils.generalMessageDialog(activity, Android.App.Application.Context.Resources.GetString(Resource.String.body_pop_help), Android.App.Application.Context.Resources.GetString(Resource.String.title_pop_help));
 		}
 
 

@@ -1023,52 +1023,52 @@ namespace DorlaFen.Droid
 
                 switch (us.status)
                 {
-                    case StatusTypes.Queued_Status:
+                    case UserStatusTypes.Queued_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_sending);
                         break;
-                    case StatusTypes.Sending_Status:
+                    case UserStatusTypes.Sending_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.start_task_background);
                         break;
-                    case StatusTypes.Delivered_Status:
+                    case UserStatusTypes.Delivered_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_delivered);
                         break;
-                    case StatusTypes.Timeout_Status:
+                    case UserStatusTypes.Timeout_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_blocked);
                         break;
-                    case StatusTypes.Viewed_Status:
-                    case StatusTypes.ViewedReplied_Status:
+                    case UserStatusTypes.Viewed_Status:
+                    case UserStatusTypes.ViewedReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_viewed);
                         break;
-                    case StatusTypes.Doing_Status:
-                    case StatusTypes.DoingReplied_Status:
+                    case UserStatusTypes.Doing_Status:
+                    case UserStatusTypes.DoingReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_doing);
                         break;
-                    case StatusTypes.Paused_Status:
-                    case StatusTypes.PausedReplied_Status:
+                    case UserStatusTypes.Paused_Status:
+                    case UserStatusTypes.PausedReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_pause);
                         break;
-                    case StatusTypes.Blocked_Status:
-                    case StatusTypes.BlockedReplied_Status:
+                    case UserStatusTypes.Blocked_Status:
+                    case UserStatusTypes.BlockedReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_blocked);
                         break;
-                    case StatusTypes.OptingOut_Status:
-                    case StatusTypes.OptingOutReplied_Status:
+                    case UserStatusTypes.OptingOut_Status:
+                    case UserStatusTypes.OptingOutReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_rejection);
                         break;
-                    case StatusTypes.Rejected_Status:
-                    case StatusTypes.RejectedReplied_Status:
+                    case UserStatusTypes.Rejected_Status:
+                    case UserStatusTypes.RejectedReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_rejection);
                         break;
-                    case StatusTypes.Reopening_Status:
-                    case StatusTypes.ReopeningReplied_Status:
+                    case UserStatusTypes.Reopening_Status:
+                    case UserStatusTypes.ReopeningReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_reopening);
                         break;
-                    case StatusTypes.Done_Status:
-                    case StatusTypes.DoneReplied_Status:
+                    case UserStatusTypes.Done_Status:
+                    case UserStatusTypes.DoneReplied_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.details_done);
                         break;
-                    case StatusTypes.Terminated_Status:
-                    case StatusTypes.ExpiredTerminated_Status:
+                    case UserStatusTypes.Terminated_Status:
+                    case UserStatusTypes.ExpiredTerminated_Status:
                         imgViewIcon.SetImageResource(Resource.Drawable.minusIconSmallred);
                         imgViewIcon.SetBackgroundColor(Android.Graphics.Color.Red);
                         break;
@@ -1076,44 +1076,44 @@ namespace DorlaFen.Droid
             }
         }
 
-        private string getStatusText(int userStatus)
+        internal static string getStatusText(int userStatus)
         {
             switch (userStatus)
             {
-                case StatusTypes.Queued_Status:
+                case UserStatusTypes.Queued_Status:
                     return "Queued";
-                case StatusTypes.Sending_Status:
+                case UserStatusTypes.Sending_Status:
                     return "Sending";
-                case StatusTypes.Delivered_Status:
+                case UserStatusTypes.Delivered_Status:
                     return "Delivered";
-                case StatusTypes.Timeout_Status:
+                case UserStatusTypes.Timeout_Status:
                     return "Timeout";
-                case StatusTypes.Viewed_Status:
-                case StatusTypes.ViewedReplied_Status:
+                case UserStatusTypes.Viewed_Status:
+                case UserStatusTypes.ViewedReplied_Status:
                     return "Viewed";
-                case StatusTypes.Doing_Status:
-                case StatusTypes.DoingReplied_Status:
+                case UserStatusTypes.Doing_Status:
+                case UserStatusTypes.DoingReplied_Status:
                     return "Doing";
-                case StatusTypes.Paused_Status:
-                case StatusTypes.PausedReplied_Status:
+                case UserStatusTypes.Paused_Status:
+                case UserStatusTypes.PausedReplied_Status:
                     return "Paused";
-                case StatusTypes.Blocked_Status:
-                case StatusTypes.BlockedReplied_Status:
+                case UserStatusTypes.Blocked_Status:
+                case UserStatusTypes.BlockedReplied_Status:
                     return "Blocked";
-                case StatusTypes.OptingOut_Status:
-                case StatusTypes.OptingOutReplied_Status:
+                case UserStatusTypes.OptingOut_Status:
+                case UserStatusTypes.OptingOutReplied_Status:
                     return "Opting Out";
-                case StatusTypes.Rejected_Status:
-                case StatusTypes.RejectedReplied_Status:
+                case UserStatusTypes.Rejected_Status:
+                case UserStatusTypes.RejectedReplied_Status:
                     return "Rejected";
-                case StatusTypes.Reopening_Status:
-                case StatusTypes.ReopeningReplied_Status:
+                case UserStatusTypes.Reopening_Status:
+                case UserStatusTypes.ReopeningReplied_Status:
                     return "Reopening";
-                case StatusTypes.Done_Status:
-                case StatusTypes.DoneReplied_Status:
+                case UserStatusTypes.Done_Status:
+                case UserStatusTypes.DoneReplied_Status:
                     return "Done";
-                case StatusTypes.Terminated_Status:
-                case StatusTypes.ExpiredTerminated_Status:
+                case UserStatusTypes.Terminated_Status:
+                case UserStatusTypes.ExpiredTerminated_Status:
                     return "Terminated";
                 default:
                     return "Unknown Status";

@@ -7,6 +7,7 @@ using Android.Content;
 using Android.Widget;
 using Android.Support.Design.Widget;
 using Plugin.Permissions.Abstractions;
+using ActivityEventID = DorlaFen.Droid.ActivityEventIDs;
 
 namespace DorlaFen.Droid
 {
@@ -191,10 +192,10 @@ namespace DorlaFen.Droid
         void pictureMethodSelected(ActivityEventIDSub activityEventIDSub)
         {
             Intent NewTask = new Intent(MyPagerAdapterDRADERIO.mainActivity, typeof(DorlaFen.Droid.CreateAudioTextNoteActivity));
-            NewTask.PutExtra("startupType", (int)ActivityEventID.picture);
+            NewTask.PutExtra("startupType", (int)ActivityEventID.pictureNote);
             // startupTypeSub tells the note activity whether to use the camera or the gallery.
             NewTask.PutExtra("startupTypeSub", (int)activityEventIDSub);
-            Activity.StartActivityForResult(NewTask, (int)ActivityEventID.picture);
+            Activity.StartActivityForResult(NewTask, (int)ActivityEventID.pictureNote);
         }
 
        

@@ -689,7 +689,7 @@ namespace DorlaFen.Droid
 			{
 			});
 
-			Dialog dialog = builder.Create();
+			AlertDialog dialog = builder.Create();
 			dialog.SetView(categoryDoYouWantTo);
 			dialog.Show();
 			dialog.Window.SetLayout(Application.Context.Resources.DisplayMetrics.WidthPixels - Utils.pxFromDP(5), dialog.Window.Attributes.Height);
@@ -1816,7 +1816,7 @@ namespace DorlaFen.Droid
 		public void blockedTaskSelected(View view)
 		{
 			int listItemPosition = ((ViewTagHolder)view.Tag).listItemPosition;
-			Note ev = DataManager.getPendingData(listItemPosition);
+			Note ev = DataManager.getMyData(statusType, listItemPosition);
 			RejectTaskParcel.rejectTaskFactory(view, this, ev, ActivityEventIDs.blockedTask, null);
 
 			Intent intent;

@@ -1845,7 +1845,7 @@ namespace DorlaFen.Droid
             // identifies the note only while the pending list keeps its order.
             intent.PutExtra("notePosition", position);
             intent.PutExtra("pageSliderPosition", 0);
-            context.StartActivityForResult(intent, (int)ActivityEventIDs.setDueDate);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
@@ -1857,7 +1857,7 @@ namespace DorlaFen.Droid
             intent = new Android.Content.Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", position);
             intent.PutExtra("pageSliderPosition", 0);
-            context.StartActivityForResult(intent, (int)ActivityEventIDs.setReminder);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 

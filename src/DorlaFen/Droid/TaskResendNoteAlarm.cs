@@ -1,0 +1,23 @@
+using System.Threading.Tasks;
+using FFNHRLayer;
+
+namespace DorlaFen.Droid
+{
+    /// <summary>
+    /// Sends again, off the calling thread, what could not be sent: queued notes, status changes,
+    /// terminations and completion rejections, in that order.
+    /// </summary>
+    class TaskResendNoteAlarm
+    {
+        public void ResendNote()
+        {
+            Task.Run(async () =>
+            {
+                await API.processPendingNotesAsync(FFNDB.getUserEmail(), null);
+                API.processIncompleteNoteStatusChange();
+                await API.updateTerminationStatusAsync();
+                API.processIncompleteCompletionRejectionStatus();
+            });
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace FFNHRLayer
+{
+	/// <summary>
+	/// The Utilities members that build, share and read back the live/push messages.
+	/// </summary>
+	public static partial class Utilities
+	{
+		public static bool connected()
+		{
+			ConnectivityManager connectivityManager = (ConnectivityManager)global::Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
+			NetworkInfo networkInfo = connectivityManager.ActiveNetworkInfo;
+			return networkInfo != null && networkInfo.IsConnected;
+		}
+
+		// Sends the note to every recipient in the status list; true means it could not be sent.
+		public static Task<bool> shareNote(string fromUserEmail, List<UserStatus> userStatusList, Note note)
+		{
+			try
+			{
+				foreach (UserStatus userStatus in userStatusList)
+				{
+					string jsonString;
+					SigR.signalRPush(userStatus.userName, constructNotificationMessage(fromUserEmail, userStatus.userName, note, "shareNote", userStatus.draderioUserFK, out jsonString));
+				}
+			}
+			catch (Exception)
+			{
+				return Task.FromResult(true);
+			}
+			return Task.FromResult(false);
+		}
+
+		// The {"GCM": "{\"data\":{...}}", "default": ...} message SigR posts over the hub or publishes to SNS.
+		public static string constructNotificationMessage(string fromUserEmail, string toUserEmail, Note note, string action, long toUserPK, out string jsonString)
+		{
+			DRADERIOPush draderioPush = new DRADERIOPush(fromUserEmail, toUserEmail, note.conversationKey, note.footNotePrimaryKey, note.footNoteName, action,
+			                                             (int)note.footNoteType, toUserPK, note.expirationDate.Ticks, note.caption, GetUniqueKey(messageIDLength, false));
+			jsonString = JsonConvert.SerializeObject(draderioPush);
+
+			JObject master = new JObject();
+			master.Add("GCM", jsonString);
+			master.Add("default", "Default Message.");
+			return master.ToString();
+		}
+
+		public static Dictionary<string, string> deconstructNotificationMessage(string jsonDRADERIOMessage)
+		{
+			JObject master = JObject.Parse(jsonDRADERIOMessage);
+			return JObject.Parse((string)master["GCM"])["data"].ToObject<Dictionary<string, string>>();
+		}
+
+		public static Dictionary<string, string> deconstructConfirmationMessage(string jsonDRADERIOMessage)
+		{
+			JObject master = JObject.Parse(jsonDRADERIOMessage);
+			return JObject.Parse((string)master["GCM"])["data"].ToObject<Dictionary<string, string>>();
+		}
+	}
+}
