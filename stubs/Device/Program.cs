@@ -34,7 +34,7 @@ namespace Device
                     case "longtap": Touch(sb, rest, (id, n) => Screen.LongTap(id, n)); break;
                     case "type":
                         var t = rest.Split(' ', 2);
-                        Host.Run(() => Screen.Type(t[0], t.Length > 1 ? t[1] : ""));
+                        if (!Host.Run(() => Screen.Type(t[0], t.Length > 1 ? t[1] : ""))) sb.AppendLine("(nothing happened)");
                         break;
                     case "row":
                         var r = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -96,11 +96,13 @@ namespace Device
             return sb.ToString();
         }
 
+        static bool Prompt() { Console.WriteLine("> "); return true; }
+
         public static int Main(string[] args)
         {
             Console.WriteLine(Start());
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while (Prompt() && (line = Console.ReadLine()) != null)
             {
                 if (line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase)) break;
                 if (line.Trim().Length == 0) continue;

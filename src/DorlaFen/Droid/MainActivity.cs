@@ -122,10 +122,10 @@ namespace DorlaFen.Droid
 						Finish();
 					}
 					break;
-				case ActivityEventIDs.rejectTask:
 				case ActivityEventIDs.blockedTask:
+					// RejectTaskActivity marked the note Blocked; its Doing row shows that now.
 					if (resultCode == Result.Ok)
-						DataManager.reloadAllNotes();
+						MyPagerAdapterDRADERIO.redrawMyTasksView();
 					break;
 				case ActivityEventIDs.dueDateSet:
 					// Ok is a new due date, Canceled a removed one. SetDueDateActivity saves it after
@@ -147,14 +147,14 @@ namespace DorlaFen.Droid
 					if (resultCode == Result.Ok)
 						redrawAllViews();
 					break;
+				case ActivityEventIDs.rejectTask:
 				case ActivityEventIDs.genericNote:
 				case ActivityEventIDs.textNote:
 				case ActivityEventIDs.audioNote:
 				case ActivityEventIDs.videoNote:
 				case ActivityEventIDs.pictureNote:
-					// A new task is one the user manages.
-					if (resultCode == Result.Ok)
-						DataManager.LoadMyManagingData();
+					// Nothing left to do: a rejected row collapses and reloads the lists once the
+					// rejection is stored, and a new task's screen reloads them before it returns.
 					break;
 			}
 		}

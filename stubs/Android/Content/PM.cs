@@ -7,8 +7,19 @@ namespace Android.Content.PM
     public class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager App = new PackageManager();
-        // No other app on this phone answers an intent.
-        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        // The phone's own camera and file picker (played by the Host) are the only other apps.
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
+        {
+            var pkg = intent.Action switch
+            {
+                Android.Provider.MediaStore.ActionImageCapture or Android.Provider.MediaStore.ActionVideoCapture => "com.android.camera",
+                Intent.ActionGetContent or Intent.ActionPick => "com.android.documentsui",
+                _ => null
+            };
+            var list = new List<ResolveInfo>();
+            if (pkg != null) list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { PackageName = pkg } });
+            return list;
+        }
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName, VersionName = "1.0", VersionCode = 1 };
         public bool HasSystemFeature(string name) => true;
         public const string FeatureCamera = "android.hardware.camera";

@@ -97,6 +97,9 @@ namespace Android.Stub
         }
 
         // Waits (bounded) until the UI queue, the stand-in's background work, the thread pool and the app's HTTP requests are quiet.
+        // Thread-pool threads busy with work of the process that runs the phone (a test runner), not the app's.
+        public static int OtherBusyThreads { get; set; }
+
         public static bool WaitIdle(int timeoutMs = 20000)
         {
             var sw = Stopwatch.StartNew();
@@ -106,7 +109,7 @@ namespace Android.Stub
             {
                 ThreadPool.GetAvailableThreads(out var avail, out _);
                 ThreadPool.GetMaxThreads(out var max, out _);
-                var busy = max - avail - self;
+                var busy = max - avail - self - OtherBusyThreads;
                 var idle = Volatile.Read(ref pending) == 0 && Volatile.Read(ref work) == 0 && busy <= 0
                     && ThreadPool.PendingWorkItemCount == 0 && HttpWatch.Active == 0;
                 quiet = idle ? quiet + 1 : 0;
@@ -123,8 +126,7 @@ namespace Android.Stub
         {
             get
             {
-                var d = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-                if (string.IsNullOrEmpty(d)) d = Path.Combine(Path.GetTempPath(), "phone");
+                var d = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create);
                 Directory.CreateDirectory(d);
                 return d;
             }
@@ -174,6 +176,7 @@ namespace Android.Stub
         // Creates the [Application] class, starts the Firebase stand-in, then the MainLauncher activity.
         public static void Start()
         {
+            _ = DataDir;
             Run(() =>
             {
                 if (Application == null)
@@ -182,7 +185,7 @@ namespace Android.Stub
                     var ctor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null);
                     Application = (Application)(ctor != null ? ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }) : Activator.CreateInstance(type, true));
                     Application.OnCreate();
-                    Type.GetType("Firebase.Stub.Push")?.GetMethod("Start", Type.EmptyTypes)?.Invoke(null, null);
+                    typeof(Host).Assembly.GetType("Firebase.Stub.Push")?.GetMethod("Start", Type.EmptyTypes)?.Invoke(null, null);
                 }
                 var launcher = AppTypes.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true) ?? throw new InvalidOperationException("no MainLauncher activity");
                 StartActivity(Application, new Intent(Application, launcher).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher), -1);
@@ -262,7 +265,7 @@ namespace Android.Stub
                     var output = target.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri;
                     if (output == null) throw new ActivityNotFoundException("no output for " + target.Action);
                     Directory.CreateDirectory(Path.GetDirectoryName(output.Path));
-                    File.WriteAllBytes(output.Path, target.Action == Android.Provider.MediaStore.ActionImageCapture ? Android.Stub.Media.SampleJpeg : new byte[] { 0, 0, 0, 24, 102, 116, 121, 112, 109, 112, 52, 50 });
+                    File.WriteAllBytes(output.Path, target.Action == Android.Provider.MediaStore.ActionImageCapture ? StandInFiles.SampleJpeg : new byte[] { 0, 0, 0, 24, 102, 116, 121, 112, 109, 112, 52, 50 });
                     result = Result.Ok;
                     break;
                 case Intent.ActionGetContent:
@@ -305,7 +308,7 @@ namespace Android.Stub
                     if (next.state == ActivityState.Stopped) { next.PerformRestart(); next.PerformStart(); }
                     next.PerformResume();
                 }
-                if (a.state == ActivityState.Paused || a.state == ActivityState.Started || a.state == ActivityState.Created) a.PerformStop();
+                if (a.state == ActivityState.Paused || a.state == ActivityState.Started) a.PerformStop();
                 a.PerformDestroy();
             });
         }

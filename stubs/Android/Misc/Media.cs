@@ -105,7 +105,7 @@ namespace Android.Media
 
 namespace Android.Stub
 {
-    public static class Media
+    public static class StandInFiles
     {
         // The picture the stand-in camera takes: a 1x1 JPEG.
         public static byte[] SampleJpeg => Convert.FromBase64String("/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=");

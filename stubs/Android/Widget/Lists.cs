@@ -149,11 +149,7 @@ namespace Android.Widget
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
         public event EventHandler<ScrollEventArgs> Scroll;
 
-        public virtual void SetSelection(int position)
-        {
-            SelectedItemPosition = position;
-            ScrollStateChanged?.Invoke(this, new ScrollStateChangedEventArgs(this, ScrollState.Idle));
-        }
+        public virtual void SetSelection(int position) => SelectedItemPosition = position;
         public void SmoothScrollToPosition(int position) => SetSelection(position);
 
         // The layout pass: posted to the UI thread (coalesced), as Android lays the list out after the change.

@@ -1,0 +1,62 @@
+// Starts the server stand-in on a free loopback port, points the app's settings at it and starts one phone in this process.
+using System.Net;
+using System.Net.Sockets;
+using Android.Stub;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DorlaFen.Tests
+{
+    public sealed class AppFixture : IDisposable
+    {
+        public static readonly string Url;
+        public static readonly string Home;
+        static readonly object started = Start(out Url, out Home);
+
+        static object Start(out string url, out string home)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
+            url = "http://127.0.0.1:" + port;
+            home = Path.Combine(Path.GetTempPath(), "dorlafen-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            foreach (var (k, v) in Settings(url, home)) Environment.SetEnvironmentVariable(k, v);
+            var app = Server.ServerHost.Start(url);
+            return app;
+        }
+
+        // The environment a phone runs with: its own HOME and the settings that point the app at the server.
+        public static Dictionary<string, string> Settings(string url, string home) => new()
+        {
+            ["HOME"] = home,
+            ["DORLAFEN_HUB_URL"] = url + "/signalr",
+            ["DORLAFEN_BUNDLE_URL"] = url + "/bundle",
+            ["DORLAFEN_HOTRIOT_URL"] = url,
+            ["DORLAFEN_PUSH_URL"] = url,
+            ["AWS_ENDPOINT_URL_SNS"] = url,
+        };
+
+        public AppFixture() { _ = started; }
+
+        // The phone in this process, started once (MainApplication, then the MainLauncher activity).
+        public static string Phone(string line = null)
+        {
+            lock (typeof(AppFixture))
+            {
+                if (Host.Application == null)
+                {
+                    ThreadPool.GetAvailableThreads(out var avail, out _); ThreadPool.GetMaxThreads(out var max, out _);
+                    Host.OtherBusyThreads = max - avail - 1;
+                    Device.Phone.Start();
+                }
+            }
+            return line == null ? Device.Phone.Execute("show") : Device.Phone.Execute(line);
+        }
+
+        public void Dispose() { }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
