@@ -54,6 +54,17 @@ namespace DorlaFen.Tests
             return line == null ? Device.Phone.Execute("show") : Device.Phone.Execute(line);
         }
 
+        // Registers this process's phone user through the login screen once; later calls find it signed in.
+        public const string Email = "tester@example.com", Name = "Tester", Password = "password1";
+        public static string SignedIn()
+        {
+            if (Phone().StartsWith("[LoginActivity]"))
+                foreach (var line in new[] { "tap btnTabRegister", "type editName " + Name, "type editUsername " + Email, "type editPassword " + Password, "tap btnLogin", "wait" })
+                    Phone(line);
+            Assert.StartsWith("[MainActivity]", Phone());
+            return Email;
+        }
+
         public void Dispose() { }
     }
 

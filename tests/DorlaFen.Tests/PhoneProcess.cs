@@ -39,6 +39,14 @@ namespace DorlaFen.Tests
             return sb.ToString();
         }
 
+        // Registers a new user on this phone through the login screen; the phone then shows MainActivity.
+        public PhoneProcess Register(string name, string email, string password = "password1")
+        {
+            foreach (var line in new[] { "tap btnTabRegister", "type editName " + name, "type editUsername " + email, "type editPassword " + password, "tap btnLogin", "wait" })
+                Do(line);
+            return this;
+        }
+
         public void Dispose()
         {
             try { process.StandardInput.WriteLine("quit"); if (!process.WaitForExit(5000)) process.Kill(); } catch { }

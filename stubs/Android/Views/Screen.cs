@@ -163,10 +163,11 @@ namespace Android.Stub
                 if (index < 0 || index >= found.Count) throw new InvalidOperationException("only " + found.Count + " visible '" + idName + "' (index " + index + ")");
                 return found[index];
             }
-            // A view without an id (a tab, a dialog's button) is found by its text.
+            // A view without an id (a tab, a dialog's button) is found by its text, or by the text before its count ("Assign: 1").
             foreach (var root in Roots())
             {
-                var found = Visible(root).Where(v => ResourceNames.IdName(v.Id) == null && v is TextView tv && string.Equals(tv.Text?.Trim(), idName, StringComparison.OrdinalIgnoreCase)).ToList();
+                var found = Visible(root).Where(v => ResourceNames.IdName(v.Id) == null && v is TextView tv && (string.Equals(tv.Text?.Trim(), idName, StringComparison.OrdinalIgnoreCase)
+                    || (tv.Text ?? "").StartsWith(idName + ":", StringComparison.OrdinalIgnoreCase))).ToList();
                 if (index >= 0 && index < found.Count) return found[index];
             }
             throw new InvalidOperationException("no visible view '" + idName + "' on the screen");
