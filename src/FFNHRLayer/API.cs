@@ -2372,7 +2372,7 @@ namespace FFNHRLayer
                 {
                     try
                     {
-                        if (await processPendingNotes(fromUserEmail, serviceRequestOptions))
+                        if (processPendingNotes(fromUserEmail, serviceRequestOptions).GetAwaiter().GetResult())
                         {
                             // Any failure hooks the connectivity listener, so pending notes are
                             // retried when the network changes.

@@ -518,7 +518,7 @@ namespace FFNHRLayer
 					{
 						API.updateStatus(statusUserPK, footNotePK, (StatusTypes)int.Parse(data["statusType"]), 
 						                 shouldCheckToVerifyYouthLocationEnabled, false);
-						API.setLocalDeliveryStatusFromServerData(status, statusUserPK, footNotePK);
+						API.setLocalDeliveryStatusFromServerData(status, statusUserPK, footNotePK).GetAwaiter().GetResult();
 					}
 					else
 					{

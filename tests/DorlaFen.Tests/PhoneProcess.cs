@@ -10,9 +10,9 @@ namespace DorlaFen.Tests
         public readonly string Home;
         public string Screen { get; private set; }
 
-        public PhoneProcess()
+        public PhoneProcess(string home = null)
         {
-            Home = Path.Combine(Path.GetTempPath(), "dorlafen-phone-" + Guid.NewGuid().ToString("N"));
+            Home = home ?? Path.Combine(Path.GetTempPath(), "dorlafen-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
             var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll"))
             {

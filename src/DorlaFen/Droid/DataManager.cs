@@ -768,7 +768,7 @@ namespace DorlaFen.Droid
         }
 
         /// <summary>
-        /// Only notes the user sends, or takes part in as a sender, are kept. Unlike LoadMyData,
+        /// Only notes the user received, or takes part in as a sender, are kept. Unlike LoadMyData,
         /// the list is cleared before any error can occur, so a failed read leaves this tab empty.
         /// </summary>
         public static void LoadMyTaskData()
@@ -783,10 +783,10 @@ namespace DorlaFen.Droid
                 {
                     foreach (NoteDetails noteDetails in noteDetailsList)
                     {
-                        // The same sender or outbound filter is used in the other per-tab loaders.
+                        // The same sender or inbound filter is used in the other per-tab loaders.
                         // LoadMyData and LoadMyPendingData do not use it.
                         if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                            (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Outbound)))
+                            (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                         {
                             if (noteDetails.noteAcceptStatus != null)
                             {
@@ -834,7 +834,7 @@ namespace DorlaFen.Droid
                     foreach (NoteDetails noteDetails in noteDetailsList)
                     {
                         if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                            (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Outbound)))
+                            (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                         {
                             if (noteDetails.noteAcceptStatus != null)
                             {
@@ -882,7 +882,7 @@ namespace DorlaFen.Droid
                     foreach (NoteDetails noteDetails in noteDetailsList)
                     {
                         if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                           (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Outbound)))
+                           (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                         {
                             if (noteDetails.noteAcceptStatus != null)
                             {
@@ -943,7 +943,7 @@ namespace DorlaFen.Droid
                     foreach (NoteDetails noteDetails in noteDetailsList)
                     {
                         if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                           (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Outbound)))
+                           (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                         {
                             if (noteDetails.noteAcceptStatus != null)
                             {

@@ -130,6 +130,10 @@ namespace DorlaFen.Droid {
 						launchPictureMenu ();
 					};
 
+					FindViewById<ImageView> (Resource.Id.icMicrophone).Click += delegate (object o, EventArgs e) {
+						showTaskConversationAudio ();
+					};
+
 					FindViewById<ImageView> (Resource.Id.deleteAttachment).Click += delegate (object o, EventArgs e) {
 						deleteAttachment ();
 					};

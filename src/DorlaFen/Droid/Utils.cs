@@ -326,10 +326,12 @@ namespace DorlaFen.Droid
         }
 
         /// <summary>
-        /// The recipients' statuses as last stored on this device.
+        /// The recipients' statuses as last stored on this device (the author keeps them with the active note).
         /// </summary>
         public static List<UserStatus> getDeliveryStatusLocal(Note note)
         {
+            if (note.userPrimaryKey == FFNDB.getUserPrimaryKey())
+                return FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey);
             return FFNDB.getParticipantDeliveryStatuseForNote(note.footNotePrimaryKey);
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android Android.Animation: animators that run to their end at once, posted to the UI thread.
+// Stand-in for Mono.Android Android.Animation: animators whose frames and end run on the UI thread after their delay and duration.
 using System;
 using System.Reflection;
 using System.Threading;
@@ -25,14 +25,15 @@ namespace Android.Animation
         public virtual void SetInterpolator(ITimeInterpolator value) => Interpolator = value;
         public ITimeInterpolator Interpolator { get; private set; }
 
-        // Start: the animation starts now and its frames and end run as soon as the UI thread is free.
+        // Start: the animation starts now; its frames and end run on the UI thread once its delay and duration have passed.
         public virtual void Start()
         {
             cancelled = false;
             IsStarted = true;
             AnimationStart?.Invoke(this, EventArgs.Empty);
             var ctx = SynchronizationContext.Current;
-            if (ctx != null) ctx.Post(_ => RunToEnd(), null); else RunToEnd();
+            var ms = (int)(StartDelay + Duration);
+            if (ctx != null) Android.Stub.Host.Background(() => { Thread.Sleep(ms); ctx.Post(_ => RunToEnd(), null); }); else RunToEnd();
         }
         void RunToEnd()
         {

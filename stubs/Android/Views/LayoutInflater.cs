@@ -155,7 +155,9 @@ namespace Android.Views
                 var density = Context?.Resources?.DisplayMetrics?.Density ?? 3f;
                 return unit == "px" ? (int)f : (int)(f * (unit == "dp" || unit == "dip" || unit == "sp" ? density : 1f) + 0.5f);
             }
-            return new ViewGroup.LayoutParams(Dim((string)e.Attribute(AndroidNs + "layout_width")), Dim((string)e.Attribute(AndroidNs + "layout_height")));
+            var lp = new ViewGroup.LayoutParams(Dim((string)e.Attribute(AndroidNs + "layout_width")), Dim((string)e.Attribute(AndroidNs + "layout_height")));
+            var marginLeft = (string)e.Attribute(AndroidNs + "layout_marginLeft");
+            return marginLeft == null ? lp : new ViewGroup.MarginLayoutParams(lp) { LeftMargin = Dim(marginLeft) };
         }
 
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);

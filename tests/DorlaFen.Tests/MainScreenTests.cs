@@ -1,0 +1,169 @@
+using System.Text.RegularExpressions;
+using DorlaFen.Droid;
+using Xunit;
+using static DorlaFen.Tests.AppFixture;
+
+namespace DorlaFen.Tests
+{
+    // MainActivity's four tabs and what the lists start, driven on the in-process phone as the Device does.
+    [Collection("app")]
+    public class MainScreenTests
+    {
+        static readonly string[] Tabs = { "To-Do", "Doing", "Done", "Assign" };
+
+        // A task the signed-in user sends to themself through the Assign tab's create screen: it fills To-Do and Assign.
+        static void CreateTask(string caption, string category = null)
+        {
+            Phone("tap Assign");
+            Phone("tap buttonCreateManagingFootnote");
+            if (category != null)
+            {
+                Phone("tap taskCategoryTextView");
+                Phone("tap TaskCategoryPopupExpand");
+                Phone("type TaskCategoryName " + category);
+                Phone("row TaskCategoryPopupList " + RowOf(Phone("dialog OK"), "TaskCategoryName TextView \"" + category + '"'));
+                Phone("tap TaskCategoryPopupCancel");
+            }
+            foreach (var line in new[] { "type recipientSearchEditText " + Email, "tap recipientCheckbox", "tap selectedRecipientsTextView",
+                "type taskCaptionEditText " + caption, "tap createTaskSend", "wait" })
+                Phone(line);
+            Assert.StartsWith("[MainActivity]", Phone());
+            // The copy sent to oneself comes back over the hub, after the send has returned.
+            for (var sw = System.Diagnostics.Stopwatch.StartNew(); !Phone("tap To-Do").Contains('"' + caption + '"') && sw.ElapsedMilliseconds < 10000;)
+                Thread.Sleep(100);
+        }
+
+        static int[] Counts(string screen) => Tabs.Select(t =>
+        {
+            var m = Regex.Match(screen, "TextView \"" + t + "(?:: (\\d+))?\"");
+            Assert.True(m.Success, "no tab " + t);
+            return m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 0;
+        }).ToArray();
+
+        // The number of the list row that shows text.
+        static int RowOf(string screen, string text)
+        {
+            var at = screen.IndexOf(text);
+            Assert.True(at >= 0, "not on the screen: " + text + "\n" + screen);
+            var rows = Regex.Matches(screen.Substring(0, at), @"row (\d+):");
+            Assert.True(rows.Count > 0, "not in a row: " + text + "\n" + screen);
+            return int.Parse(rows.Last().Groups[1].Value);
+        }
+
+        // Taps the view with id in the row that shows caption (n counts the shown views with that id above it).
+        static string TapInRow(string caption, string id)
+        {
+            var screen = Phone();
+            var row = Regex.Matches(screen.Substring(0, screen.IndexOf('"' + caption + '"')), @"row \d+:").Last().Index;
+            var n = screen.Substring(0, row).Split('\n').Count(l => l.TrimStart().StartsWith(id + " ") && !l.Contains("[gone]") && !l.Contains("[invisible]"));
+            return Phone("tap " + id + " " + n);
+        }
+
+        static string Row(string screen, string caption)
+        {
+            var at = screen.IndexOf('"' + caption + '"');
+            Assert.True(at >= 0, "no row " + caption + "\n" + screen);
+            var next = screen.IndexOf("row ", at);
+            var start = Regex.Matches(screen.Substring(0, at), @"row \d+:").Last().Index;
+            return screen.Substring(start, (next < 0 ? screen.Length : next) - start);
+        }
+
+        [Fact]
+        public void ATaskMovesFromToDoToDoingToDoneWithTheTabCounts()
+        {
+            SignedIn();
+            var caption = "Tabs " + Guid.NewGuid().ToString("N")[..8];
+            var before = Counts(Phone("tap To-Do"));
+            CreateTask(caption);
+            var screen = Phone("tap To-Do");
+            Assert.Equal(new[] { before[0] + 1, before[1], before[2], before[3] + 1 }, Counts(screen));
+            Assert.Contains('"' + caption + '"', screen);
+
+            // Accept: the status is stored in the background while the row collapses, then the lists reload.
+            TapInRow(caption, "pendingGetReminder");
+            screen = Phone("tap Doing");
+            Assert.Equal(new[] { before[0], before[1] + 1, before[2], before[3] + 1 }, Counts(screen));
+            Assert.Contains('"' + caption + '"', screen);
+
+            // Done through the Doing row's status menu.
+            Assert.Contains("completedTaskID", TapInRow(caption, "taskStatus"));
+            Phone("menu completedTaskID");
+            screen = Phone("tap Done");
+            Assert.Equal(new[] { before[0], before[1], before[2] + 1, before[3] + 1 }, Counts(screen));
+            Assert.Contains('"' + caption + '"', screen);
+            Assert.Contains('"' + caption + '"', Phone("tap Assign"));
+        }
+
+        [Fact]
+        public void ADueDateSetThroughSetDueDateActivityShowsOnItsRow()
+        {
+            SignedIn();
+            var caption = "Due " + Guid.NewGuid().ToString("N")[..8];
+            CreateTask(caption);
+            Assert.Contains("\"Due date not set\"", Row(Phone("tap To-Do"), caption));
+
+            Assert.StartsWith("[SetDueDateActivity]", TapInRow(caption, "pendingIconClock"));
+            Phone("tap selectDayCalendar");
+            Phone("type DatePicker " + DateTime.Now.AddDays(3).ToString("yyyy-MM-dd"));
+            Phone("dialog OK");
+            Phone("tap rolldownText");
+            var screen = Phone("wait");
+            Assert.StartsWith("[MainActivity]", screen);
+            Assert.Matches("pendingpendingtimeID TextView \" *[23]d \\d+h \\d+m", Row(screen, caption));
+        }
+
+        [Fact]
+        public void TheSortMenuOrdersTheListsAndIsKept()
+        {
+            SignedIn();
+            var id = Guid.NewGuid().ToString("N")[..8];
+            CreateTask("First " + id);
+            Thread.Sleep(1000); // post dates are stored to the second
+            CreateTask("Second " + id);
+            try
+            {
+                Phone("menu sortPostDate");
+                var screen = Phone("menu sortAscending");
+                Assert.True(screen.IndexOf("\"First " + id) < screen.IndexOf("\"Second " + id), screen);
+                screen = Phone("menu sortDescending");
+                Assert.True(screen.IndexOf("\"Second " + id) < screen.IndexOf("\"First " + id), screen);
+                Assert.Equal((int)DataManager.SortBy.PostDate, KeyValuePreferences.SortBy);
+                Assert.Equal((int)DataManager.SortOrder.Descending, KeyValuePreferences.SortOrder);
+            }
+            finally
+            {
+                Phone("menu sortDueDate");
+                Phone("menu sortAscending");
+            }
+        }
+
+        [Fact]
+        public void AHiddenCategorysTasksLeaveTheLists()
+        {
+            SignedIn();
+            var category = "Cat" + Guid.NewGuid().ToString("N")[..8];
+            var caption = "Filtered " + category;
+            CreateTask(caption, category);
+            Assert.Contains('"' + caption + '"', Phone("tap Assign"));
+
+            Assert.Contains("[x] " + category + " (", Phone("menu Categories"));
+            var screen = Phone("menu " + category);
+            Assert.DoesNotContain('"' + caption + '"', screen);
+            Assert.DoesNotContain('"' + caption + '"', Phone("tap To-Do"));
+            Assert.Contains("[ ] " + category, Phone("menu Categories"));
+
+            Phone("menu All categories");
+            Assert.Contains('"' + caption + '"', Phone("tap To-Do"));
+        }
+
+        [Fact]
+        public void LogoutFromSettingsReturnsToTheLoginScreen()
+        {
+            using var phone = new PhoneProcess().Register("Leaver", "leaver-" + Guid.NewGuid().ToString("N")[..8] + "@example.com");
+            Assert.StartsWith("[MainActivity]", phone.Do("show"));
+            Assert.StartsWith("[appSettingsActivity]", phone.Do("menu Settings"));
+            phone.Do("tap btnDoneEdit");
+            Assert.StartsWith("[LoginActivity]", phone.Do("wait"));
+        }
+    }
+}

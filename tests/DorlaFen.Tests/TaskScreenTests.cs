@@ -1,0 +1,181 @@
+using System.Text.RegularExpressions;
+using FFNHRLayer;
+using Xunit;
+using static DorlaFen.Tests.AppFixture;
+
+namespace DorlaFen.Tests
+{
+    // The task screens (create, reject, task info, conversation) driven on the in-process phone as the Device does;
+    // the other side of each task is a second phone process with its own user.
+    [Collection("app")]
+    public class TaskScreenTests : IClassFixture<TaskScreenTests.OtherPhone>
+    {
+        public sealed class OtherPhone : IDisposable
+        {
+            public readonly string Email = "other-" + Guid.NewGuid().ToString("N")[..8] + "@example.com";
+            public readonly PhoneProcess Phone;
+            public OtherPhone() { SignedIn(); Phone = new PhoneProcess().Register("Other", Email); }
+            public void Dispose() => Phone.Dispose();
+        }
+
+        readonly OtherPhone other;
+        public TaskScreenTests(OtherPhone other)
+        {
+            this.other = other;
+            for (var i = 0; i < 5 && !Phone().StartsWith("[MainActivity]"); i++) Phone("back"); // after a test that stopped half-way
+        }
+
+        static string Unique(string text) => text + " " + Guid.NewGuid().ToString("N")[..8];
+
+        // Fills in the create screen (opened from the Assign tab) and returns what Send leaves on the screen.
+        static string Create(Func<string, string> phone, string recipient, string caption)
+        {
+            phone("tap Assign");
+            phone("tap buttonCreateManagingFootnote");
+            if (recipient != null)
+                foreach (var line in new[] { "type recipientSearchEditText " + recipient, "tap recipientCheckbox", "tap selectedRecipientsTextView" })
+                    phone(line);
+            if (caption != null) phone("type taskCaptionEditText " + caption);
+            phone("tap createTaskSend");
+            return phone("wait");
+        }
+
+        static NoteDetails Original(string caption) => API.getNoteInfo().SelectMany(c => c)
+            .FirstOrDefault(d => d.note.caption == caption && d.note.footNoteType == 0);
+
+        static T WaitFor<T>(Func<T> get, int seconds = 20) where T : class
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(200))
+                if (get() is T t) return t;
+            return null;
+        }
+
+        // Taps the shown view with id in the list row that shows caption, on this phone or the other.
+        static string TapInRow(Func<string, string> phone, string caption, string id)
+        {
+            var screen = phone("show");
+            var at = screen.IndexOf('"' + caption + '"');
+            Assert.True(at >= 0, "no row " + caption + "\n" + screen);
+            var row = Regex.Matches(screen.Substring(0, at), @"row \d+:").Last().Index;
+            var n = screen.Substring(0, row).Split('\n').Count(l => l.TrimStart().StartsWith(id + " ") && !l.Contains("[gone]") && !l.Contains("[invisible]"));
+            return phone("tap " + id + " " + n);
+        }
+
+        // A task the other phone sends to this phone's user through its create screen, once it has arrived here.
+        Note Receive(string caption)
+        {
+            Assert.StartsWith("[MainActivity]", Create(other.Phone.Do, Email, caption));
+            var received = WaitFor(() => Original(caption));
+            Assert.NotNull(received);
+            Assert.Equal(NoteDirection.Inbound, received.noteDirection);
+            return received.note;
+        }
+
+        [Fact]
+        public void CreateAndSendStoresTheNoteForTheRecipientAndSendsIt()
+        {
+            SignedIn();
+            var caption = Unique("Create");
+            Assert.StartsWith("[MainActivity]", Create(Phone, other.Email, caption));
+
+            var note = Original(caption)?.note;
+            Assert.NotNull(note);
+            Assert.True(note.expirationDate > DateTime.UtcNow.AddYears(49)); // no due date chosen
+            Assert.Contains(FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey), s => s.userName == other.Email);
+            Assert.Contains('"' + caption + '"', Phone("tap Assign"));
+            // The pending send leaves the queue and the note is on the server.
+            Assert.NotNull(WaitFor(() => FFNDB.getPendingNotes().Any(n => n.conversationKey == note.conversationKey) ? null : "sent"));
+            Assert.Equal(0, API.getFootNoteByPK(note.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode);
+        }
+
+        [Theory]
+        [InlineData(false, true, "Choose at least one recipient.")]
+        [InlineData(true, false, "Type the task, or add a recording, picture or video.")]
+        public void SendIsRefusedWithoutARecipientOrText(bool withRecipient, bool withText, string message)
+        {
+            SignedIn();
+            var caption = Unique("Refused");
+            var screen = Create(Phone, withRecipient ? other.Email : null, withText ? caption : null);
+            Assert.StartsWith("[CreateAudioTextNoteActivity]", screen);
+            Assert.Contains(message, screen);
+            Phone("dialog OK");
+            Phone("back");
+            Assert.StartsWith("[MainActivity]", Phone());
+            if (withText) Assert.Null(Original(caption));
+        }
+
+        [Fact]
+        public void RejectStoresTheReasonAndTheStatusAndTheOtherTasksStay()
+        {
+            SignedIn();
+            var rejected = Receive(Unique("Reject"));
+            var kept = Receive(Unique("Keep"));
+            var reason = Unique("No time");
+
+            Phone("tap To-Do");
+            Assert.StartsWith("[RejectTaskActivity]", TapInRow(Phone, rejected.caption, "pendingGetRejectReminder"));
+            Phone("type rejectReasonEditText " + reason);
+            Phone("tap rejectSend");
+            var screen = Phone("wait");
+
+            Assert.StartsWith("[MainActivity]", screen);
+            Assert.DoesNotContain('"' + rejected.caption + '"', screen);
+            Assert.Contains('"' + kept.caption + '"', screen); // the reload keeps the tasks this user received
+            Assert.Equal(StatusTypes.Rejected, FFNDB.getActiveNoteAcceptStatus(rejected.footNotePrimaryKey).acceptStatusValue);
+            Assert.True(FFNDB.getNotesFromConversationKey(rejected.conversationKey).Any(n => n.caption == reason)
+                || FFNDB.getRejectedReason(rejected.footNotePrimaryKey) == reason, "the reason was not stored");
+        }
+
+        [Fact]
+        public void AVoiceReplyIsRecordedAndSentFromTheConversation()
+        {
+            SignedIn();
+            var task = Receive(Unique("Chat"));
+            Phone("tap To-Do");
+            TapInRow(Phone, task.caption, "pendingcaptionID");
+            Assert.StartsWith("[TaskConversationActivity]", Phone("tap messengerTextView"));
+            Phone("tap fab");
+            Assert.Contains("beginRecord ImageView\n", Phone("tap icMicrophone").Replace("\r", ""));
+            Phone("tap beginRecord");
+            Phone("tap finishRecord");
+            var screen = Phone("tap sendAudioButton");
+
+            Assert.Matches(@"conversationOutboundRow LinearLayout\r?\n.*""Me""\r?\n.*\r?\n\s*image_sound_icon ImageView\r?\n", screen);
+            var reply = FFNDB.getNotesFromConversationKey(task.conversationKey).Single(n => n.footNoteType == 1 && n.footNoteFileType == (int)FootNoteFileType.Audio);
+            Assert.NotNull(WaitFor(() => API.getFootNoteByPK(reply.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode == 0 ? "sent" : null));
+            Phone("back");
+            Phone("back");
+        }
+
+        [Fact]
+        public void TheAuthorSeesTheRecipientsStatusAndSendsADoneBack()
+        {
+            SignedIn();
+            var caption = Unique("Info");
+            Create(Phone, other.Email, caption);
+            var note = Original(caption).note;
+
+            // The other user accepts and finishes it through the Doing row's status menu.
+            Assert.NotNull(WaitFor(() => other.Phone.Do("tap To-Do").Contains('"' + caption + '"') ? "arrived" : null));
+            TapInRow(other.Phone.Do, caption, "pendingGetReminder");
+            other.Phone.Do("tap Doing");
+            Assert.Contains("completedTaskID", TapInRow(other.Phone.Do, caption, "taskStatus"));
+            other.Phone.Do("menu completedTaskID");
+            Assert.NotNull(WaitFor(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.Completed) ? "done" : null));
+
+            Phone("tap Assign");
+            var screen = TapInRow(Phone, caption, "imgTaskInfo");
+            Assert.StartsWith("[TaskInfoActivity]", screen);
+            Assert.Contains("taskInfoEmail TextView \"" + other.Email + "\"", screen);
+            Assert.Contains("textViewStatus TextView \"Done: ", screen);
+
+            Assert.StartsWith("[RejectTaskActivity]", Phone("tap taskInfoSendBack"));
+            Phone("type rejectReasonEditText " + Unique("Redo"));
+            screen = Phone("tap rejectSend");
+            Assert.StartsWith("[TaskInfoActivity]", screen);
+            Assert.Contains("textViewStatus TextView \"Reopening: ", screen);
+            Assert.NotNull(WaitFor(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.managingRejected) ? "sent back" : null));
+            Phone("back");
+        }
+    }
+}
