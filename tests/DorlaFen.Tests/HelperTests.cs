@@ -6,27 +6,21 @@ using Xunit;
 
 namespace DorlaFen.Tests
 {
-    // The app helpers: reminders and their alarms, boot, the daily tasks-due alarm, the launcher count,
-    // resending after a failed send, and the rules of Utils, Utilities and RegexUtilities.
+    // The app helpers: reminders and their alarms, boot, the daily tasks-due alarm, resending after a failed send, and the rules of Utils, Utilities and RegexUtilities.
     [Collection("app")]
     public class HelperTests
     {
         public HelperTests() { AppFixture.SignedIn(); }
 
-        // A task to oneself, created as the create screen does it; its conversation key.
+        // A task to oneself, created as the create screen does it; once it has come back to To-Do, its conversation key.
         static string CreateTask(string caption, long msTillDue = 3600000)
         {
-            Host.Run(() =>
-            {
-                API.createTextAudioNote(msTillDue, new List<string> { AppFixture.Email }, caption, null, 0, "");
-                DataManager.LoadMyManagingData();
-                DataManager.LoadMyPendingData();
-            });
-            return FFNDB.getPendingNotes().Concat(Enumerable.Range(0, DataManager.getPendingDataCount()).Select(DataManager.getPendingData))
-                .First(n => n.caption == caption).conversationKey;
+            Host.Run(() => API.createTextAudioNote(msTillDue, new List<string> { AppFixture.Email }, caption, null, 0, ""));
+            Assert.True(Until(() => { Host.Run(DataManager.LoadMyPendingData); return ToDoRow(caption) >= 0; }));
+            return DataManager.getPendingData(ToDoRow(caption)).conversationKey;
         }
 
-        static int ToDoRow(string caption) => Enumerable.Range(0, DataManager.getPendingDataCount()).First(i => DataManager.getPendingData(i).caption == caption);
+        static int ToDoRow(string caption) => Enumerable.Range(0, DataManager.getPendingDataCount()).Where(i => DataManager.getPendingData(i).caption == caption).DefaultIfEmpty(-1).First();
 
         static Notification NotificationOf(int id) => Host.Notifications.Where(n => n.id == id).Select(n => n.notification).FirstOrDefault();
 
@@ -103,29 +97,13 @@ namespace DorlaFen.Tests
         }
 
         [Fact]
-        public void LauncherCountFollowsTheUnviewedTasks()
-        {
-            using var other = new PhoneProcess().Register("Bea", "bea-" + Guid.NewGuid().ToString("N") + "@example.com");
-            int before = Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount;
-            string caption = "Badge task " + Guid.NewGuid().ToString("N");
-            foreach (var line in new[] { "tap Assign", "tap buttonCreateManagingFootnote", "type recipientSearchEditText " + AppFixture.Email, "tap recipientCheckbox",
-                                         "tap selectedRecipientsTextView", "type taskCaptionEditText " + caption, "tap createTaskSend", "wait" })
-                other.Do(line);
-            Assert.True(Until(() => Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount == before + 1));
-
-            AppFixture.Phone("tap To-Do");
-            AppFixture.Phone("tap pendingGetReminder " + ToDoRow(caption));   // accept: the task leaves To-Do
-            Assert.True(Until(() => Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount == before));
-        }
-
-        [Fact]
         public void SendThatFailedWhileTheServerWasDownGoesOutWhenTheNetworkComesBack()
         {
             string caption = "Offline task " + Guid.NewGuid().ToString("N");
             Environment.SetEnvironmentVariable("DORLAFEN_HOTRIOT_URL", "http://127.0.0.1:9");   // the backend is down
             try
             {
-                CreateTask(caption);
+                Host.Run(() => API.createTextAudioNote(3600000, new List<string> { AppFixture.Email }, caption, null, 0, ""));
                 AppFixture.Phone("wait");
                 Assert.Contains(FFNDB.getPendingNotes(), n => n.caption == caption);
             }

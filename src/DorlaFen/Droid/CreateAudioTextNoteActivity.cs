@@ -29,10 +29,6 @@ namespace DorlaFen.Droid
     [Activity(Label = "CreateAudioTextNoteActivity", Theme = "@style/taskConversation", ScreenOrientation = ScreenOrientation.Portrait, WindowSoftInputMode = SoftInput.StateHidden)]
     public class CreateAudioTextNoteActivity : baseActivitySaveNote, ITaskRecipientsDetailsManager, ITaskCategoriesManager, DatePickerDialog.IOnDateSetListener
     {
-        /// <summary>
-        /// Recording limit in milliseconds (2.5 minutes), as in the conversation screen.
-        /// </summary>
-        private static readonly int recordingTimeLimit = 150000;
         private int startupType;
         private List<TaskRecipientDetails> taskRecipientDetailsList = new List<TaskRecipientDetails>();
         private List<TaskRecipientDetails> selectedRecipients = new List<TaskRecipientDetails>();
@@ -41,10 +37,7 @@ namespace DorlaFen.Droid
         private int selectedTaskCategory;
         private DateTime taskDueDate;
         private string captureFilePath;
-        private MediaRecorder audioRecorder;
-        private MediaPlayer mediaPlayer;
-        private VisualizerView visualizerView;
-        private System.Timers.Timer visualizerTimer;
+        private AudioNoteRecorder audioNoteRecorder;
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
@@ -97,21 +90,7 @@ namespace DorlaFen.Droid
             };
             FindViewById<TextView>(Resource.Id.taskDueDateTextView).Click += delegate { startDateSelector(); };
 
-            FindViewById<ImageView>(Resource.Id.beginRecord).Click += delegate { beginRecordTask(); };
-            FindViewById<ImageView>(Resource.Id.finishRecord).Click += delegate { finishRecordTask(); };
-            FindViewById<TextView>(Resource.Id.beginRecordText).Click += delegate
-            {
-                if (FindViewById<ImageView>(Resource.Id.finishRecord).Visibility == ViewStates.Gone)
-                    beginRecordTask();
-                else
-                    finishRecordTask();
-            };
-            FindViewById<TextView>(Resource.Id.beginRecordText).SetText(Html.FromHtml(Resources.GetString(Resource.String.begin_record_audio_message)), TextView.BufferType.Spannable);
-            FindViewById<ImageView>(Resource.Id.playAudio).Click += delegate { playAudio(); };
-            FindViewById<ImageView>(Resource.Id.stopAudio).Click += delegate { cleanUpMediaPlayer(); };
-            // VisualizerView has only a (Context) constructor, so it is added here rather than in the layout.
-            visualizerView = new VisualizerView(this);
-            FindViewById<LinearLayout>(Resource.Id.visualizerLayout).AddView(visualizerView);
+            audioNoteRecorder = new AudioNoteRecorder(this);
 
             loadTaskRecipients();
 
@@ -512,124 +491,6 @@ namespace DorlaFen.Droid
             }
         }
 
-        private void beginRecordTask()
-        {
-            FindViewById<ImageView>(Resource.Id.beginRecord).Visibility = ViewStates.Gone;
-            FindViewById<ImageView>(Resource.Id.finishRecord).Visibility = ViewStates.Visible;
-            FindViewById<TextView>(Resource.Id.beginRecordText).SetText(Html.FromHtml(Resources.GetString(Resource.String.stop_record_audio_message)), TextView.BufferType.Spannable);
-            FindViewById<ImageView>(Resource.Id.playAudio).Visibility = ViewStates.Gone;
-            FindViewById<ImageView>(Resource.Id.stopAudio).Visibility = ViewStates.Gone;
-            try
-            {
-                cleanUpMediaPlayer();
-                deleteAudioFile();
-                CreateAudioTextNoteParcel.audioFilePath = Utils.generateRandomNoteFilename(FootNoteFileType.Audio);
-                audioRecorder = Utils.setupAudioRecorder(CreateAudioTextNoteParcel.audioFilePath, recordingTimeLimit);
-                audioRecorder.Start();
-                visualizerTimer = startVisualizer(this, visualizerView, audioRecorder);
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private void finishRecordTask()
-        {
-            cleanUpRecorder();
-            FindViewById<ImageView>(Resource.Id.beginRecord).Visibility = ViewStates.Visible;
-            FindViewById<ImageView>(Resource.Id.finishRecord).Visibility = ViewStates.Gone;
-            FindViewById<TextView>(Resource.Id.beginRecordText).SetText(Html.FromHtml(Resources.GetString(Resource.String.begin_record_audio_message)), TextView.BufferType.Spannable);
-            FindViewById<ImageView>(Resource.Id.playAudio).Visibility = CreateAudioTextNoteParcel.audioFilePath != null ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        /// <summary>
-        /// Draws the recording level: every 100 ms the recorder's loudest sample (0..32767) enters at the right
-        /// of a 64-point trace scaled to 0..255. The caller stops the timer before releasing the recorder.
-        /// </summary>
-        internal static System.Timers.Timer startVisualizer(Activity activity, VisualizerView visualizerView, MediaRecorder audioRecorder)
-        {
-            byte[] levels = new byte[64];
-            System.Timers.Timer timer = new System.Timers.Timer(100);
-            timer.Elapsed += delegate
-            {
-                Array.Copy(levels, 1, levels, 0, levels.Length - 1);
-                try
-                {
-                    levels[levels.Length - 1] = (byte)(audioRecorder.MaxAmplitude * 255 / 32767);
-                }
-                catch (Exception)
-                {
-                }
-                byte[] trace = (byte[])levels.Clone();
-                activity.RunOnUiThread(() => visualizerView.updateVisualizer(trace));
-            };
-            timer.Start();
-            return timer;
-        }
-
-        private void cleanUpRecorder()
-        {
-            visualizerTimer?.Stop();
-            visualizerTimer = null;
-            try
-            {
-                if (audioRecorder != null)
-                {
-                    audioRecorder.Stop();
-                    audioRecorder.Release();
-                }
-            }
-            catch (Exception)
-            {
-            }
-            audioRecorder = null;
-        }
-
-        private void playAudio()
-        {
-            try
-            {
-                if (CreateAudioTextNoteParcel.audioFilePath != null && mediaPlayer == null)
-                {
-                    FindViewById<ImageView>(Resource.Id.stopAudio).Visibility = ViewStates.Visible;
-                    FindViewById<ImageView>(Resource.Id.playAudio).Visibility = ViewStates.Gone;
-                    mediaPlayer = new MediaPlayer();
-                    mediaPlayer.SetDataSource(CreateAudioTextNoteParcel.audioFilePath);
-                    mediaPlayer.Completion += delegate { cleanUpMediaPlayer(); };
-                    mediaPlayer.Prepare();
-                    mediaPlayer.Start();
-                }
-            }
-            catch (Exception)
-            {
-                cleanUpMediaPlayer();
-            }
-        }
-
-        private void cleanUpMediaPlayer()
-        {
-            if (mediaPlayer != null)
-            {
-                mediaPlayer.Stop();
-                mediaPlayer.Release();
-                mediaPlayer = null;
-            }
-            FindViewById<ImageView>(Resource.Id.stopAudio).Visibility = ViewStates.Gone;
-            FindViewById<ImageView>(Resource.Id.playAudio).Visibility = CreateAudioTextNoteParcel.audioFilePath != null ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        private void deleteAudioFile()
-        {
-            try
-            {
-                if (CreateAudioTextNoteParcel.audioFilePath != null) File.Delete(CreateAudioTextNoteParcel.audioFilePath);
-            }
-            catch (Exception)
-            {
-            }
-            CreateAudioTextNoteParcel.audioFilePath = null;
-        }
-
         /// <summary>
         /// A task needs a recipient and either text or a recording, picture or video. An attachment makes a
         /// picture or video task (the text is its caption), else a recording makes a voice task, else a text task.
@@ -643,8 +504,8 @@ namespace DorlaFen.Droid
                 Utils.generalMessageDialog(this, "Choose at least one recipient.", "TaskMessenger");
                 return;
             }
-            cleanUpRecorder();
-            cleanUpMediaPlayer();
+            audioNoteRecorder.cleanUp();
+            CreateAudioTextNoteParcel.audioFilePath = audioNoteRecorder.audioFilePath;
             if (string.IsNullOrEmpty(reason) && CreateAudioTextNoteParcel.audioFilePath == null && CreateAudioTextNoteParcel.imageFilePath == null)
             {
                 Utils.generalMessageDialog(this, "Type the task, or add a recording, picture or video.", "TaskMessenger");
@@ -690,9 +551,8 @@ namespace DorlaFen.Droid
         /// </summary>
         private void cancelTask()
         {
-            cleanUpRecorder();
-            cleanUpMediaPlayer();
-            deleteAudioFile();
+            audioNoteRecorder.cleanUp();
+            audioNoteRecorder.deleteAudioFile();
             deleteAttachmentFile();
             SetResult(Result.Canceled);
             Finish();

@@ -1,11 +1,8 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
-using Android.Media;
 using Android.OS;
-using Android.Text;
 using Android.Views;
 using Android.Widget;
 using FFNHRLayer;
@@ -20,11 +17,7 @@ namespace DorlaFen.Droid
     [Activity(Label = "RejectTaskActivity", Theme = "@style/rejectTask", ScreenOrientation = ScreenOrientation.Portrait)]
     public class RejectTaskActivity : baseActivityPreview
     {
-        private static readonly int recordingTimeLimit = 150000;
-        private MediaRecorder audioRecorder;
-        private MediaPlayer mediaPlayer;
-        private VisualizerView visualizerView;
-        private System.Timers.Timer visualizerTimer;
+        private AudioNoteRecorder audioNoteRecorder;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -53,26 +46,13 @@ namespace DorlaFen.Droid
 
             FindViewById<TextView>(Resource.Id.rejectCancel).Click += delegate { OnBackPressed(); };
             FindViewById<TextView>(Resource.Id.rejectSend).Click += delegate { sendReason(); };
-            FindViewById<ImageView>(Resource.Id.beginRecord).Click += delegate { beginRecordTask(); };
-            FindViewById<ImageView>(Resource.Id.finishRecord).Click += delegate { finishRecordTask(); };
-            FindViewById<TextView>(Resource.Id.beginRecordText).Click += delegate
-            {
-                if (FindViewById<ImageView>(Resource.Id.finishRecord).Visibility == ViewStates.Gone)
-                    beginRecordTask();
-                else
-                    finishRecordTask();
-            };
-            FindViewById<TextView>(Resource.Id.beginRecordText).SetText(Html.FromHtml(Resources.GetString(Resource.String.begin_record_audio_message)), TextView.BufferType.Spannable);
-            FindViewById<ImageView>(Resource.Id.playAudio).Click += delegate { playAudio(); };
-            FindViewById<ImageView>(Resource.Id.stopAudio).Click += delegate { cleanUpMediaPlayer(); };
-            visualizerView = new VisualizerView(this);
-            FindViewById<LinearLayout>(Resource.Id.visualizerLayout).AddView(visualizerView);
+            audioNoteRecorder = new AudioNoteRecorder(this);
         }
 
         private void sendReason()
         {
-            cleanUpRecorder();
-            cleanUpMediaPlayer();
+            audioNoteRecorder.cleanUp();
+            RejectTaskParcel.audioFilePath = audioNoteRecorder.audioFilePath;
             RejectTaskParcel.reason = FindViewById<EditText>(Resource.Id.rejectReasonEditText).Text.Trim();
             if (RejectTaskParcel.activityEventID == ActivityEventIDs.rejectTask && FindViewById<CheckBox>(Resource.Id.rejectAlwaysCheckBox).Checked)
             {
@@ -150,98 +130,6 @@ namespace DorlaFen.Droid
             OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
-        private void beginRecordTask()
-        {
-            FindViewById<ImageView>(Resource.Id.beginRecord).Visibility = ViewStates.Gone;
-            FindViewById<ImageView>(Resource.Id.finishRecord).Visibility = ViewStates.Visible;
-            FindViewById<TextView>(Resource.Id.beginRecordText).SetText(Html.FromHtml(Resources.GetString(Resource.String.stop_record_audio_message)), TextView.BufferType.Spannable);
-            FindViewById<ImageView>(Resource.Id.playAudio).Visibility = ViewStates.Gone;
-            try
-            {
-                cleanUpMediaPlayer();
-                deleteAudioFile();
-                RejectTaskParcel.audioFilePath = Utils.generateRandomNoteFilename(FootNoteFileType.Audio);
-                audioRecorder = Utils.setupAudioRecorder(RejectTaskParcel.audioFilePath, recordingTimeLimit);
-                audioRecorder.Start();
-                visualizerTimer = CreateAudioTextNoteActivity.startVisualizer(this, visualizerView, audioRecorder);
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private void finishRecordTask()
-        {
-            cleanUpRecorder();
-            FindViewById<ImageView>(Resource.Id.beginRecord).Visibility = ViewStates.Visible;
-            FindViewById<ImageView>(Resource.Id.finishRecord).Visibility = ViewStates.Gone;
-            FindViewById<TextView>(Resource.Id.beginRecordText).SetText(Html.FromHtml(Resources.GetString(Resource.String.begin_record_audio_message)), TextView.BufferType.Spannable);
-            FindViewById<ImageView>(Resource.Id.playAudio).Visibility = RejectTaskParcel.audioFilePath != null ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        private void cleanUpRecorder()
-        {
-            visualizerTimer?.Stop();
-            visualizerTimer = null;
-            try
-            {
-                if (audioRecorder != null)
-                {
-                    audioRecorder.Stop();
-                    audioRecorder.Release();
-                }
-            }
-            catch (Exception)
-            {
-            }
-            audioRecorder = null;
-        }
-
-        private void playAudio()
-        {
-            try
-            {
-                if (RejectTaskParcel.audioFilePath != null && mediaPlayer == null)
-                {
-                    FindViewById<ImageView>(Resource.Id.stopAudio).Visibility = ViewStates.Visible;
-                    FindViewById<ImageView>(Resource.Id.playAudio).Visibility = ViewStates.Gone;
-                    mediaPlayer = new MediaPlayer();
-                    mediaPlayer.SetDataSource(RejectTaskParcel.audioFilePath);
-                    mediaPlayer.Completion += delegate { cleanUpMediaPlayer(); };
-                    mediaPlayer.Prepare();
-                    mediaPlayer.Start();
-                }
-            }
-            catch (Exception)
-            {
-                cleanUpMediaPlayer();
-            }
-        }
-
-        private void cleanUpMediaPlayer()
-        {
-            if (mediaPlayer != null)
-            {
-                mediaPlayer.Stop();
-                mediaPlayer.Release();
-                mediaPlayer = null;
-            }
-            FindViewById<ImageView>(Resource.Id.stopAudio).Visibility = ViewStates.Gone;
-            FindViewById<ImageView>(Resource.Id.playAudio).Visibility = RejectTaskParcel.audioFilePath != null ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        private void deleteAudioFile()
-        {
-            try
-            {
-                if (RejectTaskParcel.audioFilePath != null) File.Delete(RejectTaskParcel.audioFilePath);
-            }
-            catch (Exception)
-            {
-            }
-            RejectTaskParcel.audioFilePath = null;
-        }
-
         /// <summary>
         /// Leaving without sending drops the recording.
         /// </summary>
@@ -249,9 +137,8 @@ namespace DorlaFen.Droid
         {
             if (!IsFinishing)
             {
-                cleanUpRecorder();
-                cleanUpMediaPlayer();
-                deleteAudioFile();
+                audioNoteRecorder.cleanUp();
+                audioNoteRecorder.deleteAudioFile();
                 SetResult(Result.Canceled);
             }
             base.OnBackPressed();
