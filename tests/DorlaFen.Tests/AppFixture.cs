@@ -44,12 +44,10 @@ namespace DorlaFen.Tests
         {
             lock (typeof(AppFixture))
             {
-                if (Host.Application == null)
-                {
-                    ThreadPool.GetAvailableThreads(out var avail, out _); ThreadPool.GetMaxThreads(out var max, out _);
-                    Host.OtherBusyThreads = max - avail - 1;
-                    Device.Phone.Start();
-                }
+                // The phone waits for the thread pool to be quiet: the runner's own busy threads are not the app's.
+                ThreadPool.GetAvailableThreads(out var avail, out _); ThreadPool.GetMaxThreads(out var max, out _);
+                Host.OtherBusyThreads = max - avail - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+                if (Host.Application == null) Device.Phone.Start();
             }
             return line == null ? Device.Phone.Execute("show") : Device.Phone.Execute(line);
         }

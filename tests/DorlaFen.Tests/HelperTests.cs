@@ -65,14 +65,14 @@ namespace DorlaFen.Tests
         public void BootSchedulesTheStoredRemindersAgainAndDropsOnesOverADayOld()
         {
             string kept = Guid.NewGuid().ToString(), old = Guid.NewGuid().ToString();
-            long inAnHour = DateTime.Now.AddHours(1).Ticks / TimeSpan.TicksPerMillisecond;
-            FFNDB.insertReminder(kept, inAnHour, 600000, true, 0, 1);
+            var inAnHour = DateTime.Now.AddHours(1);
+            FFNDB.insertReminder(kept, inAnHour.Ticks / TimeSpan.TicksPerMillisecond, 600000, true, 0, 1);
             FFNDB.insertReminder(old, DateTime.Now.AddDays(-2).Ticks / TimeSpan.TicksPerMillisecond, 600000, true, 0, 1);
             foreach (var a in Host.Alarms) Host.CancelAlarm(a.Operation);   // a restart loses every alarm
 
             AppFixture.Phone("boot");
             var alarm = Host.Alarms.Single(a => a.Operation.Intent.GetStringExtra("conversationKey") == kept);
-            Assert.Equal(DateTime.Now.AddHours(1).ToString("yyyyMMddHHmm"), alarm.When.ToString("yyyyMMddHHmm"));
+            Assert.InRange((alarm.When - inAnHour).TotalSeconds, -1, 1);
             Assert.Contains(Host.Alarms, a => a.Operation.Intent.Component?.Type == typeof(AlarmReceiver));
             Assert.Null(FFNDB.getReminder(old));
             Assert.DoesNotContain(Host.Alarms, a => a.Operation.Intent.GetStringExtra("conversationKey") == old);
