@@ -146,18 +146,20 @@ namespace DorlaFen.Tests
             Assert.Equal((int)shown, list[0].status);
         }
 
-        // The Assign row's list: the author left out, an invitee without an account shown as queued, the other recipient by name.
+        // The Assign row's list, once the send is done: the author left out, an invitee without an account shown as queued.
         [Fact]
         public void ProcessedStatusListLeavesOutTheAuthorAndQueuesInvitees()
         {
             string caption = "Status list " + Guid.NewGuid().ToString("N"), invitee = "invitee-" + Guid.NewGuid().ToString("N") + "@example.com";
             Host.Run(() => API.createTextAudioNote(3600000, new List<string> { invitee }, caption, null, 0, ""));
-            AppFixture.Phone("wait");
-            Assert.True(Until(() => !FFNDB.getPendingNotes().Exists(n => n.caption == caption)));
-            Host.Run(DataManager.LoadMyManagingData);
-            var note = Enumerable.Range(0, DataManager.getManagingDataCount()).Select(DataManager.getManagingData).First(n => n.caption == caption);
-
-            var list = Utils.getProcessedUserStatusList(note, null);
+            List<UserStatus> list = null;
+            Assert.True(Until(() =>
+            {
+                Host.Run(DataManager.LoadMyManagingData);
+                var note = Host.Run(() => Enumerable.Range(0, DataManager.getManagingDataCount()).Select(DataManager.getManagingData).FirstOrDefault(n => n.caption == caption));
+                list = note == null || FFNDB.getPendingNotes().Exists(n => n.caption == caption) ? null : Utils.getProcessedUserStatusList(note, null);
+                return list?.Count > 0;   // the invitation is stored after the send, in the background
+            }));
             var entry = Assert.Single(list);
             Assert.Equal((invitee, (int)StatusTypes.WaitingSending), (entry.userName, entry.status));
             Assert.Equal(invitee, Utils.getStatusListEntryWithAName(list));

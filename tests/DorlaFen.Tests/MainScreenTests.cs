@@ -40,31 +40,31 @@ namespace DorlaFen.Tests
             return m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 0;
         }).ToArray();
 
-        // The number of the list row that shows text.
-        static int RowOf(string screen, string text)
+        // Where the list row that shows text starts on the screen, and its number.
+        static Match RowHeader(string screen, string text)
         {
             var at = screen.IndexOf(text);
             Assert.True(at >= 0, "not on the screen: " + text + "\n" + screen);
             var rows = Regex.Matches(screen.Substring(0, at), @"row (\d+):");
             Assert.True(rows.Count > 0, "not in a row: " + text + "\n" + screen);
-            return int.Parse(rows.Last().Groups[1].Value);
+            return rows.Last();
         }
+
+        static int RowOf(string screen, string text) => int.Parse(RowHeader(screen, text).Groups[1].Value);
 
         // Taps the view with id in the row that shows caption (n counts the shown views with that id above it).
         static string TapInRow(string caption, string id)
         {
             var screen = Phone();
-            var row = Regex.Matches(screen.Substring(0, screen.IndexOf('"' + caption + '"')), @"row \d+:").Last().Index;
-            var n = screen.Substring(0, row).Split('\n').Count(l => l.TrimStart().StartsWith(id + " ") && !l.Contains("[gone]") && !l.Contains("[invisible]"));
+            var n = screen.Substring(0, RowHeader(screen, '"' + caption + '"').Index).Split('\n')
+                .Count(l => l.TrimStart().StartsWith(id + " ") && !l.Contains("[gone]") && !l.Contains("[invisible]"));
             return Phone("tap " + id + " " + n);
         }
 
         static string Row(string screen, string caption)
         {
-            var at = screen.IndexOf('"' + caption + '"');
-            Assert.True(at >= 0, "no row " + caption + "\n" + screen);
-            var next = screen.IndexOf("row ", at);
-            var start = Regex.Matches(screen.Substring(0, at), @"row \d+:").Last().Index;
+            var start = RowHeader(screen, '"' + caption + '"').Index;
+            var next = screen.IndexOf("row ", start + 4);
             return screen.Substring(start, (next < 0 ? screen.Length : next) - start);
         }
 
