@@ -63,6 +63,18 @@ namespace DorlaFen.Tests
             return Email;
         }
 
+        // Polls until done holds, for at most ms; false when it never did.
+        public static bool Until(Func<bool> done, int ms = 20000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(ms);
+            while (!done())
+            {
+                if (DateTime.UtcNow > end) return false;
+                Thread.Sleep(200);
+            }
+            return true;
+        }
+
         public void Dispose() { }
     }
 

@@ -3,6 +3,7 @@ using Android.Stub;
 using DorlaFen.Droid;
 using FFNHRLayer;
 using Xunit;
+using static DorlaFen.Tests.AppFixture;
 
 namespace DorlaFen.Tests
 {
@@ -23,17 +24,6 @@ namespace DorlaFen.Tests
         static int ToDoRow(string caption) => Enumerable.Range(0, DataManager.getPendingDataCount()).Where(i => DataManager.getPendingData(i).caption == caption).DefaultIfEmpty(-1).First();
 
         static Notification NotificationOf(int id) => Host.Notifications.Where(n => n.id == id).Select(n => n.notification).FirstOrDefault();
-
-        static bool Until(Func<bool> done, int ms = 20000)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(ms);
-            while (!done())
-            {
-                if (DateTime.UtcNow > end) return false;
-                Thread.Sleep(200);
-            }
-            return true;
-        }
 
         [Fact]
         public void RepeatingReminderFiresNotifiesIsSetAgainAndItsNotificationOpensTheConversation()

@@ -5,6 +5,7 @@ using FFNHRLayer;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using static DorlaFen.Tests.AppFixture;
 
 namespace DorlaFen.Tests
 {
@@ -104,15 +105,5 @@ namespace DorlaFen.Tests
             return cmd.ExecuteScalar() as long?;
         }
 
-        static bool Until(Func<bool> done, int ms = 20000)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(ms);
-            while (!done())
-            {
-                if (DateTime.UtcNow > end) return false;
-                Thread.Sleep(200);
-            }
-            return true;
-        }
     }
 }

@@ -29,8 +29,7 @@ namespace DorlaFen.Tests
                 Phone(line);
             Assert.StartsWith("[MainActivity]", Phone());
             // The copy sent to oneself comes back over the hub, after the send has returned.
-            for (var sw = System.Diagnostics.Stopwatch.StartNew(); !Phone("tap To-Do").Contains('"' + caption + '"') && sw.ElapsedMilliseconds < 10000;)
-                Thread.Sleep(100);
+            Until(() => Phone("tap To-Do").Contains('"' + caption + '"'), 10000);
         }
 
         static int[] Counts(string screen) => Tabs.Select(t =>

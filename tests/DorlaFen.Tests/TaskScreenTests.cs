@@ -43,13 +43,6 @@ namespace DorlaFen.Tests
         static NoteDetails Original(string caption) => API.getNoteInfo().SelectMany(c => c)
             .FirstOrDefault(d => d.note.caption == caption && d.note.footNoteType == 0);
 
-        static T WaitFor<T>(Func<T> get, int seconds = 20) where T : class
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(200))
-                if (get() is T t) return t;
-            return null;
-        }
-
         // Taps the shown view with id in the list row that shows caption, on this phone or the other.
         static string TapInRow(Func<string, string> phone, string caption, string id)
         {
@@ -65,8 +58,8 @@ namespace DorlaFen.Tests
         Note Receive(string caption)
         {
             Assert.StartsWith("[MainActivity]", Create(other.Phone.Do, Email, caption));
-            var received = WaitFor(() => Original(caption));
-            Assert.NotNull(received);
+            NoteDetails received = null;
+            Assert.True(Until(() => (received = Original(caption)) != null));
             Assert.Equal(NoteDirection.Inbound, received.noteDirection);
             return received.note;
         }
@@ -84,7 +77,7 @@ namespace DorlaFen.Tests
             Assert.Contains(FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey), s => s.userName == other.Email);
             Assert.Contains('"' + caption + '"', Phone("tap Assign"));
             // The pending send leaves the queue and the note is on the server.
-            Assert.NotNull(WaitFor(() => FFNDB.getPendingNotes().Any(n => n.conversationKey == note.conversationKey) ? null : "sent"));
+            Assert.True(Until(() => !FFNDB.getPendingNotes().Any(n => n.conversationKey == note.conversationKey)));
             Assert.Equal(0, API.getFootNoteByPK(note.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode);
         }
 
@@ -142,7 +135,7 @@ namespace DorlaFen.Tests
 
             Assert.Matches(@"conversationOutboundRow LinearLayout\r?\n.*""Me""\r?\n.*\r?\n\s*image_sound_icon ImageView\r?\n", screen);
             var reply = FFNDB.getNotesFromConversationKey(task.conversationKey).Single(n => n.footNoteType == 1 && n.footNoteFileType == (int)FootNoteFileType.Audio);
-            Assert.NotNull(WaitFor(() => API.getFootNoteByPK(reply.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode == 0 ? "sent" : null));
+            Assert.True(Until(() => API.getFootNoteByPK(reply.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode == 0));
             Phone("back");
             Phone("back");
         }
@@ -156,12 +149,12 @@ namespace DorlaFen.Tests
             var note = Original(caption).note;
 
             // The other user accepts and finishes it through the Doing row's status menu.
-            Assert.NotNull(WaitFor(() => other.Phone.Do("tap To-Do").Contains('"' + caption + '"') ? "arrived" : null));
+            Assert.True(Until(() => other.Phone.Do("tap To-Do").Contains('"' + caption + '"')));
             TapInRow(other.Phone.Do, caption, "pendingGetReminder");
             other.Phone.Do("tap Doing");
             Assert.Contains("completedTaskID", TapInRow(other.Phone.Do, caption, "taskStatus"));
             other.Phone.Do("menu completedTaskID");
-            Assert.NotNull(WaitFor(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.Completed) ? "done" : null));
+            Assert.True(Until(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.Completed)));
 
             Phone("tap Assign");
             var screen = TapInRow(Phone, caption, "imgTaskInfo");
@@ -174,7 +167,7 @@ namespace DorlaFen.Tests
             screen = Phone("tap rejectSend");
             Assert.StartsWith("[TaskInfoActivity]", screen);
             Assert.Contains("textViewStatus TextView \"Reopening: ", screen);
-            Assert.NotNull(WaitFor(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.managingRejected) ? "sent back" : null));
+            Assert.True(Until(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.managingRejected)));
             Phone("back");
         }
     }
