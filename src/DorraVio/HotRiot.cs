@@ -40,7 +40,7 @@ namespace DorraVio
 
         public static HotRiot getHotRiotInstance { get { return hotRiot; } }
 
-        private static string serviceURL
+        internal static string serviceURL
         {
             get
             {

@@ -1,4 +1,3 @@
-using System;
 using Android.App;
 using Android.Content;
 using Android.Net;
@@ -15,15 +14,6 @@ namespace DorlaFen.Droid
         public static long connectivityChangeDownloadManagerReferenceID = -1;
         private static readonly object hookLock = new object();
         private static ConnectivityChangeReceiver connectivityChangeReceiver;
-
-        static string backendURL
-        {
-            get
-            {
-                string url = Environment.GetEnvironmentVariable("DORLAFEN_HOTRIOT_URL");
-                return string.IsNullOrEmpty(url) ? "https://www.hotriot.com" : url;
-            }
-        }
 
         /// <summary>
         /// Listens once; further calls while listening change nothing.
@@ -51,7 +41,7 @@ namespace DorlaFen.Droid
                     Application.Context.UnregisterReceiver(this);
                     connectivityChangeReceiver = null;
                     DownloadManager downloadManager = (DownloadManager)Application.Context.GetSystemService(Context.DownloadService);
-                    connectivityChangeDownloadManagerReferenceID = downloadManager.Enqueue(new DownloadManager.Request(Android.Net.Uri.Parse(backendURL)));
+                    connectivityChangeDownloadManagerReferenceID = downloadManager.Enqueue(new DownloadManager.Request(Android.Net.Uri.Parse(DorraVio.HotRiot.serviceURL)));
                 }
             }
         }
