@@ -3051,7 +3051,7 @@ namespace FFNHRLayer
                     if (deliveryStatus == null ||
                         deliveryStatus.Value == 0)
                     {
-                        FFNDB.updateActiveNoteDeliveryStatusUserPrimaryKey(currentUser.userPrimaryKey, note.conversationKey, currentUser.userName);
+                        FFNDB.updateActiveNoteDeliveryStatusUserPrimaryKey(currentUser.userPrimaryKey, currentUser.name, note.conversationKey, currentUser.userName);
                         NoteStatus noteStatus = await API.updateStatus(currentUser.userPrimaryKey, note.footNotePrimaryKey, StatusTypes.WaitingSending, true);
                         if (noteStatus.hrResponse.processingCode != 0 ||
                             noteStatus.hrResponse.hex != null)
@@ -4107,7 +4107,7 @@ namespace FFNHRLayer
                 cu.hrResponse.hex == null)
             {
                 draderioUserFK = cu.userPrimaryKey;
-                FFNDB.updateActiveNoteDeliveryStatusUserPrimaryKey(draderioUserFK, conversationKey, userEmail);
+                FFNDB.updateActiveNoteDeliveryStatusUserPrimaryKey(draderioUserFK, cu.name, conversationKey, userEmail);
             }
             return draderioUserFK;
         }

@@ -782,7 +782,7 @@ namespace FFNHRLayer
 
         internal static void insertActiveNoteAcceptStatus(string conversationKey, string footNotePrimaryKey, StatusTypes acceptStatusType)
         {
-            bool wasViewed = true;
+            bool wasViewed = false;
             
             ArrayList parameterValues = new ArrayList();
             parameterValues.Add(conversationKey);
@@ -1968,13 +1968,9 @@ namespace FFNHRLayer
             parameterValues.Add(note.userPrimaryKey);
             parameterValues.Add(note.rotation);
             parameterValues.Add(note.fromUserName);
-            // Viewed flag at insert: 1 when the note was authored by the logged-in user or when
-            // footNoteType is 0, otherwise 0, so only incoming notes of other types start out
-            // unviewed.
+            // Viewed flag at insert: 1 when the note was authored by the logged-in user,
+            // otherwise 0, so incoming notes start out unviewed.
             if (getUserPrimaryKey() == note.userPrimaryKey)
-            {
-                parameterValues.Add(1);
-            } else if (note.footNoteType == 0)
             {
                 parameterValues.Add(1);
             }
@@ -2672,10 +2668,11 @@ namespace FFNHRLayer
             performUpdate("updateAllActiveNoteStatusPK", parameterValues);
         }
 
-        internal static void updateActiveNoteDeliveryStatusUserPrimaryKey(Int64 userPrimaryKey, string conversationKey, string userEmail)
+        internal static void updateActiveNoteDeliveryStatusUserPrimaryKey(Int64 userPrimaryKey, string name, string conversationKey, string userEmail)
         {
             ArrayList parameterValues = new ArrayList();
             parameterValues.Add(userPrimaryKey);
+            parameterValues.Add(name);
             parameterValues.Add(conversationKey);
             parameterValues.Add(userEmail);
             performUpdate("updateActiveNoteDeliveryStatusUserPrimaryKey", parameterValues);

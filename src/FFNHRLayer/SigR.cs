@@ -461,6 +461,11 @@ namespace FFNHRLayer
 							Xamarin.ShortcutBadger.ShortcutBadger.SetBadge(global::Android.App.Application.Context);
 						}
 					}
+					if (status == (int)StatusTypes.Reset)  //  The author sent the completed note back to this recipient: it is being done again.
+					{
+						FFNDB.updateActiveNoteAcceptStatus(StatusTypes.Accepted, data["footNotePK"]);
+						DataManager.LoadMyTaskAndMyCompletedData();
+					}
 				}
 				else
 				{
@@ -501,6 +506,8 @@ namespace FFNHRLayer
 				case (int)StatusTypes.Delivered:
 				case (int)StatusTypes.Viewed:
 				case (int)StatusTypes.Accepted:
+				case (int)StatusTypes.Rejected:
+				case (int)StatusTypes.OptedOut:
 				case (int)StatusTypes.Completed:
 				case (int)StatusTypes.Paused:
 				case (int)StatusTypes.Blocked:

@@ -43,7 +43,7 @@ namespace DorlaFen.Tests
             var read = FFNDB.getNoteFromPrimaryKey(note.footNotePrimaryKey);
             Assert.Equal((note.conversationKey, note.caption, note.userPrimaryKey, note.rotation, "Author"), (read.conversationKey, read.caption, read.userPrimaryKey, read.rotation, read.fromUserName));
             Assert.Equal(note.expirationDate.ToString("yyyyMMddHHmm"), read.expirationDate.ToString("yyyyMMddHHmm"));
-            Assert.Equal((string.Empty, string.Empty, true), (read.tNailPath, read.taskCategory, read.wasViewed));
+            Assert.Equal((string.Empty, string.Empty, false), (read.tNailPath, read.taskCategory, read.wasViewed));
             Assert.Equal(StatusTypes.WaitingDelivered, Utilities.getConversationAcceptStatus(note.conversationKey));
             Assert.False(FFNDB.getActiveNoteAcceptCompletionStatus(note.footNotePrimaryKey));
 

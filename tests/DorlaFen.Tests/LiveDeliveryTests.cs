@@ -32,10 +32,10 @@ namespace DorlaFen.Tests
                                          "tap selectedRecipientsTextView", "type taskCaptionEditText " + caption, "tap createTaskSend", "wait" })
                 AppFixture.Phone(line);
 
-            Assert.True(Until(() => bob.Phone.Do("tap To-Do").Contains(caption)), bob.Phone.Screen);
-            Assert.Contains("New task", bob.Phone.Do("notifications"));
             Assert.True(Until(() => StatusOf(caption, bob.Email) == (long)StatusTypes.Delivered));
             Assert.Contains("textViewStatus TextView \"Delivered\"", Row(AppFixture.Phone("tap Assign"), caption));
+            Assert.Contains("New task", bob.Phone.Do("notifications"));
+            Assert.Contains('"' + caption + '"', TaskScreenTests.Open(bob.Phone.Do, caption));
         }
 
         [Fact]
@@ -61,10 +61,9 @@ namespace DorlaFen.Tests
             {
                 API.createTextAudioNote(3600000, new List<string> { bob.Email }, caption, null, 0, "");
                 Assert.True(Until(() => !bob.Phone.Do("push").StartsWith("delivered 0")));
-                Assert.Contains(caption, bob.Phone.Do("tap To-Do"));
-
                 Assert.True(Until(() => !AppFixture.Phone("push").StartsWith("delivered 0")));
                 Assert.True(Until(() => StatusOf(caption, bob.Email) == (long)StatusTypes.Delivered));
+                Assert.Contains(caption, TaskScreenTests.Open(bob.Phone.Do, caption));
             }
             finally { SigR.signalRConnect(Utils.currentUser).Wait(); }
         }
@@ -84,7 +83,7 @@ namespace DorlaFen.Tests
         }
 
         // The part of a list screen from the row showing this text to the next row.
-        static string Row(string screen, string text)
+        internal static string Row(string screen, string text)
         {
             int at = screen.IndexOf(text), start = screen.LastIndexOf("row ", Math.Max(at, 0)), end = screen.IndexOf("row ", at + 1);
             return at < 0 ? "" : screen.Substring(start, (end < 0 ? screen.Length : end) - start);

@@ -54,6 +54,21 @@ namespace DorlaFen.Tests
             return phone("tap " + id + " " + n);
         }
 
+        // Opens the received task on the To-Do tab as a person does: a new task hides its text, so each new one is opened
+        // and closed until this one shows; returns the To-Do tab showing it.
+        internal static string Open(Func<string, string> phone, string caption)
+        {
+            var screen = "";
+            Assert.True(Until(() =>
+            {
+                if ((screen = phone("tap To-Do")).Contains('"' + caption + '"')) return true;
+                var n = Regex.Matches(screen, @"pendingcaptionID TextView ""([^""]*)""\r?\n").ToList().FindIndex(m => m.Groups[1].Value.StartsWith("You've got a new task"));
+                if (n >= 0 && phone("tap pendingcaptionID " + n).StartsWith("[ViewImageTaskActivity]")) phone("tap viewTaskTextView");
+                return false;
+            }), screen);
+            return screen;
+        }
+
         // A task the other phone sends to this phone's user through its create screen, once it has arrived here.
         Note Receive(string caption)
         {
@@ -105,7 +120,8 @@ namespace DorlaFen.Tests
             var kept = Receive(Unique("Keep"));
             var reason = Unique("No time");
 
-            Phone("tap To-Do");
+            Open(Phone, kept.caption);
+            Open(Phone, rejected.caption);
             Assert.StartsWith("[RejectTaskActivity]", TapInRow(Phone, rejected.caption, "pendingGetRejectReminder"));
             Phone("type rejectReasonEditText " + reason);
             Phone("tap rejectSend");
@@ -124,7 +140,7 @@ namespace DorlaFen.Tests
         {
             SignedIn();
             var task = Receive(Unique("Chat"));
-            Phone("tap To-Do");
+            Open(Phone, task.caption);
             TapInRow(Phone, task.caption, "pendingcaptionID");
             Assert.StartsWith("[TaskConversationActivity]", Phone("tap messengerTextView"));
             Phone("tap fab");
@@ -149,7 +165,7 @@ namespace DorlaFen.Tests
             var note = Original(caption).note;
 
             // The other user accepts and finishes it through the Doing row's status menu.
-            Assert.True(Until(() => other.Phone.Do("tap To-Do").Contains('"' + caption + '"')));
+            Open(other.Phone.Do, caption);
             TapInRow(other.Phone.Do, caption, "pendingGetReminder");
             other.Phone.Do("tap Doing");
             Assert.Contains("completedTaskID", TapInRow(other.Phone.Do, caption, "taskStatus"));
@@ -169,6 +185,20 @@ namespace DorlaFen.Tests
             Assert.Contains("textViewStatus TextView \"Reopening: ", screen);
             Assert.True(Until(() => FFNDB.getActiveNoteStatuseForNote(note.footNotePrimaryKey).Any(s => s.status == (int)StatusTypes.managingRejected)));
             Phone("back");
+            // The other user has it in Doing again; the author's row says Reopening.
+            Assert.True(Until(() => other.Phone.Do("tap Doing").Contains('"' + caption + '"')), other.Phone.Screen);
+            Assert.DoesNotContain('"' + caption + '"', other.Phone.Do("tap Done"));
+            Assert.Contains("textViewStatus TextView \"Reopening\"", LiveDeliveryTests.Row(Phone("tap Assign"), caption));
+        }
+
+        [Fact]
+        public void OpeningANewTaskTellsTheAuthorAndTheBadgeCountsTheUnopenedOnes()
+        {
+            SignedIn();
+            var task = Receive(Unique("Unopened"));
+            Assert.True(Until(() => Regex.Matches(Phone("tap To-Do"), "You've got a new task").Count is var n && n > 0 && n == Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount));
+            Open(Phone, task.caption);
+            Assert.True(Until(() => LiveDeliveryTests.Row(other.Phone.Do("tap Assign"), task.caption).Contains("textViewStatus TextView \"Viewed\"")), other.Phone.Screen);
         }
     }
 }

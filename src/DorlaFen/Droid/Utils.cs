@@ -318,7 +318,8 @@ namespace DorlaFen.Droid
                     case StatusTypes.Terminating: userStatus.status = (int)StatusTypes.Terminated; break;
                     case StatusTypes.OptingOut: userStatus.status = (int)StatusTypes.OptedOut; break;
                     case StatusTypes.Completing: userStatus.status = (int)StatusTypes.Completed; break;
-                    case StatusTypes.Resetting: userStatus.status = (int)StatusTypes.Reset; break;
+                    case StatusTypes.Resetting:
+                    case StatusTypes.managingRejected: userStatus.status = (int)StatusTypes.Reset; break;
                     case StatusTypes.Pausing: userStatus.status = (int)StatusTypes.Paused; break;
                     case StatusTypes.Blocking: userStatus.status = (int)StatusTypes.Blocked; break;
                 }
