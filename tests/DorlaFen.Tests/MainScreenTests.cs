@@ -11,8 +11,8 @@ namespace DorlaFen.Tests
     {
         static readonly string[] Tabs = { "To-Do", "Doing", "Done", "Assign" };
 
-        // A task the signed-in user sends to themself through the Assign tab's create screen: it fills To-Do and Assign.
-        static void CreateTask(string caption, string category = null)
+        // A task the signed-in user sends (to themself unless told) through the Assign tab's create screen: it fills To-Do and Assign.
+        static void CreateTask(string caption, string category = null, string to = Email)
         {
             Phone("tap Assign");
             Phone("tap buttonCreateManagingFootnote");
@@ -21,15 +21,15 @@ namespace DorlaFen.Tests
                 Phone("tap taskCategoryTextView");
                 Phone("tap TaskCategoryPopupExpand");
                 Phone("type TaskCategoryName " + category);
-                Phone("row TaskCategoryPopupList " + RowOf(Phone("dialog OK"), "TaskCategoryName TextView \"" + category + '"'));
+                Phone("tap TaskCategoryName " + RowOf(Phone("dialog OK"), "TaskCategoryName TextView \"" + category + '"'));
                 Phone("tap TaskCategoryPopupCancel");
             }
-            foreach (var line in new[] { "type recipientSearchEditText " + Email, "tap recipientCheckbox", "tap selectedRecipientsTextView",
+            foreach (var line in new[] { "type recipientSearchEditText " + to, "tap recipientCheckbox", "tap selectedRecipientsTextView",
                 "type taskCaptionEditText " + caption, "tap createTaskSend", "wait" })
                 Phone(line);
             Assert.StartsWith("[MainActivity]", Phone());
             // The copy sent to oneself comes back over the hub, after the send has returned.
-            Until(() => Phone("tap To-Do").Contains('"' + caption + '"'), 10000);
+            if (to == Email) Until(() => Phone("tap To-Do").Contains('"' + caption + '"'), 10000);
         }
 
         static int[] Counts(string screen) => Tabs.Select(t =>
@@ -128,6 +128,13 @@ namespace DorlaFen.Tests
                 Assert.True(screen.IndexOf("\"Second " + id) < screen.IndexOf("\"First " + id), screen);
                 Assert.Equal((int)DataManager.SortBy.PostDate, KeyValuePreferences.SortBy);
                 Assert.Equal((int)DataManager.SortOrder.Descending, KeyValuePreferences.SortOrder);
+
+                // Due date, ascending: the soonest first (First has none).
+                TapInRow("Second " + id, "pendingIconClock");
+                foreach (var line in new[] { "tap selectDayCalendar", "type DatePicker " + DateTime.Now.AddDays(3).ToString("yyyy-MM-dd"), "dialog OK", "tap rolldownText", "wait", "menu sortDueDate" })
+                    Phone(line);
+                screen = Phone("menu sortAscending");
+                Assert.True(screen.IndexOf("\"Second " + id) < screen.IndexOf("\"First " + id), screen);
             }
             finally
             {
@@ -143,6 +150,7 @@ namespace DorlaFen.Tests
             var category = "Cat" + Guid.NewGuid().ToString("N")[..8];
             var caption = "Filtered " + category;
             CreateTask(caption, category);
+            CreateTask("Plain " + category);
             Assert.Contains('"' + caption + '"', Phone("tap Assign"));
 
             Assert.Contains("[x] " + category + " (", Phone("menu Categories"));
@@ -153,6 +161,63 @@ namespace DorlaFen.Tests
 
             Phone("menu All categories");
             Assert.Contains('"' + caption + '"', Phone("tap To-Do"));
+
+            // Hiding "No Category" hides the tasks without one.
+            Phone("menu Categories");
+            screen = Phone("menu No Category");
+            Assert.DoesNotContain("\"Plain " + category + '"', screen);
+            Assert.Contains('"' + caption + '"', screen);
+            Phone("menu Categories");
+            Phone("menu All categories");
+        }
+
+        [Fact]
+        public void ARowsCategoryPickerActsOnItsOwnTask()
+        {
+            SignedIn();
+            var id = Guid.NewGuid().ToString("N")[..8];
+            var category = "Errand" + id; // sorts before "No Category"
+            CreateTask("Older " + id, category);
+            Thread.Sleep(1000); // post dates are stored to the second
+            CreateTask("Newer " + id);
+            try
+            {
+                // The rows are bound again to other tasks.
+                foreach (var line in new[] { "menu sortPostDate", "menu sortAscending", "menu sortDescending" })
+                    Phone(line);
+                // On an uncategorised task the picker lists "No Category" first, and OK leaves the task as it was.
+                Assert.Equal(0, RowOf(TapInRow("Newer " + id, "pendingTaskCategoryID"), "TaskCategoryName TextView \"No Category\""));
+                Assert.Contains("\"No Category\"", Row(Phone("tap TaskCategoryPopupOK"), "Newer " + id));
+
+                TapInRow("Newer " + id, "pendingTaskCategoryID");
+                Phone("tap TaskCategoryName " + RowOf(Phone(), "TaskCategoryName TextView \"" + category + '"'));
+                var screen = Phone("tap TaskCategoryPopupOK");
+                Assert.Contains('"' + category + '"', Row(screen, "Newer " + id));
+                Assert.Contains('"' + category + '"', Row(screen, "Older " + id));
+            }
+            finally
+            {
+                Phone("menu sortDueDate");
+                Phone("menu sortAscending");
+            }
+        }
+
+        [Fact]
+        public void AReceivedTasksCategoryIsAddedFromItsRowAndKept()
+        {
+            SignedIn();
+            var id = Guid.NewGuid().ToString("N")[..8];
+            string home;
+            using (var phone = new PhoneProcess().Register("Keeper", "keeper-" + id + "@example.com"))
+            {
+                CreateTask("Kept " + id, "Kept" + id, "keeper-" + id + "@example.com");
+                Assert.True(Until(() => { phone.Do("push"); return phone.Do("tap To-Do").Contains("\"Kept " + id + '"'); }), phone.Screen);
+                Assert.Contains("\"Add it to my categories\"", phone.Do("tap pendingIconAddTaskCategory"));
+                phone.Do("dialog OK");
+                home = phone.Home;
+            }
+            using var again = new PhoneProcess(home);
+            Assert.Contains("pendingIconAddTaskCategory ImageView [gone]", again.Do("tap To-Do"));
         }
 
         [Fact]

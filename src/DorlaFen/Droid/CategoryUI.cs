@@ -298,15 +298,16 @@ namespace DorlaFen.Droid
 
 		/// <summary>
 		/// Marks the list as changed, refreshes rows and recomputes the help text and height with
-		/// the same rule as when shown.
+		/// the same rule as when shown; does nothing before the popup has been shown.
 		/// </summary>
 		public void categoryListUpdated()
 		{
-			taskcategorieUpdated = true;
-			if (categoriesListView != null && categoriesListView.Adapter != null)
+			if (categoriesListView == null || categoriesListView.Adapter == null)
 			{
-				((CategoriesListViewAdapter)categoriesListView.Adapter).NotifyDataSetChanged();
+				return;
 			}
+			taskcategorieUpdated = true;
+			((CategoriesListViewAdapter)categoriesListView.Adapter).NotifyDataSetChanged();
 
 			int listItemCount = iTaskCategoriesManager.getTaskCategoryCount();
 

@@ -507,10 +507,14 @@ namespace DorlaFen.Droid
 
         /// <summary>
         /// A category not in the table, or one with a null entry, counts as visible. This lets
-        /// notes in new categories show before getAllCategories has run.
+        /// notes in new categories show before getAllCategories has run. An empty category is read
+        /// under the uncategorized key, as getAllCategories stores it.
         /// </summary>
         private static bool includeTask(string taskCategory)
         {
+            if (string.IsNullOrEmpty(taskCategory))
+                taskCategory = Application.Context.Resources.GetString(Resource.String.uncategorized);
+
             if (!categoriesDictionary.ContainsKey(taskCategory))
                 return true;
 

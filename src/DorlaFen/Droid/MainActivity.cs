@@ -58,6 +58,9 @@ namespace DorlaFen.Droid
 			// DataManager still holds the last user's lists.
 			DataManager.reloadAllNotes();
 			Utils.taskCategoriesList = FFNDB.getTaskCategories();
+			// The pickers' row 0 is "No Category", which is never stored; the list starts with it.
+			Utils.taskCategoriesList.Add(new TaskCategoriesDetails { categoryName = Resources.GetString(Resource.String.label_no_task_category), categoryDescription = string.Empty });
+			Utils.sortTaskCategories(Utils.taskCategoriesList);
 			loadCategoryNames();
 
 			// Tasks that arrive over the hub reach the lists through this handler.

@@ -320,9 +320,7 @@ namespace DorlaFen.Droid
 
                 };
                 // One handler is shared by all three priority icons and recorded once, so
-                // removeDownloadTaskFileEventHandlers can detach it from all three. It runs on the
-                // view's field references, which GetView assigns before calling the remove, so
-                // they must point at this view's icons.
+                // removeDownloadTaskFileEventHandlers can detach it from all three.
                 if (!priorityTextTaskID.HasOnClickListeners)
                 {
                     priorityTextTaskID.Click += priorityEvent;
@@ -533,15 +531,13 @@ namespace DorlaFen.Droid
                 Bitmap bitmap = ((BitmapDrawable)imgStatus.Drawable).Bitmap;
             }
 
-            // This relies on the priority* fields still holding the ImageViews of whatever view
-            // was bound last. These are not looked up from the view passed in, and the stored
-            // handler is not cleared afterwards.
+            // The stored handler is not cleared afterwards.
             downloadTaskFileEvent = ((ViewTagHolder)view.Tag).downloadPriorityEventHandler;
             if (downloadTaskFileEvent != null)
             {
-                priorityTextTaskID.Click -= downloadTaskFileEvent;
-                priorityImageTaskID.Click -= downloadTaskFileEvent;
-                priorityAudioTaskID.Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= downloadTaskFileEvent;
             }
 
 

@@ -703,8 +703,8 @@ namespace DorlaFen.Droid
 		private void showCategoriesDialog(Note ev)
 		{
 			int position = 0;
-			// A null category is compared as an empty string.
-			string taskCategoryName = (ev.taskCategory ?? string.Empty).ToLower();
+			// A null or empty category is the "No Category" entry.
+			string taskCategoryName = (string.IsNullOrEmpty(ev.taskCategory) ? context.Resources.GetString(Resource.String.label_no_task_category) : ev.taskCategory).ToLower();
 			foreach (TaskCategoriesDetails tcd in Utils.taskCategoriesList)
 			{
 				if (tcd.categoryName.ToLower().Equals(taskCategoryName))
@@ -822,9 +822,9 @@ namespace DorlaFen.Droid
             downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).downloadPriorityEventHandler;
             if (downloadTaskFileEventHandler != null)
             {
-                priorityTextTaskID.Click -= downloadTaskFileEventHandler;
-                priorityImageTaskID.Click -= downloadTaskFileEventHandler;
-                priorityAudioTaskID.Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= downloadTaskFileEventHandler;
             }
 
             downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).completedTaskFileEventHandler;
@@ -885,6 +885,13 @@ namespace DorlaFen.Droid
 			{
 				view.FindViewById<ImageView>(Resource.Id.iconTaskCategory).Click -= downloadTaskFileEventHandler;
 				((ViewTagHolder)view.Tag).iconTaskCategory = null;
+			}
+
+			downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).iconAddTaskCategory;
+			if (downloadTaskFileEventHandler != null)
+			{
+				view.FindViewById<ImageView>(Resource.Id.iconAddTaskCategory).Click -= downloadTaskFileEventHandler;
+				((ViewTagHolder)view.Tag).iconAddTaskCategory = null;
 			}
 		}
 

@@ -768,9 +768,11 @@ namespace DorlaFen.Droid
         private void showCategoriesDialog(FFNHRLayer.Note ev)
         {
             int index = 0;
+            // An uncategorised note is the "No Category" entry.
+            string categoryName = string.IsNullOrEmpty(ev.taskCategory) ? Android.App.Application.Context.Resources.GetString(Resource.String.label_no_task_category) : ev.taskCategory;
             foreach (TaskCategoriesDetails taskCategoriesDetails in Utils.taskCategoriesList)
             {
-                if (taskCategoriesDetails.categoryName.ToLower().Equals(ev.taskCategory.ToLower()))
+                if (taskCategoriesDetails.categoryName.ToLower().Equals(categoryName.ToLower()))
                 {
                     Utils.selectedTaskcategory = index; //set index indicating task category that has been assigned
                     break;
@@ -1338,51 +1340,51 @@ namespace DorlaFen.Droid
 
                 if (downloadPriorityEventHandler != null)
                 {
-                    priorityTextTaskID.Click -= downloadPriorityEventHandler;
-                    priorityImageTaskID.Click -= downloadPriorityEventHandler;
-                    priorityAudioTaskID.Click -= downloadPriorityEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= downloadPriorityEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= downloadPriorityEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= downloadPriorityEventHandler;
                 }
 
                 var getInformationEventHandler = ((ViewTagHolder)view.Tag).getInformationEventHandler;
                 if (getInformationEventHandler != null)
                 {
-                    waitingUser.Click -= getInformationEventHandler;
-                    adapterTaskInfo.Click -= getInformationEventHandler;
+                    view.FindViewById<TextView>(Resource.Id.pendingpendinguserID).Click -= getInformationEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.adapterTaskInfo).Click -= getInformationEventHandler;
                     ((ViewTagHolder)view.Tag).getInformationEventHandler = null;
                 }
 
                 var waitingTaskCreatedEventHandler = ((ViewTagHolder)view.Tag).waitingTaskCreated;
                 if (waitingTaskCreatedEventHandler != null)
                 {
-                    waitingTaskCreated.Click -= waitingTaskCreatedEventHandler;
+                    view.FindViewById<TextView>(Resource.Id.pendingTaskCreatedID).Click -= waitingTaskCreatedEventHandler;
                     ((ViewTagHolder)view.Tag).waitingTaskCreated = null;
                 }
 
                 var iconWaitingTaskCreatedEventHandler = ((ViewTagHolder)view.Tag).iconWaitingTaskCreated;
                 if (iconWaitingTaskCreatedEventHandler != null)
                 {
-                    iconWaitingTaskCreated.Click -= iconWaitingTaskCreatedEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.pendingIconTaskCreated).Click -= iconWaitingTaskCreatedEventHandler;
                     ((ViewTagHolder)view.Tag).iconWaitingTaskCreated = null;
                 }
 
                 var taskCategoryEventHandler = ((ViewTagHolder)view.Tag).taskCategory;
                 if (taskCategoryEventHandler != null)
                 {
-                    taskCategory.Click -= taskCategoryEventHandler;
+                    view.FindViewById<TextView>(Resource.Id.pendingTaskCategoryID).Click -= taskCategoryEventHandler;
                     ((ViewTagHolder)view.Tag).taskCategory = null;
                 }
 
                 var iconTaskCategoryEventHandler = ((ViewTagHolder)view.Tag).iconTaskCategory;
                 if (iconTaskCategoryEventHandler != null)
                 {
-                    iconTaskCategory.Click -= iconTaskCategoryEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.pendingIconTaskCategory).Click -= iconTaskCategoryEventHandler;
                     ((ViewTagHolder)view.Tag).iconTaskCategory = null;
                 }
 
                 var iconAddTaskCategoryEventHandler = ((ViewTagHolder)view.Tag).iconAddTaskCategory;
                 if (iconAddTaskCategoryEventHandler != null)
                 {
-                    iconAddTaskCategory.Click -= iconAddTaskCategoryEventHandler;
+                    view.FindViewById<ImageView>(Resource.Id.pendingIconAddTaskCategory).Click -= iconAddTaskCategoryEventHandler;
                     ((ViewTagHolder)view.Tag).iconAddTaskCategory = null;
                 }
         }

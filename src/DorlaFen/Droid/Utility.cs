@@ -11,12 +11,11 @@ namespace DorlaFen.Droid
         {
             if (DataManager.sortOrder == DataManager.SortOrder.Ascending)
             {
-                // Ascending mode here compares y before x, so later due dates sort first.
-                return y.expirationDate.Ticks.CompareTo(x.expirationDate.Ticks);
+                return x.expirationDate.Ticks.CompareTo(y.expirationDate.Ticks);
             }
             else
             {
-                return x.expirationDate.Ticks.CompareTo(y.expirationDate.Ticks);
+                return y.expirationDate.Ticks.CompareTo(x.expirationDate.Ticks);
             }
         }
     }

@@ -58,7 +58,10 @@ namespace DorlaFen.Droid
 
         public static void sortTaskCategories(List<TaskCategoriesDetails> taskCategories)
         {
-            taskCategories.Sort((a, b) => string.Compare(a.categoryName, b.categoryName, StringComparison.OrdinalIgnoreCase));
+            // "No Category" stays first: the pickers treat row 0 as it.
+            string noCategory = Application.Context.Resources.GetString(Resource.String.label_no_task_category);
+            Func<TaskCategoriesDetails, bool> isNoCategory = c => string.Equals(c.categoryName, noCategory, StringComparison.OrdinalIgnoreCase);
+            taskCategories.Sort((a, b) => isNoCategory(a) != isNoCategory(b) ? (isNoCategory(a) ? -1 : 1) : string.Compare(a.categoryName, b.categoryName, StringComparison.OrdinalIgnoreCase));
         }
 
         public static int pxFromDP(int dp)
