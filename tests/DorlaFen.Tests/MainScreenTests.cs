@@ -211,7 +211,7 @@ namespace DorlaFen.Tests
             using (var phone = new PhoneProcess().Register("Keeper", "keeper-" + id + "@example.com"))
             {
                 CreateTask("Kept " + id, "Kept" + id, "keeper-" + id + "@example.com");
-                Assert.True(Until(() => { phone.Do("push"); return phone.Do("tap To-Do").Contains("\"Kept " + id + '"'); }), phone.Screen);
+                TaskScreenTests.Open(c => { if (c == "tap To-Do") phone.Do("push"); return phone.Do(c); }, "Kept " + id);
                 Assert.Contains("\"Add it to my categories\"", phone.Do("tap pendingIconAddTaskCategory"));
                 phone.Do("dialog OK");
                 home = phone.Home;
