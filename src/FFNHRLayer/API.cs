@@ -798,9 +798,16 @@ namespace FFNHRLayer
 
         public static void logoutCurrentUser()
         {
+            // This phone's push registration for the user is removed in the background.
+            NameValueCollection device = new NameValueCollection();
+            device.Add("userKey", FFNDB.getUserKey());
+            device.Add("deviceToken", Firebase.Iid.FirebaseInstanceId.Instance.Token);
+            Task.Run(async () => { try { await hotriot.submitKeyDeleteRecord("draderioUserAndroidDeviceIDs", device); } catch (Exception) { } });
             Utils.currentUser = null;
             FFNDB.deleteCurrentLoggedInUser();
+            SigR.signalRDisconnect();
             SigR.resetSigRUser();
+            TokenIDListenerService.writeTokenSaveStatus(false);
         }
 
         public static CurrentUser getCurrentUserInfoLocal()
@@ -2009,6 +2016,8 @@ namespace FFNHRLayer
                 if ((note.hrResponse.processingCode = hrSearchResponse.getResultCode()) == 0)
                 {
                     DatabaseRecord databaseRecord = hrSearchResponse.getRecord();
+                    note.editRecordPswd = hrSearchResponse.getEditRecordPassword();
+                    note.recordID = hrSearchResponse.getRecordID();
                     note.footNotePrimaryKey = footNotePK;
                     FieldInfo fieldInfo = databaseRecord.getFieldInfo("conversationKey");
                     if (fieldInfo.DataCount > 0)
@@ -2143,7 +2152,11 @@ namespace FFNHRLayer
                         currentUser.hrResponse.resultText = resultDetails.ResultText;
                         currentUser.hrResponse.resultMessage = resultDetails.ResultMessage;
                     }
-                    FFNDB.saveUser(currentUser);
+                    else
+                    {
+                        FFNDB.saveUser(currentUser);
+                        Utils.currentUser = currentUser;
+                    }
                 }
                 else
                 {

@@ -56,6 +56,10 @@ namespace DorlaFen.Tests
             using (var a = new PhoneProcess().Register("Before", email))
             {
                 Assert.Contains("toast \"Update complete.\"", Do(a, "menu settings", "type txtName After", "tap acceptbtn", "wait"));
+                // Settings opened again shows the saved name; a change the server refuses (a taken email) leaves the local user as it was.
+                Assert.Contains("txtName EditText \"After\"", Do(a, "tap btnCancelEdit", "menu settings"));
+                Assert.Contains("toast \"The update failed.\"", Do(a, "type txtEmailAddress " + AppFixture.SignedIn(), "type txtPassword refused1", "tap acceptbtn", "wait"));
+                Assert.Contains("txtPassword EditText \"password1\"", Do(a, "tap btnCancelEdit", "menu settings"));
                 Assert.StartsWith("[LoginActivity]", a.Do("tap btnDoneEdit"));
             }
             using var b = new PhoneProcess();
@@ -87,6 +91,19 @@ namespace DorlaFen.Tests
             var download = await API.downloadNoteToFile(note, null, CancellationToken.None);
             Assert.Null(download.hex);
             Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(API.getNotePath(), note.fileNameFull)));
+        }
+
+        [Fact]
+        public async Task TaskReadFromItsServerRecordIsRenamedThere()
+        {
+            AppFixture.SignedIn();
+            var note = NewPictureNote(Path.Combine(API.getNotePath(), Guid.NewGuid().ToString("N") + ".jpg"));
+            File.WriteAllBytes(note.footNoteFile, new byte[100]);
+            await API.addNote(note, new ServiceRequestOptions());
+            var stored = await API.getFootNoteByPK(note.footNotePrimaryKey);
+            stored.footNoteName = "Renamed";
+            Assert.Equal(0, (await API.editNoteName(stored)).hrResponse.processingCode);
+            Assert.Equal("Renamed", (await API.getFootNoteByPK(note.footNotePrimaryKey)).footNoteName);
         }
 
         [Fact]

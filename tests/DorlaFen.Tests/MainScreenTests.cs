@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using DorlaFen.Droid;
+using FFNHRLayer;
 using Xunit;
 using static DorlaFen.Tests.AppFixture;
 
@@ -158,11 +159,22 @@ namespace DorlaFen.Tests
         [Fact]
         public void LogoutFromSettingsReturnsToTheLoginScreen()
         {
-            using var phone = new PhoneProcess().Register("Leaver", "leaver-" + Guid.NewGuid().ToString("N")[..8] + "@example.com");
+            SignedIn();
+            string leaver = "leaver-" + Guid.NewGuid().ToString("N")[..8] + "@example.com", comer = "comer-" + Guid.NewGuid().ToString("N")[..8] + "@example.com";
+            using var phone = new PhoneProcess().Register("Leaver", leaver);
             Assert.StartsWith("[MainActivity]", phone.Do("show"));
             Assert.StartsWith("[appSettingsActivity]", phone.Do("menu Settings"));
             phone.Do("tap btnDoneEdit");
             Assert.StartsWith("[LoginActivity]", phone.Do("wait"));
+
+            // The next user on the same running phone has its hub connection and push registration; the one who left has neither.
+            phone.Register("Comer", comer);
+            int Devices(string email) => API.getDeviceIDFromEmailAddress(email).Result.androidDeviceID.Count;
+            Assert.True(Until(() => Devices(comer) == 1 && Devices(leaver) == 0));
+            API.createTextAudioNote(3600000, new List<string> { leaver }, "For the leaver", null, 0, "");
+            API.createTextAudioNote(3600000, new List<string> { comer }, "For the comer", null, 0, "");
+            Assert.True(Until(() => phone.Do("tap To-Do").Contains("For the comer")), phone.Screen);
+            Assert.DoesNotContain("For the leaver", phone.Do("push") + phone.Do("tap To-Do"));
         }
     }
 }

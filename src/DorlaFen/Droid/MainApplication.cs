@@ -11,8 +11,9 @@ namespace DorlaFen.Droid
     public class MainApplication : Application, Application.IActivityLifecycleCallbacks
     {
         /// <summary>
-        /// Rises only from 0, on a start with a signed-in user. It falls only when a stop leaves
-        /// the process out of the foreground, and reaching 0 disconnects.
+        /// Set to 1 on a start with a signed-in user when it is 0 or the hub is not connected (a
+        /// logout disconnects it). It falls only when a stop leaves the process out of the
+        /// foreground, and reaching 0 disconnects.
         /// </summary>
         private int activityCntr = 0;
         public MainApplication(IntPtr handle, JniHandleOwnership transer)
@@ -62,10 +63,10 @@ namespace DorlaFen.Droid
         public void OnActivityStarted(Activity activity)
         {            
            Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = activity;
-            if (activityCntr == 0 && Utils.currentUser != null)
+            if ((activityCntr == 0 || !FFNHRLayer.SigR.isSigRConnected()) && Utils.currentUser != null)
             {
                 // Connects off the UI thread without waiting. Errors are swallowed, and the
-                // counter rises even if the connect fails.
+                // counter is set even if the connect fails.
                 Task.Run(async () =>
                 {
                     try
@@ -77,7 +78,7 @@ namespace DorlaFen.Droid
                         
                     }
                 });
-                activityCntr++;
+                activityCntr = 1;
             }
         }
 
