@@ -238,8 +238,10 @@ namespace DorlaFen.Tests
             Assert.True(Until(() => Devices(comer) == 1 && Devices(leaver) == 0));
             API.createTextAudioNote(3600000, new List<string> { leaver }, "For the leaver", null, 0, "");
             API.createTextAudioNote(3600000, new List<string> { comer }, "For the comer", null, 0, "");
-            Assert.True(Until(() => phone.Do("tap To-Do").Contains("For the comer")), phone.Screen);
-            Assert.DoesNotContain("For the leaver", phone.Do("push") + phone.Do("tap To-Do"));
+            TaskScreenTests.Open(phone.Do, "For the comer");
+            var screen = phone.Do("push") + phone.Do("tap To-Do");
+            Assert.DoesNotContain("For the leaver", screen);
+            Assert.DoesNotContain("You've got a new task", screen);
         }
     }
 }
