@@ -30,7 +30,9 @@ namespace DorlaFen.Tests
         {
             string caption = "Reminder task " + Guid.NewGuid().ToString("N"), key = CreateTask(caption);
             AppFixture.Phone("tap To-Do");
-            Assert.StartsWith("[SetReminderActivity]", AppFixture.Phone("tap pendingReminderTimeIcon " + ToDoRow(caption)));
+            var screen = AppFixture.Phone("tap pendingReminderTimeIcon " + ToDoRow(caption));
+            Assert.StartsWith("[SetReminderActivity]", screen);
+            Assert.Contains("reminderSetStatusLayout LinearLayout [gone]", screen); // no reminder yet
             AppFixture.Phone("tap repeatMinutesImageView");
             Assert.StartsWith("[MainActivity]", AppFixture.Phone("tap SaveSelectionTextView"));
             var set = FFNDB.getReminder(key);
@@ -48,6 +50,9 @@ namespace DorlaFen.Tests
             Host.Run(() => shown.ContentIntent.Send());
             Assert.StartsWith("[TaskConversationActivity]", AppFixture.Phone("wait"));
             Assert.Null(NotificationOf(key.GetHashCode()));
+            AppFixture.Phone("back");
+            // Its screen now shows the reminder that is set.
+            Assert.Contains("reminderSetStatus TextView \"Reminder: ", AppFixture.Phone("tap pendingReminderTimeIcon " + ToDoRow(caption)));
             AppFixture.Phone("back");
         }
 

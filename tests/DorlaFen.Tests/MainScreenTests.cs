@@ -12,10 +12,15 @@ namespace DorlaFen.Tests
         static readonly string[] Tabs = { "To-Do", "Doing", "Done", "Assign" };
 
         // A task the signed-in user sends to themself through the Assign tab's create screen: it fills To-Do and Assign.
-        static void CreateTask(string caption, string category = null)
+        static void CreateTask(string caption, string category = null, bool photo = false)
         {
             Phone("tap Assign");
             Phone("tap buttonCreateManagingFootnote");
+            if (photo)
+            {
+                Phone("tap icCamera");
+                Phone("menu cameraPhoto");
+            }
             if (category != null)
             {
                 Phone("tap taskCategoryTextView");
@@ -60,6 +65,16 @@ namespace DorlaFen.Tests
             return Phone("tap " + id + " " + n);
         }
 
+        // The photo's thumbnail in the row that shows caption opens the task: the picture and its caption, no video player.
+        static void OpensFromItsThumbnail(string caption, string thumbnail)
+        {
+            var screen = TapInRow(caption, thumbnail);
+            Assert.StartsWith("[ViewImageTaskActivity]", screen);
+            Assert.Contains("captionTextView TextView \"" + caption + '"', screen);
+            Assert.Contains("videoButtonHolderLayout LinearLayout [gone]", screen);
+            Phone("tap viewTaskTextView");
+        }
+
         static string Row(string screen, string caption)
         {
             var start = RowHeader(screen, '"' + caption + '"').Index;
@@ -68,21 +83,23 @@ namespace DorlaFen.Tests
         }
 
         [Fact]
-        public void ATaskMovesFromToDoToDoingToDoneWithTheTabCounts()
+        public void APhotoTaskMovesFromToDoToDoingToDoneWithTheTabCountsAndShowsItsPictureOnEachTab()
         {
             SignedIn();
             var caption = "Tabs " + Guid.NewGuid().ToString("N")[..8];
             var before = Counts(Phone("tap To-Do"));
-            CreateTask(caption);
+            CreateTask(caption, photo: true);
             var screen = Phone("tap To-Do");
             Assert.Equal(new[] { before[0] + 1, before[1], before[2], before[3] + 1 }, Counts(screen));
             Assert.Contains('"' + caption + '"', screen);
+            OpensFromItsThumbnail(caption, "pendingfootnoteFileTypeBtnID");
 
             // Accept: the status is stored in the background while the row collapses, then the lists reload.
             TapInRow(caption, "pendingGetReminder");
             screen = Phone("tap Doing");
             Assert.Equal(new[] { before[0], before[1] + 1, before[2], before[3] + 1 }, Counts(screen));
             Assert.Contains('"' + caption + '"', screen);
+            OpensFromItsThumbnail(caption, "imgStatus");
 
             // Done through the Doing row's status menu.
             Assert.Contains("completedTaskID", TapInRow(caption, "taskStatus"));
@@ -90,7 +107,9 @@ namespace DorlaFen.Tests
             screen = Phone("tap Done");
             Assert.Equal(new[] { before[0], before[1], before[2] + 1, before[3] + 1 }, Counts(screen));
             Assert.Contains('"' + caption + '"', screen);
-            Assert.Contains('"' + caption + '"', Phone("tap Assign"));
+            screen = Phone("tap Assign");
+            Assert.Contains('"' + caption + '"', screen);
+            Assert.Contains("imgStatus ImageView\n", Row(screen, caption).Replace("\r", ""));
         }
 
         [Fact]
@@ -102,6 +121,9 @@ namespace DorlaFen.Tests
             Assert.Contains("\"Due date not set\"", Row(Phone("tap To-Do"), caption));
 
             Assert.StartsWith("[SetDueDateActivity]", TapInRow(caption, "pendingIconClock"));
+            Phone("tap selectDayCalendar");
+            Phone("type DatePicker " + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd"));
+            Assert.Contains("selectDayCalendar TextView \"Tomorrow\"", Phone("dialog OK")); // a past day is not taken
             Phone("tap selectDayCalendar");
             Phone("type DatePicker " + DateTime.Now.AddDays(3).ToString("yyyy-MM-dd"));
             Phone("dialog OK");

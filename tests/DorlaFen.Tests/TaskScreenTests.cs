@@ -79,6 +79,13 @@ namespace DorlaFen.Tests
             // The pending send leaves the queue and the note is on the server.
             Assert.True(Until(() => !FFNDB.getPendingNotes().Any(n => n.conversationKey == note.conversationKey)));
             Assert.Equal(0, API.getFootNoteByPK(note.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode);
+
+            // The next create screen offers the recipient among the recent ones; a search that finds nobody offers no checkbox.
+            Phone("tap buttonCreateManagingFootnote");
+            Phone("tap selectedRecipientsTextView");
+            Assert.Contains("\"To: Other\"", TapInRow(Phone, other.Email, "recipientCheckbox"));
+            Assert.DoesNotContain("recipientCheckbox", Phone("type recipientSearchEditText zzz"));
+            Phone("back");
         }
 
         [Theory]
@@ -120,11 +127,19 @@ namespace DorlaFen.Tests
         }
 
         [Fact]
-        public void AVoiceReplyIsRecordedAndSentFromTheConversation()
+        public void TheAuthorsPriorityArrivesAndAVoiceReplyIsSentFromTheConversation()
         {
             SignedIn();
             var task = Receive(Unique("Chat"));
+            // The author sets the priority from its Assign row; it reaches this phone.
+            other.Phone.Do("tap Assign");
+            TapInRow(other.Phone.Do, task.caption, "priorityTextTaskID");
+            other.Phone.Do("tap highPriorityID");
+            Assert.True(Until(() => (Original(task.caption).note.rotation & 3) == (int)DorlaFen.Droid.DRADERIOPriority.High));
+
             Phone("tap To-Do");
+            Assert.StartsWith("[TaskConversationActivity]", TapInRow(Phone, task.caption, "pendingGetChat"));
+            Phone("back");
             TapInRow(Phone, task.caption, "pendingcaptionID");
             Assert.StartsWith("[TaskConversationActivity]", Phone("tap messengerTextView"));
             Phone("tap fab");

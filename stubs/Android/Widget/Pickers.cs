@@ -13,15 +13,25 @@ namespace Android.Widget
         public int Year { get; private set; }
         public int Month { get; private set; }
         public int DayOfMonth { get; private set; }
-        public long MinDate { get; set; }
-        public long MaxDate { get; set; }
+        // Milliseconds since 1970 (UTC), as Android takes them; the picker keeps its date within them (Android's defaults 1900-2100).
+        long minDate = new DateTimeOffset(1900, 1, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds();
+        long maxDate = new DateTimeOffset(2100, 12, 31, 0, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds();
+        public long MinDate { get => minDate; set { minDate = value; Clamp(); } }
+        public long MaxDate { get => maxDate; set { maxDate = value; Clamp(); } }
         // Xamarin's helper: the picked day at midnight.
         public DateTime DateTime => new DateTime(Year, Month + 1, DayOfMonth);
         public event EventHandler<DateChangedEventArgs> DateChanged;
         public void UpdateDate(int year, int month, int dayOfMonth)
         {
             Year = year; Month = month; DayOfMonth = dayOfMonth;
-            DateChanged?.Invoke(this, new DateChangedEventArgs(year, month, dayOfMonth));
+            Clamp();
+            DateChanged?.Invoke(this, new DateChangedEventArgs(Year, Month, DayOfMonth));
+        }
+        static DateTime Day(long millis) => DateTimeOffset.FromUnixTimeMilliseconds(millis).LocalDateTime.Date;
+        void Clamp()
+        {
+            var d = DateTime < Day(minDate) ? Day(minDate) : DateTime > Day(maxDate) ? Day(maxDate) : DateTime;
+            Year = d.Year; Month = d.Month - 1; DayOfMonth = d.Day;
         }
 
         public class DateChangedEventArgs : EventArgs

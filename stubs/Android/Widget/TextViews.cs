@@ -132,7 +132,8 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
         public Color? ColorFilter { get; private set; }
         public ScaleType ImageScaleType { get; private set; }
-        public virtual void SetImageResource(int resId) => Drawable = resId == 0 ? null : new Drawable { ResourceId = resId };
+        // The app's drawables are pictures (png), which Android shows as a BitmapDrawable.
+        public virtual void SetImageResource(int resId) => Drawable = resId == 0 ? null : new BitmapDrawable(Resources, BitmapFactory.DecodeResource(Resources, resId)) { ResourceId = resId };
         public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Resources, bm);
         public virtual void SetImageDrawable(Drawable drawable) => Drawable = drawable;
         public virtual void SetImageURI(Android.Net.Uri uri) => Drawable = uri == null ? null : new BitmapDrawable(BitmapFactory.DecodeFile(uri.Path));

@@ -545,34 +545,34 @@ namespace DorlaFen.Droid
 			public const int pendingRelativeLL = 2131165274;
 			
 			// aapt resource value: 0x7F07005B
-			public const int imgStatus = 2131165275;
+			public const int imgAudioWaveform = 2131165275;
 			
 			// aapt resource value: 0x7F07005C
-			public const int imgAudioWaveform = 2131165276;
+			public const int priorityAudioTaskID = 2131165276;
 			
 			// aapt resource value: 0x7F07005D
-			public const int videoPlayIcon = 2131165277;
+			public const int pendingTextLL = 2131165277;
 			
 			// aapt resource value: 0x7F07005E
-			public const int priorityTextTaskID = 2131165278;
+			public const int txtNoteTitle = 2131165278;
 			
 			// aapt resource value: 0x7F07005F
-			public const int priorityAudioTaskID = 2131165279;
+			public const int priorityTextTaskID = 2131165279;
 			
 			// aapt resource value: 0x7F070060
-			public const int priorityImageTaskID = 2131165280;
+			public const int pendingNoImageLL = 2131165280;
 			
 			// aapt resource value: 0x7F070061
-			public const int pendingTextLL = 2131165281;
+			public const int imgStatus = 2131165281;
 			
 			// aapt resource value: 0x7F070062
-			public const int txtNoteTitle = 2131165282;
+			public const int videoPlayIcon = 2131165282;
 			
 			// aapt resource value: 0x7F070063
-			public const int selectedImageID = 2131165283;
+			public const int priorityImageTaskID = 2131165283;
 			
 			// aapt resource value: 0x7F070064
-			public const int pendingNoImageLL = 2131165284;
+			public const int selectedImageID = 2131165284;
 			
 			// aapt resource value: 0x7F070065
 			public const int tv_status = 2131165285;
@@ -623,43 +623,43 @@ namespace DorlaFen.Droid
 			public const int containerRL = 2131165300;
 			
 			// aapt resource value: 0x7F070075
-			public const int pendingFootnoteFileTypeOuterBtnID = 2131165301;
+			public const int pendingFootnoteViewID = 2131165301;
 			
 			// aapt resource value: 0x7F070076
-			public const int pendingfootnoteFileTypeBtnID = 2131165302;
+			public const int pendingFootnoteViewImage = 2131165302;
 			
 			// aapt resource value: 0x7F070077
-			public const int pendingFootnotevideoPlayBtnID = 2131165303;
+			public const int pendingReminderMenuLL = 2131165303;
 			
 			// aapt resource value: 0x7F070078
-			public const int pendingFootnoteViewID = 2131165304;
+			public const int pendingGetReminder = 2131165304;
 			
 			// aapt resource value: 0x7F070079
-			public const int pendingAttachmentView = 2131165305;
+			public const int pendingGetRejectReminder = 2131165305;
 			
 			// aapt resource value: 0x7F07007A
-			public const int pendingNewUnviewedAttachmentIcon = 2131165306;
+			public const int pendingReminderTimeIcon = 2131165306;
 			
 			// aapt resource value: 0x7F07007B
-			public const int pendingFootnoteViewImage = 2131165307;
+			public const int pendingGetChat = 2131165307;
 			
 			// aapt resource value: 0x7F07007C
-			public const int pendingReminderMenuLL = 2131165308;
+			public const int pendingcaptionID = 2131165308;
 			
 			// aapt resource value: 0x7F07007D
-			public const int pendingGetReminder = 2131165309;
+			public const int pendingFootnoteFileTypeOuterBtnID = 2131165309;
 			
 			// aapt resource value: 0x7F07007E
-			public const int pendingGetRejectReminder = 2131165310;
+			public const int pendingfootnoteFileTypeBtnID = 2131165310;
 			
 			// aapt resource value: 0x7F07007F
-			public const int pendingReminderTimeIcon = 2131165311;
+			public const int pendingFootnotevideoPlayBtnID = 2131165311;
 			
 			// aapt resource value: 0x7F070080
-			public const int pendingGetChat = 2131165312;
+			public const int pendingNewUnviewedAttachmentIcon = 2131165312;
 			
 			// aapt resource value: 0x7F070081
-			public const int pendingcaptionID = 2131165313;
+			public const int pendingAttachmentView = 2131165313;
 			
 			// aapt resource value: 0x7F070082
 			public const int pendingFootnoteCaption = 2131165314;
@@ -893,7 +893,7 @@ namespace DorlaFen.Droid
 			public const int taskChangeCategoryText = 2131165390;
 			
 			// aapt resource value: 0x7F0700CF
-			public const int taskrecipientButtonLayout = 2131165391;
+			public const int normaltaskrecipientLayout = 2131165391;
 			
 			// aapt resource value: 0x7F0700D0
 			public const int createTeamTextView = 2131165392;
@@ -902,7 +902,7 @@ namespace DorlaFen.Droid
 			public const int addUserText = 2131165393;
 			
 			// aapt resource value: 0x7F0700D2
-			public const int normaltaskrecipientLayout = 2131165394;
+			public const int recipientLayout = 2131165394;
 			
 			// aapt resource value: 0x7F0700D3
 			public const int recipientCheckbox = 2131165395;
@@ -917,13 +917,13 @@ namespace DorlaFen.Droid
 			public const int initials = 2131165398;
 			
 			// aapt resource value: 0x7F0700D7
-			public const int recipientLayout = 2131165399;
+			public const int recipientName = 2131165399;
 			
 			// aapt resource value: 0x7F0700D8
-			public const int recipientName = 2131165400;
+			public const int recipientEmail = 2131165400;
 			
 			// aapt resource value: 0x7F0700D9
-			public const int recipientEmail = 2131165401;
+			public const int taskrecipientButtonLayout = 2131165401;
 			
 			// aapt resource value: 0x7F0700DA
 			public const int deleteIcon = 2131165402;
@@ -962,28 +962,28 @@ namespace DorlaFen.Droid
 			public const int imgRecording = 2131165413;
 			
 			// aapt resource value: 0x7F0700E6
-			public const int pendIconForScratch = 2131165414;
+			public const int reminderMenuLL = 2131165414;
 			
 			// aapt resource value: 0x7F0700E7
-			public const int reminderMenuLL = 2131165415;
+			public const int iconTaskHambugerMenu = 2131165415;
 			
 			// aapt resource value: 0x7F0700E8
-			public const int iconTaskHambugerMenu = 2131165416;
+			public const int iconChat = 2131165416;
 			
 			// aapt resource value: 0x7F0700E9
-			public const int iconChat = 2131165417;
+			public const int iconTaskReminderHambugerMenu = 2131165417;
 			
 			// aapt resource value: 0x7F0700EA
-			public const int iconTaskReminderHambugerMenu = 2131165418;
+			public const int noteTitle = 2131165418;
 			
 			// aapt resource value: 0x7F0700EB
-			public const int noteTitle = 2131165419;
+			public const int taskFileLL = 2131165419;
 			
 			// aapt resource value: 0x7F0700EC
-			public const int pendingTaskCaption = 2131165420;
+			public const int pendIconForScratch = 2131165420;
 			
 			// aapt resource value: 0x7F0700ED
-			public const int taskFileLL = 2131165421;
+			public const int pendingTaskCaption = 2131165421;
 			
 			// aapt resource value: 0x7F0700EE
 			public const int taskDate = 2131165422;
