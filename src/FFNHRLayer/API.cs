@@ -2803,8 +2803,8 @@ namespace FFNHRLayer
             bool newNoteWasProcessed = false;
             Dictionary<string, List<string>> notePrimaryKeyHash = new Dictionary<string, List<string>>();
             List<string> conversationKeys = FFNDB.getPullNotesDistinctConversationKey();
-            // Passes repeat while any conversation produced new notes, and each pass also takes in
-            // conversation keys that reached the pull table meanwhile.
+            // Passes repeat while any conversation produced new notes or new conversation keys
+            // reached the pull table meanwhile.
             do
             {
                 newNoteWasProcessed = false;
@@ -2853,6 +2853,7 @@ namespace FFNHRLayer
                 foreach (string newConversationKey in getNewConversationKeys(conversationKeys))
                 {
                     conversationKeys.Add(newConversationKey);
+                    newNoteWasProcessed = true;
                 }
             } while (newNoteWasProcessed);
         }
@@ -3951,39 +3952,39 @@ namespace FFNHRLayer
         {
             try
             {
-                // Each unfinished transient status is replayed with its matching final status.
+                // Each unfinished status, stored as its final value, is replayed with its transient one.
                 // Opt-out and completion go through their full methods so that a stored reason is
                 // still posted.
                 foreach (KeyValuePair<string, int> keyValuePair in FFNDB.getIncompleteNoteAcceptStatus())
                 {
-                    if (keyValuePair.Value == (int)StatusTypes.Viewing)
+                    if (keyValuePair.Value == (int)StatusTypes.Viewed)
                     {
                         processNoteStatusChangeAsync(keyValuePair.Key, StatusTypes.Viewed, StatusTypes.Viewing).Wait();
                     }
-                    if (keyValuePair.Value == (int)StatusTypes.Accepting)
+                    if (keyValuePair.Value == (int)StatusTypes.Accepted)
                     {
                         processNoteStatusChangeAsync(keyValuePair.Key, StatusTypes.Accepted, StatusTypes.Accepting).Wait();
                     }
-                    if (keyValuePair.Value == (int)StatusTypes.Pausing)
+                    if (keyValuePair.Value == (int)StatusTypes.Paused)
                     {
                         processNoteStatusChangeAsync(keyValuePair.Key, StatusTypes.Paused, StatusTypes.Pausing).Wait();
                     }
-                    if (keyValuePair.Value == (int)StatusTypes.Blocking)
+                    if (keyValuePair.Value == (int)StatusTypes.Blocked)
                     {
                         processNoteStatusChangeAsync(keyValuePair.Key, StatusTypes.Blocked, StatusTypes.Blocking).Wait();
                     }
-                    if (keyValuePair.Value == (int)StatusTypes.Rejecting)
+                    if (keyValuePair.Value == (int)StatusTypes.Rejected)
                     {
                         string reason = FFNDB.getRejectedReason(keyValuePair.Key);
                         // do not need to do anything with reason here, it was posted as a note
                         processNoteStatusChangeAsync(keyValuePair.Key, StatusTypes.Rejected, StatusTypes.Rejecting).Wait();
                     }
-                    if (keyValuePair.Value == (int)StatusTypes.OptingOut)
+                    if (keyValuePair.Value == (int)StatusTypes.OptedOut)
                     {
                         string reason = FFNDB.getOptOutReason(keyValuePair.Key);
                         optOutConversation(keyValuePair.Key, reason);
                     }
-                    if (keyValuePair.Value == (int)StatusTypes.Completing)
+                    if (keyValuePair.Value == (int)StatusTypes.Completed)
                     {
                         string reason = FFNDB.getCompletedReason(keyValuePair.Key);
                         completedConversation(keyValuePair.Key, reason);

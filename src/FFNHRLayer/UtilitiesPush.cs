@@ -23,6 +23,10 @@ namespace FFNHRLayer
 		// Sends the note to every recipient in the status list; true means it could not be sent.
 		public static Task<bool> shareNote(string fromUserEmail, List<UserStatus> userStatusList, Note note)
 		{
+			if (!connected())
+			{
+				return Task.FromResult(true);
+			}
 			try
 			{
 				foreach (UserStatus userStatus in userStatusList)

@@ -7,7 +7,7 @@ using static DorlaFen.Tests.AppFixture;
 
 namespace DorlaFen.Tests
 {
-    // The app helpers: reminders and their alarms, boot, the daily tasks-due alarm, resending after a failed send, and the rules of Utils, Utilities and RegexUtilities.
+    // The app helpers: reminders and their alarms, boot, the daily tasks-due alarm, resending what was done with the network down, and the rules of Utils, Utilities and RegexUtilities.
     [Collection("app")]
     public class HelperTests
     {
@@ -87,20 +87,18 @@ namespace DorlaFen.Tests
         }
 
         [Fact]
-        public void SendThatFailedWhileTheServerWasDownGoesOutWhenTheNetworkComesBack()
+        public void TaskSentAndTaskDoneWhileTheNetworkWasDownGoOutWhenItComesBack()
         {
-            string caption = "Offline task " + Guid.NewGuid().ToString("N");
-            Environment.SetEnvironmentVariable("DORLAFEN_HOTRIOT_URL", "http://127.0.0.1:9");   // the backend is down
-            try
-            {
-                Host.Run(() => API.createTextAudioNote(3600000, new List<string> { AppFixture.Email }, caption, null, 0, ""));
-                AppFixture.Phone("wait");
-                Assert.Contains(FFNDB.getPendingNotes(), n => n.caption == caption);
-            }
-            finally { Environment.SetEnvironmentVariable("DORLAFEN_HOTRIOT_URL", AppFixture.Url); }
+            string caption = "Offline task " + Guid.NewGuid().ToString("N"), key = CreateTask("Done offline " + Guid.NewGuid().ToString("N"));
+            string done = FFNDB.getOriginalNotePrimaryKey(key);
             AppFixture.Phone("net down");
+            Host.Run(() => API.createTextAudioNote(3600000, new List<string> { AppFixture.Email }, caption, null, 0, ""));
+            API.completedConversationKey(key, "");
+            AppFixture.Phone("wait");
+            Assert.Contains(FFNDB.getPendingNotes(), n => n.caption == caption);
+            Assert.False(FFNDB.getActiveNoteAcceptCompletionStatus(done));
             AppFixture.Phone("net up");
-            Assert.True(Until(() => !FFNDB.getPendingNotes().Exists(n => n.caption == caption)));
+            Assert.True(Until(() => !FFNDB.getPendingNotes().Exists(n => n.caption == caption) && FFNDB.getActiveNoteAcceptCompletionStatus(done)));
         }
 
         [Fact]

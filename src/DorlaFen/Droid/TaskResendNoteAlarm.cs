@@ -5,7 +5,8 @@ namespace DorlaFen.Droid
 {
     /// <summary>
     /// Sends again, off the calling thread, what could not be sent: queued notes, status changes,
-    /// terminations and completion rejections, in that order.
+    /// terminations and completion rejections, in that order; then recovers the notes the server
+    /// still holds as in transit for this user.
     /// </summary>
     class TaskResendNoteAlarm
     {
@@ -17,6 +18,7 @@ namespace DorlaFen.Droid
                 API.processIncompleteNoteStatusChange();
                 await API.updateTerminationStatusAsync();
                 API.processIncompleteCompletionRejectionStatus();
+                API.getMyWaitingInTransitNotesAsync();
             });
         }
     }

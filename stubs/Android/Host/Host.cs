@@ -35,6 +35,7 @@ namespace Android.Stub
             uiThread = new Thread(Loop) { IsBackground = true, Name = "main" };
             uiThread.Start();
             HttpWatch.Start();
+            System.Net.Http.HttpClient.DefaultProxy = new NetworkProxy(System.Net.Http.HttpClient.DefaultProxy);
         }
 
         static void Loop()
@@ -419,12 +420,23 @@ namespace Android.Stub
         static bool networkUp = true;
         public static bool NetworkUp => networkUp;
 
+        // The process's default proxy, which every HttpClient, WebRequest, SignalR and AWS request goes through: while the network is
+        // down it names a port nothing listens on (0), so requests fail as on a phone without network; while it is up, the system's.
+        sealed class NetworkProxy : System.Net.IWebProxy
+        {
+            readonly System.Net.IWebProxy system;
+            public NetworkProxy(System.Net.IWebProxy system) { this.system = system; }
+            public System.Net.ICredentials Credentials { get => system.Credentials; set => system.Credentials = value; }
+            public Uri GetProxy(Uri destination) => networkUp ? system.GetProxy(destination) : new Uri("http://127.0.0.1:0");
+            public bool IsBypassed(Uri host) => networkUp && system.IsBypassed(host);
+        }
+
         // Takes the network down or up and broadcasts the connectivity change.
         public static void SetNetwork(bool up)
         {
             if (networkUp == up) return;
             networkUp = up;
-            if (up) DownloadManager.StartWaiting();
+            if (up) DownloadManager.StartWaiting(); else HttpWatch.NetworkDown();
             var intent = new Intent(Android.Net.ConnectivityManager.ConnectivityAction);
             if (!up) intent.PutExtra("noConnectivity", true);
             SendBroadcast(intent);
