@@ -236,7 +236,7 @@ namespace FFNHRLayer
 					hubConnection.Closed -= RestartSignalR;
 					hubConnection.Error -= Logging.logExtendedSigRMessage;
 					hubConnection.StateChanged -= sigrStateChanged;
-					if (sigRconnState == ConnectionState.Connected)
+					if (hubConnection.State != ConnectionState.Disconnected)
 					{
 						hubConnection.Stop();
 						sigRconnState = ConnectionState.Disconnected;
