@@ -27,7 +27,6 @@ namespace FFNHRLayer
 
 		static object processAlexaPullLock = new object();
 		static object signalrConnectionLock = new object();
-		static ConnectionState sigRconnState = ConnectionState.Disconnected;
 
 		static Dictionary<string, MessageAttributeValue> messageAttributesAlert = new Dictionary<string, MessageAttributeValue>();
 		static Dictionary<string, MessageAttributeValue> messageAttributesBackground = new Dictionary<string, MessageAttributeValue>();
@@ -239,7 +238,6 @@ namespace FFNHRLayer
 					if (hubConnection.State != ConnectionState.Disconnected)
 					{
 						hubConnection.Stop();
-						sigRconnState = ConnectionState.Disconnected;
 					}
 					hubConnection = null;
 				}
@@ -252,7 +250,6 @@ namespace FFNHRLayer
 			if (stateChangeObj.NewState == ConnectionState.Connected)
 			{
 				DateTime connectedTime = DateTime.Now;
-				sigRconnState = ConnectionState.Connected;
 				if (!everConnected || (connectedTime.Ticks - disconnectedTime.Ticks > 600000000L))
 				{
 					everConnected = true;
