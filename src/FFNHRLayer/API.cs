@@ -2475,13 +2475,20 @@ namespace FFNHRLayer
                                 addNoteResponse.note.hrResponse.hex == null)
                             {
                                 // After a successful post the local file is renamed to the
-                                // server's full file name inside the note folder. The local store
-                                // and any loaded conversation are updated to the new path.
+                                // server's full file name inside the note folder. The local store,
+                                // any loaded conversation and the loaded Assign note are updated
+                                // to the new path.
                                 string movedNoteFile = getNoteFilePath(note.fileNameFull);
                                 File.Move(note.footNoteFile, movedNoteFile);
                                 note.footNoteFile = movedNoteFile;
                                 FFNDB.updateActiveNoteFootNoteFile(note.footNoteFile, note.fileNameFull, note.footNotePrimaryKey);
                                 DataManager.updateLoadedConversationNote(note.footNoteFile, note.fileNameFull, note.footNotePrimaryKey);
+                                Note managingNote = DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey);
+                                if (managingNote != null)
+                                {
+                                    managingNote.footNoteFile = note.footNoteFile;
+                                    managingNote.fileNameFull = note.fileNameFull;
+                                }
                                 if (note.footNoteSubType == 5)
                                 {
                                     insertRejectAlwaysRecord(fromUserEmail, note);

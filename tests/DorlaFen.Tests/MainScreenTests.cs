@@ -72,6 +72,7 @@ namespace DorlaFen.Tests
             var screen = TapInRow(caption, thumbnail);
             Assert.StartsWith("[ViewImageTaskActivity]", screen);
             Assert.Contains("captionTextView TextView \"" + caption + '"', screen);
+            Assert.Matches(@"noteImageView ImageView "".+\.jpg""", screen);
             Assert.Contains("videoButtonHolderLayout LinearLayout [gone]", screen);
             Phone("tap viewTaskTextView");
         }
@@ -110,7 +111,7 @@ namespace DorlaFen.Tests
             Assert.Contains('"' + caption + '"', screen);
             screen = Phone("tap Assign");
             Assert.Contains('"' + caption + '"', screen);
-            Assert.Contains("imgStatus ImageView\n", Row(screen, caption).Replace("\r", ""));
+            Assert.Matches(@"imgStatus ImageView ""tNail-.+\.jpg""", Row(screen, caption));
         }
 
         [Fact]

@@ -27,11 +27,12 @@ namespace DorlaFen.Tests
 
         static string Unique(string text) => text + " " + Guid.NewGuid().ToString("N")[..8];
 
-        // Fills in the create screen (opened from the Assign tab) and returns what Send leaves on the screen.
-        static string Create(Func<string, string> phone, string recipient, string caption)
+        // Fills in the create screen (opened from the Assign tab), with the camera's photo or video when told, and returns what Send leaves on the screen.
+        static string Create(Func<string, string> phone, string recipient, string caption, string camera = null)
         {
             phone("tap Assign");
             phone("tap buttonCreateManagingFootnote");
+            if (camera != null) { phone("tap icCamera"); phone("menu " + camera); }
             if (recipient != null)
                 foreach (var line in new[] { "type recipientSearchEditText " + recipient, "tap recipientCheckbox", "tap selectedRecipientsTextView" })
                     phone(line);
@@ -70,9 +71,9 @@ namespace DorlaFen.Tests
         }
 
         // A task the other phone sends to this phone's user through its create screen, once it has arrived here.
-        Note Receive(string caption)
+        Note Receive(string caption, string camera = null)
         {
-            Assert.StartsWith("[MainActivity]", Create(other.Phone.Do, Email, caption));
+            Assert.StartsWith("[MainActivity]", Create(other.Phone.Do, Email, caption, camera));
             NoteDetails received = null;
             Assert.True(Until(() => (received = Original(caption)) != null));
             Assert.Equal(NoteDirection.Inbound, received.noteDirection);
@@ -101,6 +102,34 @@ namespace DorlaFen.Tests
             Assert.Contains("\"To: Other\"", TapInRow(Phone, other.Email, "recipientCheckbox"));
             Assert.DoesNotContain("recipientCheckbox", Phone("type recipientSearchEditText zzz"));
             Phone("back");
+        }
+
+        // Sent, the photo's file takes the server's name; the Assign row opened at once shows it.
+        [Fact]
+        public void APhotoTaskOpensFromItsAssignRowRightAfterSending()
+        {
+            SignedIn();
+            var caption = Unique("Own photo");
+            Assert.StartsWith("[MainActivity]", Create(Phone, other.Email, caption, "cameraPhoto"));
+            var note = Original(caption).note;
+            // Checked before the tap: the viewer would wait on the UI thread for a file that is not there.
+            Assert.True(File.Exists(DorlaFen.Droid.DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey).footNoteFile));
+            var screen = TapInRow(Phone, caption, "imgStatus");
+            Assert.Contains("noteImageView ImageView \"" + Path.GetFileName(note.footNoteFile) + '"', screen);
+            Phone("tap viewTaskTextView");
+        }
+
+        // A received video comes without a thumbnail; its To-Do row's play button opens it playing.
+        [Fact]
+        public void AReceivedVideoTaskPlaysFromItsToDoRow()
+        {
+            SignedIn();
+            var task = Receive(Unique("Video"), "cameraVideo");
+            Phone("tap To-Do");
+            var screen = TapInRow(Phone, task.caption, "pendingFootnotevideoPlayBtnID");
+            Assert.StartsWith("[ViewImageTaskActivity]", screen);
+            Assert.Contains("videoView VideoView [playing]", screen);
+            Phone("tap viewTaskTextView");
         }
 
         [Theory]
@@ -165,7 +194,7 @@ namespace DorlaFen.Tests
             Phone("tap finishRecord");
             var screen = Phone("tap sendAudioButton");
 
-            Assert.Matches(@"conversationOutboundRow LinearLayout\r?\n.*""Me""\r?\n.*\r?\n\s*image_sound_icon ImageView\r?\n", screen);
+            Assert.Matches(@"conversationOutboundRow LinearLayout\r?\n.*""Me""\r?\n.*\r?\n\s*image_sound_icon ImageView ""sound_icon_live""\r?\n", screen);
             var reply = FFNDB.getNotesFromConversationKey(task.conversationKey).Single(n => n.footNoteType == 1 && n.footNoteFileType == (int)FootNoteFileType.Audio);
             Assert.True(Until(() => API.getFootNoteByPK(reply.footNotePrimaryKey).GetAwaiter().GetResult().hrResponse.processingCode == 0));
             Phone("back");

@@ -1552,8 +1552,10 @@ namespace DorlaFen.Droid
         /// </summary>
         public void transitionPictureBitmap(FFNHRLayer.Note ev, View view)
         {
-            // no hex error so the file should exist fully in the library folder
-            var imageBitmap = Utils.decodeBitmapFileDescriptor(ev.tNailPath);
+            // no hex error so the file should exist fully in the library folder; a note without a
+            // thumbnail (a received video) fades to the icon its row shows
+            var imageBitmap = string.IsNullOrEmpty(ev.tNailPath) ? BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.browse_image_icon)
+                : Utils.decodeBitmapFileDescriptor(ev.tNailPath);
             var transitionBitmap = BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.double_broken_chevron);
 
             var imgStatus = view.FindViewById<ImageView>(Resource.Id.pendingfootnoteFileTypeBtnID);

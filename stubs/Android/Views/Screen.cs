@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Android.App;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 
@@ -105,7 +107,7 @@ namespace Android.Stub
         static string Describe(View v)
         {
             var id = ResourceNames.IdName(v.Id);
-            var text = (v as TextView)?.Text;
+            var text = (v as TextView)?.Text ?? Shows((v as ImageView)?.Drawable);
             if (id == null && string.IsNullOrEmpty(text) && !(v is AbsListView)) return null;
             var type = v.GetType();
             while (!type.IsPublic && !type.IsNestedPublic && type.Assembly == typeof(Screen).Assembly) type = type.BaseType;
@@ -120,6 +122,11 @@ namespace Android.Stub
             if (v is VideoView vv && vv.IsPlaying) sb.Append(" [playing]");
             return sb.ToString();
         }
+
+        // What an ImageView shows, printed as a TextView's text: the drawable resource's name, else the bitmap's file name (or its size).
+        static string Shows(Drawable d) => d is TransitionDrawable t ? Shows(t.GetDrawable(t.CurrentLayer))
+            : d == null ? null : d.ResourceId != 0 ? ResourceNames.Name(d.ResourceId)?.name
+            : (d as BitmapDrawable)?.Bitmap is Bitmap b ? (b.SourcePath != null ? System.IO.Path.GetFileName(b.SourcePath) : b.Width + "x" + b.Height) : null;
 
         // ---- finding ----
 
