@@ -264,10 +264,14 @@ namespace DorlaFen.Droid
 			};
 
 			// Any dismissal of the add dialog, OK or Cancel, reopens the category popup with the
-			// stored arguments.
+			// stored arguments, except that a task's picker selects the task's category where the
+			// sorted list now holds it; Cancel still restores the category of the first opening.
 			dialog.SetOnDismissListener(new OnDismissListener(() =>
 			   {
-				   ShowCatagoriesPopup(CategoryUI.view, CategoryUI.activity, CategoryUI.iTaskCategoriesManager, selectedTaskcategory, ev);
+				   string firstOriginalCategoryName = originalCategoryName;
+				   string categoryName = string.IsNullOrEmpty(ev?.taskCategory) ? Android.App.Application.Context.Resources.GetString(Resource.String.label_no_task_category) : ev.taskCategory;
+				   ShowCatagoriesPopup(CategoryUI.view, CategoryUI.activity, CategoryUI.iTaskCategoriesManager, ev == null ? selectedTaskcategory : Utils.taskCategoriesList.FindIndex(c => c.categoryName.ToLower().Equals(categoryName.ToLower())), ev);
+				   originalCategoryName = firstOriginalCategoryName;
 			   }));
 
 		}

@@ -128,6 +128,7 @@ namespace Android.Widget
         IListAdapter adapter;
         readonly SynchronizationContext ui = SynchronizationContext.Current;
         bool layoutPending;
+        bool attachedToWindow = true;
 
         protected AbsListView(Context context) : base(context) { }
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -161,9 +162,17 @@ namespace Android.Widget
             ui.Post(_ => { layoutPending = false; LayoutRows(); }, null);
         }
 
+        // As on Android, a list off the window (a dismissed popup's) is not laid out; it is again when its window shows.
+        internal void SetAttachedToWindow(bool attached)
+        {
+            attachedToWindow = attached;
+            if (attached) RequestRows();
+        }
+
         // Asks the adapter for every row, handing back the row previously shown at that position for reuse.
         internal void LayoutRows()
         {
+            if (!attachedToWindow) return;
             var old = new List<View>();
             for (int i = 0; i < ChildCount; i++) old.Add(GetChildAt(i));
             RemoveAllViews();

@@ -44,6 +44,7 @@ namespace Android.Widget
             if (IsShowing) return;
             Anchor = anchor;
             IsShowing = true;
+            Attach(ContentView, true);
             Screen.Add(this);
         }
         public void Dismiss()
@@ -51,7 +52,14 @@ namespace Android.Widget
             if (!IsShowing) return;
             IsShowing = false;
             Screen.Remove(this);
+            Attach(ContentView, false);
             DismissEvent?.Invoke(this, EventArgs.Empty);
+        }
+        // The content view joins the window when shown and leaves it when dismissed, and with it the lists it holds.
+        static void Attach(View view, bool attached)
+        {
+            if (view is AbsListView list) list.SetAttachedToWindow(attached);
+            if (view is ViewGroup g) for (int i = 0; i < g.ChildCount; i++) Attach(g.GetChildAt(i), attached);
         }
     }
 
