@@ -21,25 +21,35 @@ namespace FFNHRLayer
 		}
 
 		// Sends the note to every recipient in the status list; true means it could not be sent.
-		public static Task<bool> shareNote(string fromUserEmail, List<UserStatus> userStatusList, Note note)
+		public static async Task<bool> shareNote(string fromUserEmail, List<UserStatus> userStatusList, Note note)
 		{
 			if (!connected())
 			{
-				return Task.FromResult(true);
+				return true;
 			}
 			try
 			{
 				foreach (UserStatus userStatus in userStatusList)
 				{
 					string jsonString;
+					// A recipient still waiting to be sent to is marked in transit on the server before the note
+					// goes out, so its getMyWaitingInTransitNotes finds a note it missed and its Delivered comes after.
+					if (userStatus.status == (int)StatusTypes.WaitingSending)
+					{
+						NoteStatus noteStatus = await API.updateStatus(userStatus.draderioUserFK, note.footNotePrimaryKey, StatusTypes.WaitingInTransit, true);
+						if (noteStatus.hrResponse.processingCode != 0 || noteStatus.hrResponse.hex != null)
+						{
+							return true;
+						}
+					}
 					SigR.signalRPush(userStatus.userName, constructNotificationMessage(fromUserEmail, userStatus.userName, note, "shareNote", userStatus.draderioUserFK, out jsonString));
 				}
 			}
 			catch (Exception)
 			{
-				return Task.FromResult(true);
+				return true;
 			}
-			return Task.FromResult(false);
+			return false;
 		}
 
 		// The {"GCM": "{\"data\":{...}}", "default": ...} message SigR posts over the hub or publishes to SNS.

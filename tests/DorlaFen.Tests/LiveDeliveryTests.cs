@@ -13,7 +13,7 @@ namespace DorlaFen.Tests
     public sealed class RecipientPhone : IDisposable
     {
         public readonly string Email = "bob-" + Guid.NewGuid().ToString("N") + "@example.com";
-        public readonly PhoneProcess Phone;
+        public PhoneProcess Phone;
         public RecipientPhone() { Phone = new PhoneProcess().Register("Bob", Email); }
         public void Dispose() => Phone.Dispose();
     }
@@ -66,6 +66,19 @@ namespace DorlaFen.Tests
                 Assert.Contains(caption, TaskScreenTests.Open(bob.Phone.Do, caption));
             }
             finally { SigR.signalRConnect(Utils.currentUser).Wait(); }
+        }
+
+        // A task sent while the other phone is off is held in transit on the server; the phone finds it when it connects again, without a push.
+        [Fact]
+        public void TaskSentWhileTheOtherPhoneIsOffReachesItWhenItStartsAgain()
+        {
+            string caption = "Offline recipient " + Guid.NewGuid().ToString("N");
+            bob.Phone.Dispose();
+            API.createTextAudioNote(3600000, new List<string> { bob.Email }, caption, null, 0, "");
+            Assert.True(Until(() => !FFNDB.getPendingNotes().Exists(n => n.caption == caption)));
+            bob.Phone = new PhoneProcess(bob.Phone.Home);
+            Assert.True(Until(() => StatusOf(caption, bob.Email) == (long)StatusTypes.Delivered));
+            Assert.Contains('"' + caption + '"', TaskScreenTests.Open(bob.Phone.Do, caption));
         }
 
         // Each run of the pending sends takes a lock that does not wait; a run that ends on another thread than it began on must still free it, or no later send leaves.
