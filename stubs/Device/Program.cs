@@ -55,6 +55,7 @@ namespace Device
                     case "notifications":
                         var ns = Host.Notifications;
                         sb.AppendLine(ns.Count == 0 ? "(no notifications)" : string.Join(Environment.NewLine, ns.Select(n => "notification " + n.id + ": " + n.notification.Title + " - " + n.notification.Text)));
+                        if (Host.BadgeCount != null) sb.AppendLine("badge " + Host.BadgeCount);
                         return sb.ToString();
                     case "pick": Host.PickFile = rest; sb.AppendLine("the next gallery pick is " + rest); return sb.ToString();
                     case "wait": if (!Host.WaitIdle(60000)) sb.AppendLine("(still busy)"); break;

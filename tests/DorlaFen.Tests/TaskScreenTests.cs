@@ -214,6 +214,7 @@ namespace DorlaFen.Tests
             var task = Receive(Unique("Unopened"));
             Assert.True(Until(() => Regex.Matches(Phone("tap To-Do"), "You've got a new task").Count is var n && n > 0 && n == Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount));
             Open(Phone, task.caption);
+            Assert.True(Until(() => Regex.Matches(Phone("tap To-Do"), "You've got a new task").Count == Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount));
             Assert.True(Until(() => LiveDeliveryTests.Row(other.Phone.Do("tap Assign"), task.caption).Contains("textViewStatus TextView \"Viewed\"")), other.Phone.Screen);
         }
     }

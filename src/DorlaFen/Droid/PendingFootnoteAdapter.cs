@@ -1250,9 +1250,11 @@ namespace DorlaFen.Droid
         private void updateViewedIndicators(FFNHRLayer.Note ev, View view)
         {
             // The viewed flag is written to FFNDB and to the in-memory note before the row is
-            // redrawn, so a rebind of this position picks the viewed layout.
+            // redrawn, so a rebind of this position picks the viewed layout and the badge recount
+            // leaves this note out.
             FFNDB.updateActiveNoteViewedStatus(true, ev.footNotePrimaryKey);
             ev.wasViewed = true;
+            Xamarin.ShortcutBadger.ShortcutBadger.SetBadge(Android.App.Application.Context);
             context.RunOnUiThread(() =>
             {
                 setAcceptStatus(view, true);

@@ -342,9 +342,14 @@ namespace Android.Stub
         internal static void RegisterReceiver(Context context, BroadcastReceiver receiver, IntentFilter filter) { lock (registered) registered.Add((context, receiver, filter)); }
         internal static void UnregisterReceiver(BroadcastReceiver receiver) { lock (registered) registered.RemoveAll(r => r.receiver == receiver); }
 
+        // The count the launcher's icon badge shows: the last BADGE_COUNT_UPDATE broadcast's, null before any.
+        public static int? BadgeCount { get; private set; }
+
         // Delivers on the UI thread: to the named receiver, else to the app's receivers whose [IntentFilter] matches and the registered ones.
+        // The launcher takes the badge count broadcasts.
         public static void SendBroadcast(Intent intent)
         {
+            if (intent.Action == "android.intent.action.BADGE_COUNT_UPDATE") BadgeCount = intent.GetIntExtra("badge_count", 0);
             var targets = new List<(Context, BroadcastReceiver)>();
             var type = intent.Component?.Type;
             if (type != null)
