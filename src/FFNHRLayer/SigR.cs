@@ -520,8 +520,9 @@ namespace FFNHRLayer
 					}
 					if (statusUserPK != 0 && statusUserPK != -1)
 					{
+						// The server holds this status before it is read back into the local store.
 						API.updateStatus(statusUserPK, footNotePK, (StatusTypes)int.Parse(data["statusType"]), 
-						                 shouldCheckToVerifyYouthLocationEnabled, false);
+						                 shouldCheckToVerifyYouthLocationEnabled, false).GetAwaiter().GetResult();
 						API.setLocalDeliveryStatusFromServerData(status, statusUserPK, footNotePK).GetAwaiter().GetResult();
 					}
 					else
