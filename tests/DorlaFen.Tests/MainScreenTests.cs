@@ -266,5 +266,19 @@ namespace DorlaFen.Tests
             Assert.DoesNotContain("For the leaver", screen);
             Assert.DoesNotContain("You've got a new task", screen);
         }
+
+        [Fact]
+        public void ATimePickedInAnHoursLastMinutesRoundsUpToTheNextHour()
+        {
+            SignedIn();
+            var caption = "Time " + Guid.NewGuid().ToString("N")[..8];
+            CreateTask(caption);
+            Phone("tap To-Do");
+            Assert.StartsWith("[SetDueDateActivity]", TapInRow(caption, "pendingIconClock"));
+            Phone("tap timeSelectCalendar");
+            Phone("type TimePicker 10:57");
+            Assert.Contains("timeSelectCalendar TextView \"11:00\"", Phone("dialog OK"));
+            Phone("back");
+        }
     }
 }

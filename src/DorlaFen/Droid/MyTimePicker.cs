@@ -33,9 +33,9 @@ namespace DorlaFen.Droid
                         var currentTime = DateTime.Now;
                         currentTime = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, Hour, Minute, 0);
                         currentTime = TimePickerFragment.RoundUp(currentTime, (TimeSpan.FromMinutes(5)));
-                        // Keeps the picked hour and takes only the rounded minute, e.g. 10:52
-                        // shows as 10:55.
-                        currentTime = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, Hour, currentTime.Minute, 0);
+                        // Takes the rounded hour and minute, e.g. 10:52 shows as 10:55 and 10:57
+                        // as 11:00.
+                        currentTime = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, currentTime.Hour, currentTime.Minute, 0);
 
                         base.UpdateTime(currentTime.Hour, currentTime.Minute);
                     }
@@ -64,7 +64,8 @@ namespace DorlaFen.Droid
         public override void OnDismiss(IDialogInterface dialog)
         {
             base.OnDismiss(dialog);
-            createActivity.SetTheme(Resource.Style.MyAlertEditText);
+            // A fragment Android re-created has no createActivity; its own activity is the same screen.
+            (createActivity ?? Activity).SetTheme(Resource.Style.MyAlertEditText);
         }
 
         public static TimePickerFragment NewInstance(Activity createActivity, Action<DateTime> onTimeSelected, DateTime taskDueDate)
