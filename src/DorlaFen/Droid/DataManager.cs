@@ -462,15 +462,22 @@ namespace DorlaFen.Droid
 
         /// <summary>
         /// The lists are cleared first, so a failed LoadMyData leaves them empty rather than
-        /// holding old data. Each tab is redrawn after the load finishes.
+        /// holding old data. The clear and the load hold every list's lock, so readers see the old
+        /// lists or the new ones. Each tab is redrawn after the load finishes.
         /// </summary>
         public static void reloadAllNotes()
         {
-            pending.Clear();
-            mytasks.Clear();
-            managing.Clear();
-            mycompleted.Clear();
-            LoadMyData();
+            lock (getPendingDataSynchLock())
+            lock (getMyTasksDataSynchLock())
+            lock (getManagingDataSynchLock())
+            lock (getMyCompletedDataSynchLock())
+            {
+                pending.Clear();
+                mytasks.Clear();
+                managing.Clear();
+                mycompleted.Clear();
+                LoadMyData();
+            }
             MyPagerAdapterDRADERIO.redrawPendingTasksView();
             MyPagerAdapterDRADERIO.redrawMyTasksView();
             MyPagerAdapterDRADERIO.redrawDoneView();
@@ -777,94 +784,100 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void LoadMyTaskData()
         {
-            mytasks.Clear();
-
-            try
+            lock (getMyTasksDataSynchLock())
             {
-                List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+                mytasks.Clear();
 
-                foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
+                try
                 {
-                    foreach (NoteDetails noteDetails in noteDetailsList)
+                    List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+
+                    foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
                     {
-                        // The same sender or inbound filter is used in the other per-tab loaders.
-                        // LoadMyData and LoadMyPendingData do not use it.
-                        if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                            (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
+                        foreach (NoteDetails noteDetails in noteDetailsList)
                         {
-                            if (noteDetails.noteAcceptStatus != null)
+                            // The same sender or inbound filter is used in the other per-tab loaders.
+                            // LoadMyData and LoadMyPendingData do not use it.
+                            if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
+                                (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                             {
-                                if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Accepted ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Blocked ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Paused)
+                                if (noteDetails.noteAcceptStatus != null)
                                 {
-                                    if (includeTask(noteDetails.note.taskCategory))
+                                    if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Accepted ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Blocked ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Paused)
                                     {
-                                        // Alter noteDetails.note statusType to position EditTaskActivity correctly
-                                        noteDetails.note.statusType = noteDetails.noteAcceptStatus.acceptStatusValue;
-                                        mytasks.Add(noteDetails.note);
+                                        if (includeTask(noteDetails.note.taskCategory))
+                                        {
+                                            // Alter noteDetails.note statusType to position EditTaskActivity correctly
+                                            noteDetails.note.statusType = noteDetails.noteAcceptStatus.acceptStatusValue;
+                                            mytasks.Add(noteDetails.note);
+                                        }
                                     }
                                 }
                             }
                         }
                     }
+
+                    sortMyTasks();
+
+                    MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                    {
+                        MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
+                    });
+
+                    MyPagerAdapterDRADERIO.redrawMyTasksView();
                 }
-
-                sortMyTasks();
-
-                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                catch (Exception e)
                 {
-                    MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
-                });
-
-                MyPagerAdapterDRADERIO.redrawMyTasksView();
-            }
-            catch (Exception e)
-            {
-                // Ignore any crash, most likely due to request exchange failure
+                    // Ignore any crash, most likely due to request exchange failure
+                }
             }
         }
 
         public static void LoadMyCompletedData()
         {
-            mycompleted.Clear();
-
-            try
+            lock (getMyCompletedDataSynchLock())
             {
-                List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+                mycompleted.Clear();
 
-                foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
+                try
                 {
-                    foreach (NoteDetails noteDetails in noteDetailsList)
+                    List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+
+                    foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
                     {
-                        if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                            (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
+                        foreach (NoteDetails noteDetails in noteDetailsList)
                         {
-                            if (noteDetails.noteAcceptStatus != null)
+                            if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
+                                (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                             {
-                                if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Completed &&
-                                    includeTask(noteDetails.note.taskCategory))
+                                if (noteDetails.noteAcceptStatus != null)
                                 {
-                                    mycompleted.Add(noteDetails.note);
+                                    if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Completed &&
+                                        includeTask(noteDetails.note.taskCategory))
+                                    {
+                                        mycompleted.Add(noteDetails.note);
+                                    }
                                 }
                             }
                         }
+
                     }
 
+                    sortCompleted();
+
+                    MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                    {
+                        MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
+                    });
+
+                    MyPagerAdapterDRADERIO.redrawDoneView();
                 }
-
-                sortCompleted();
-
-                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                catch (Exception e)
                 {
-                    MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
-                });
-
-                MyPagerAdapterDRADERIO.redrawDoneView();
-            }
-            catch (Exception e)
-            {
-                // Ignore any crash, most likely due to request exchange failure
+                    // Ignore any crash, most likely due to request exchange failure
+                }
             }
         }
 
@@ -874,59 +887,63 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void LoadMyTaskAndMyCompletedData()
         {
-            mytasks.Clear();
-            mycompleted.Clear();
-
-            try
+            lock (getMyTasksDataSynchLock())
+            lock (getMyCompletedDataSynchLock())
             {
-                List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+                mytasks.Clear();
+                mycompleted.Clear();
 
-                foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
+                try
                 {
-                    foreach (NoteDetails noteDetails in noteDetailsList)
+                    List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+
+                    foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
                     {
-                        if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                           (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
+                        foreach (NoteDetails noteDetails in noteDetailsList)
                         {
-                            if (noteDetails.noteAcceptStatus != null)
+                            if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
+                               (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                             {
-                                if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Accepted ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Blocked ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Paused)
+                                if (noteDetails.noteAcceptStatus != null)
                                 {
-                                    if (includeTask(noteDetails.note.taskCategory))
+                                    if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Accepted ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Blocked ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Paused)
                                     {
-                                        // Alter noteDetails.note statusType to position EditTaskActivity correctly
-                                        noteDetails.note.statusType = noteDetails.noteAcceptStatus.acceptStatusValue;
-                                        mytasks.Add(noteDetails.note);
+                                        if (includeTask(noteDetails.note.taskCategory))
+                                        {
+                                            // Alter noteDetails.note statusType to position EditTaskActivity correctly
+                                            noteDetails.note.statusType = noteDetails.noteAcceptStatus.acceptStatusValue;
+                                            mytasks.Add(noteDetails.note);
+                                        }
                                     }
-                                }
-                                if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Completed &&
-                                    includeTask(noteDetails.note.taskCategory))
-                                {
-                                    mycompleted.Add(noteDetails.note);
+                                    if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Completed &&
+                                        includeTask(noteDetails.note.taskCategory))
+                                    {
+                                        mycompleted.Add(noteDetails.note);
+                                    }
                                 }
                             }
                         }
+
                     }
 
+                    sortMyTasks();
+                    sortCompleted();
+
+                    MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                    {
+                        MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
+                    });
+
+                    MyPagerAdapterDRADERIO.redrawMyTasksView();
+                    MyPagerAdapterDRADERIO.redrawDoneView();
                 }
-
-                sortMyTasks();
-                sortCompleted();
-
-                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                catch (Exception e)
                 {
-                    MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
-                    MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
-                });
-
-                MyPagerAdapterDRADERIO.redrawMyTasksView();
-                MyPagerAdapterDRADERIO.redrawDoneView();
-            }
-            catch (Exception e)
-            {
-                // Ignore any crash, most likely due to request exchange failure
+                    // Ignore any crash, most likely due to request exchange failure
+                }
             }
         }
 
@@ -935,62 +952,66 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void LoadMyTaskAndPendingData()
         {
-            pending.Clear();
-            mytasks.Clear();
-
-            try
+            lock (getPendingDataSynchLock())
+            lock (getMyTasksDataSynchLock())
             {
-                List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+                pending.Clear();
+                mytasks.Clear();
 
-                foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
+                try
                 {
-                    foreach (NoteDetails noteDetails in noteDetailsList)
+                    List<List<NoteDetails>> noteDetailsListList = API.getNoteInfo();
+
+                    foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
                     {
-                        if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                           (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
+                        foreach (NoteDetails noteDetails in noteDetailsList)
                         {
-                            if (noteDetails.noteAcceptStatus != null)
+                            if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
+                               (FFNDB.isParticipatingSender(noteDetails.note.footNotePrimaryKey) || (noteDetails.noteDirection == FFNHRLayer.NoteDirection.Inbound)))
                             {
-                                if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.WaitingDelivered ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Viewed)
+                                if (noteDetails.noteAcceptStatus != null)
                                 {
-                                    if (includeTask(noteDetails.note.taskCategory))
+                                    if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.WaitingDelivered ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Viewed)
                                     {
-                                        pending.Add(noteDetails.note);
+                                        if (includeTask(noteDetails.note.taskCategory))
+                                        {
+                                            pending.Add(noteDetails.note);
+                                        }
                                     }
-                                }
-                                if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Accepted ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Blocked ||
-                                    noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Paused)
-                                {
-                                    if (includeTask(noteDetails.note.taskCategory))
+                                    if (noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Accepted ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Blocked ||
+                                        noteDetails.noteAcceptStatus.acceptStatusValue == StatusTypes.Paused)
                                     {
-                                        // Alter noteDetails.note statusType to position EditTaskActivity correctly
-                                        noteDetails.note.statusType = noteDetails.noteAcceptStatus.acceptStatusValue;
-                                        mytasks.Add(noteDetails.note);
+                                        if (includeTask(noteDetails.note.taskCategory))
+                                        {
+                                            // Alter noteDetails.note statusType to position EditTaskActivity correctly
+                                            noteDetails.note.statusType = noteDetails.noteAcceptStatus.acceptStatusValue;
+                                            mytasks.Add(noteDetails.note);
+                                        }
                                     }
                                 }
                             }
                         }
+
                     }
 
+                    sortPending();
+                    sortMyTasks();
+
+                    MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                    {
+                        MyPagerAdapterDRADERIO.setTabTextCount(0, getPendingDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
+                    });
+
+                    MyPagerAdapterDRADERIO.redrawPendingTasksView();
+                    MyPagerAdapterDRADERIO.redrawMyTasksView();
                 }
-
-                sortPending();
-                sortMyTasks();
-
-                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                catch (Exception e)
                 {
-                    MyPagerAdapterDRADERIO.setTabTextCount(0, getPendingDataCount());
-                    MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
-                });
-
-                MyPagerAdapterDRADERIO.redrawPendingTasksView();
-                MyPagerAdapterDRADERIO.redrawMyTasksView();
-            }
-            catch (Exception e)
-            {
-                // Ignore any crash, most likely due to request exchange failure
+                    // Ignore any crash, most likely due to request exchange failure
+                }
             }
         }
 
@@ -1138,40 +1159,43 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void LoadMyManagingData()
         {
-            managing.Clear();
-
-            try
+            lock (getManagingDataSynchLock())
             {
-                List<List<NoteDetails>> noteDetailsListList = API.getManagingNoteInfo();
+                managing.Clear();
 
-                foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
+                try
                 {
-                    foreach (NoteDetails noteDetails in noteDetailsList)
+                    List<List<NoteDetails>> noteDetailsListList = API.getManagingNoteInfo();
+
+                    foreach (List<NoteDetails> noteDetailsList in noteDetailsListList)
                     {
-                        if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
-                            noteDetails.note.statusType != StatusTypes.Terminated &&
-                            noteDetails.note.statusType != StatusTypes.Terminating &&
-                            noteDetails.noteDirection == NoteDirection.Outbound &&
-                            noteDetails.note.userPrimaryKey == Utils.currentUser.userPrimaryKey &&
-                            includeTask(noteDetails.note.taskCategory))
+                        foreach (NoteDetails noteDetails in noteDetailsList)
                         {
-                            managing.Add(noteDetails.note);
+                            if (noteDetails.note.footNoteType == (int)FooterNoteTypes.FooterNoteTypeOriginal &&
+                                noteDetails.note.statusType != StatusTypes.Terminated &&
+                                noteDetails.note.statusType != StatusTypes.Terminating &&
+                                noteDetails.noteDirection == NoteDirection.Outbound &&
+                                noteDetails.note.userPrimaryKey == Utils.currentUser.userPrimaryKey &&
+                                includeTask(noteDetails.note.taskCategory))
+                            {
+                                managing.Add(noteDetails.note);
+                            }
                         }
                     }
+
+                    sortManaging();
+
+                    MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                    {
+                        MyPagerAdapterDRADERIO.setTabTextCount(3, getManagingDataCount());
+                    });
+
+                    MyPagerAdapterDRADERIO.redrawManagingTasksView();
                 }
-
-                sortManaging();
-
-                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
+                catch (Exception e)
                 {
-                    MyPagerAdapterDRADERIO.setTabTextCount(3, getManagingDataCount());
-                });
-
-                MyPagerAdapterDRADERIO.redrawManagingTasksView();
-            }
-            catch (Exception e)
-            {
-                // Ignore any crash, most likely due to request exchange failure
+                    // Ignore any crash, most likely due to request exchange failure
+                }
             }
         }
 
