@@ -357,9 +357,9 @@ namespace DorlaFen.Droid
                                 // The conversation list loads on a pool thread so this handler
                                 // does not wait for it.
                                 Task.Run(() => DataManager.loadLatestConversationList(ck));
-                                // This leaves the whole loop, so keys after this one, including
-                                // new assignments, are not handled in this call.
-                                break;
+                                // Only this key is done; the keys after it, including new
+                                // assignments, are still handled.
+                                continue;
                             }
                             else if (footNoteSubType != null && footNoteSubType == 2)
                             {
