@@ -25,8 +25,8 @@ namespace DorlaFen.Droid
         private CreateAudioTextNoteParcel() { }
 
         /// <summary>
-        /// Sets only the layout, adapter and note and clears reason; file paths, expiration,
-        /// recipients, extras and category keep their previous values.
+        /// Sets the layout, adapter and note and clears everything else (reason, file paths,
+        /// expiration, recipients, extras and category), so nothing of the last note carries over.
         /// </summary>
         public static void rejectTaskFactory(
             LinearLayout linearLayout,
@@ -38,6 +38,12 @@ namespace DorlaFen.Droid
             CreateAudioTextNoteParcel.pendingFootnoteAdapter = pendingFootnoteAdapter;
             CreateAudioTextNoteParcel.reason = string.Empty;
             CreateAudioTextNoteParcel.note = note;
+            CreateAudioTextNoteParcel.audioFilePath = null;
+            CreateAudioTextNoteParcel.imageFilePath = null;
+            CreateAudioTextNoteParcel.numberOfMillisecondsTillExpiration = 0;
+            CreateAudioTextNoteParcel.toUserEmails = new List<string>();
+            CreateAudioTextNoteParcel.extras = (int)TaskHandling.None;
+            CreateAudioTextNoteParcel.taskCategory = string.Empty;
         }
     }
 }
