@@ -13,7 +13,7 @@ namespace DorlaFen.Droid
         /// <summary>
         /// Set to 1 on a start with a signed-in user when it is 0 or the hub is not connected (a
         /// logout disconnects it). It falls only when a stop leaves the process out of the
-        /// foreground, and reaching 0 disconnects.
+        /// foreground, never below 0, and reaching 0 disconnects.
         /// </summary>
         private int activityCntr = 0;
         public MainApplication(IntPtr handle, JniHandleOwnership transer)
@@ -93,7 +93,7 @@ namespace DorlaFen.Droid
             ActivityManager.GetMyMemoryState(myProcess);
             // Only a stop that leaves the process below foreground importance counts; a stop while
             // the app stays in the foreground is ignored.
-            if (myProcess.Importance != Importance.Foreground)
+            if (myProcess.Importance != Importance.Foreground && activityCntr > 0)
             {                
                 activityCntr--;
                 if (activityCntr == 0)
