@@ -20,11 +20,13 @@ namespace DorlaFen.Droid
 		public MyTaskList(FFNHRLayer.StatusTypes statusType)
 		{
 			this.statusType = statusType;
+			Arguments = new Android.OS.Bundle();
+			Arguments.PutInt("statusType", (int)statusType);
 		}
 
 		/// <summary>
-		/// Android uses this constructor when it re-creates the fragment. statusType then keeps its
-		/// default value.
+		/// Android uses this constructor when it re-creates the fragment. statusType is then read
+		/// back from the arguments in OnCreate.
 		/// </summary>
 		public MyTaskList() {}
 
@@ -43,6 +45,8 @@ namespace DorlaFen.Droid
 		public override void OnCreate(Android.OS.Bundle savedInstanceState)
 		{
 			 base.OnCreate(savedInstanceState);
+			 if (Arguments != null)
+				 statusType = (FFNHRLayer.StatusTypes)Arguments.GetInt("statusType");
 		}
 
 		public override void OnStop()
