@@ -55,24 +55,28 @@ namespace DorlaFen.Droid
 
                 return;
             }
-            // The buffer is only reallocated when it grows, so smaller arrays later reuse it.
-            if (mPoints == null || mPoints.Length < mBytes.Length * 2)
+            // DrawLines takes four floats (x0, y0, x1, y1) per segment, one segment from each sample
+            // to the next. The buffer is reallocated whenever the length changes, so no points of a
+            // longer earlier array are drawn.
+            if (mPoints == null || mPoints.Length != (mBytes.Length - 1) * 4)
             {
 
                 mPoints = null;
-                mPoints = new float[mBytes.Length * 2];
+                mPoints = new float[(mBytes.Length - 1) * 4];
             }
 
             mRect.Set(0, 0, Width, Height);
-            for (int i = 0; i < mBytes.Length; i++)
+            for (int i = 0; i < mBytes.Length - 1; i++)
             {
 
                 // x spreads the samples evenly; for example, 100 bytes on a 500 px wide view puts
                 // sample i at 5*i.
-                mPoints[i * 2] = Convert.ToInt32((Convert.ToDouble(mRect.Width()) / Convert.ToDouble(mBytes.Length) * i));
+                mPoints[i * 4] = Convert.ToInt32((Convert.ToDouble(mRect.Width()) / Convert.ToDouble(mBytes.Length) * i));
                 // y is scaled by height/256 and flipped; for example, a byte of 128 on a 256 px
                 // high view gives y = 128.
-                mPoints[i * 2 + 1] = mRect.Height() - Convert.ToInt32((Convert.ToDouble(Convert.ToInt32(mBytes[i])) * (Convert.ToDouble(mRect.Height()) / 256)));
+                mPoints[i * 4 + 1] = mRect.Height() - Convert.ToInt32((Convert.ToDouble(Convert.ToInt32(mBytes[i])) * (Convert.ToDouble(mRect.Height()) / 256)));
+                mPoints[i * 4 + 2] = Convert.ToInt32((Convert.ToDouble(mRect.Width()) / Convert.ToDouble(mBytes.Length) * (i + 1)));
+                mPoints[i * 4 + 3] = mRect.Height() - Convert.ToInt32((Convert.ToDouble(Convert.ToInt32(mBytes[i + 1])) * (Convert.ToDouble(mRect.Height()) / 256)));
             }
             canvas.DrawLines(mPoints, mForePaint);
         }
