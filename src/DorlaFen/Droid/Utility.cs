@@ -25,16 +25,18 @@ namespace DorlaFen.Droid
     {
         public int Compare(Note x, Note y)
         {
+            // The clock is read once, so both ages are taken from the same time.
+            long nowTicks = DateTime.UtcNow.Ticks;
             if (DataManager.sortOrder == DataManager.SortOrder.Ascending)
             {
 
                 // Subtracting from the same current time turns each timestamp into an age, so
                 // comparing ages reverses the order of raw ticks.
-                return (DateTime.UtcNow.Ticks - y.lastSentMessageTimeTicks).CompareTo(DateTime.UtcNow.Ticks - x.lastSentMessageTimeTicks);
+                return (nowTicks - y.lastSentMessageTimeTicks).CompareTo(nowTicks - x.lastSentMessageTimeTicks);
             }
             else
             {
-                return (DateTime.UtcNow.Ticks - x.lastSentMessageTimeTicks).CompareTo(DateTime.UtcNow.Ticks - y.lastSentMessageTimeTicks);
+                return (nowTicks - x.lastSentMessageTimeTicks).CompareTo(nowTicks - y.lastSentMessageTimeTicks);
             }
         }
     }
