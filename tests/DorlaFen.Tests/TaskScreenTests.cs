@@ -246,5 +246,28 @@ namespace DorlaFen.Tests
             Assert.True(Until(() => Regex.Matches(Phone("tap To-Do"), "You've got a new task").Count == Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount));
             Assert.True(Until(() => LiveDeliveryTests.Row(other.Phone.Do("tap Assign"), task.caption).Contains("textViewStatus TextView \"Viewed\"")), other.Phone.Screen);
         }
+
+        [Fact]
+        public void ABatchWhoseFirstKeyIsAMessageOfTheOpenConversationStillTakesTheNewTaskAfterIt()
+        {
+            SignedIn();
+            var task = Receive(Unique("Talk"));
+            Open(Phone, task.caption);
+            Assert.StartsWith("[TaskConversationActivity]", TapInRow(Phone, task.caption, "pendingGetChat"));
+            Phone("tap fab");
+            Phone("type taskConversationEditText " + Unique("Reply"));
+            Phone("tap addNoteGreen");
+            Note reply = null;
+            Assert.True(Until(() => (reply = FFNDB.getNotesFromConversationKey(task.conversationKey).FirstOrDefault(n => n.footNoteType == 1)) != null));
+            var next = Receive(Unique("Next"));
+            Phone("wait");
+            var before = Original(next.caption).note.lastSentMessageTimeTicks;
+
+            // The new task's last-message time is set when the batch is handled, after the open conversation's message.
+            DorlaFen.Droid.MyPagerAdapterDRADERIO.NewNoteHandler(new List<string> { reply.footNotePrimaryKey, next.footNotePrimaryKey });
+            Phone("wait");
+            Assert.True(Original(next.caption).note.lastSentMessageTimeTicks > before);
+            Phone("back");
+        }
     }
 }
