@@ -268,6 +268,7 @@ namespace DorlaFen.Tests
             Phone("wait");
             Assert.True(Original(next.caption).note.lastSentMessageTimeTicks > before);
             Phone("back");
+            Phone("back");
         }
     }
 }
