@@ -266,5 +266,51 @@ namespace DorlaFen.Tests
             Assert.DoesNotContain("For the leaver", screen);
             Assert.DoesNotContain("You've got a new task", screen);
         }
+    
+
+        // The shown rows whose view with id is collapsed to no height.
+        static int Collapsed(int id)
+        {
+            int n = 0;
+            void Walk(Android.Views.View v)
+            {
+                if (v.Id == id && v.LayoutParameters?.Height == 0) n++;
+                if (v is Android.Views.ViewGroup g) for (int i = 0; i < g.ChildCount; i++) Walk(g.GetChildAt(i));
+            }
+            Walk(Android.Stub.Host.CurrentActivity.Window.DecorView);
+            return n;
+        }
+
+        // The upper of the two rows on the screen (the other row follows it).
+        static string Upper(string screen, string a, string b) => screen.IndexOf('"' + a + '"') < screen.IndexOf('"' + b + '"') ? a : b;
+
+        // A row collapsed as its task leaves the list (accepted, done, ended) gives its view to the next task at full height.
+        [Fact]
+        public void ARowCollapsedAsItsTaskLeavesShowsTheNextTaskAtFullHeight()
+        {
+            SignedIn();
+            var id = Guid.NewGuid().ToString("N")[..8];
+            string one = "One " + id, two = "Two " + id;
+            CreateTask(one);
+            CreateTask(two);
+
+            var upper = Upper(Phone("tap To-Do"), one, two);
+            TapInRow(upper, "pendingGetReminder");
+            Phone("tap To-Do");
+            Assert.Equal(0, Collapsed(Resource.Id.pendingTaskContainer));
+            TapInRow(upper == one ? two : one, "pendingGetReminder");
+
+            upper = Upper(Phone("tap Doing"), one, two);
+            TapInRow(upper, "taskStatus");
+            Phone("menu completedTaskID");
+            Assert.Contains('"' + upper + '"', Phone("tap Done"));
+            Phone("tap Doing");
+            Assert.Equal(0, Collapsed(Resource.Id.taskListLayoutLL));
+
+            TapInRow(Upper(Phone("tap Assign"), one, two), "completed_task_file_non");
+            Phone("dialog End task");
+            Phone("tap Assign");
+            Assert.Equal(0, Collapsed(Resource.Id.task_main_window));
+        }
     }
 }

@@ -142,6 +142,8 @@ namespace DorlaFen.Droid
                     // further down then see a clean view and attach fresh handlers.
                     removeDownloadTaskFileEventHandlers(view);
                     ((ViewTagHolder)view.Tag).listItemPosition = position;
+                    // A row collapsed by terminating its task is shown again at its layout height.
+                    view.FindViewById<LinearLayout>(Resource.Id.task_main_window).LayoutParameters.Height = ViewGroup.LayoutParams.WrapContent;
                 }
 
                 var ev = DataManager.getManagingData(position);
@@ -242,12 +244,12 @@ namespace DorlaFen.Droid
                         setPriorityIcon(view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID), ev.rotation);
                         break;
                     case Utils.TAKEN_PICTURE:
+                        HideShowTextView(ViewStates.Gone);
+                        HideShowWaveformView(ViewStates.Gone);
+                        HideShowImageView(ViewStates.Visible);
+                        videoPlayIcon.Visibility = ViewStates.Gone;
                         if (!string.IsNullOrEmpty(ev.tNailPath))
                         {
-                            HideShowTextView(ViewStates.Gone);
-                            HideShowWaveformView(ViewStates.Gone);
-                            HideShowImageView(ViewStates.Visible);
-                            videoPlayIcon.Visibility = ViewStates.Gone;
                             // The rotation is reset because a recycled ImageView may still keep a
                             // rotation it was given earlier.
                             imgStatus.Rotation = 0;
@@ -256,9 +258,6 @@ namespace DorlaFen.Droid
                         }
                         else
                         {
-                            // A picture without a thumbnail path does not change the visibility of
-                            // the text, waveform or image groups, so those stay as the recycled
-                            // view left them.
                             imgStatus.SetImageResource(Resource.Drawable.image_pending);
                         }
 

@@ -166,6 +166,8 @@ namespace DorlaFen.Droid
                 {
                     // When view is reused, need to remove any event handers attached to UI elements
                     removeDownloadTaskFileEventHandlers(view);
+                    // A row collapsed by a status change is shown again at its layout height.
+                    view.FindViewById<LinearLayout>(Resource.Id.taskListLayoutLL).LayoutParameters.Height = LinearLayout.LayoutParams.WrapContent;
 					((ViewTagHolder)view.Tag).listItemPosition = position;
 				}
 
@@ -305,12 +307,12 @@ namespace DorlaFen.Droid
                         break;
 
                     case FootNote.FileTypeImage:
+						HideShowTextView(ViewStates.Gone, noteTitle, pendingTextLL);
+						HideShowWaveformView(ViewStates.Gone, imgRecordingStatusItem, pendingRelativeLL);
+						HideShowImageView(ViewStates.Visible, imgStatus, taskFileLL);
+						pendIconForScratch.Visibility = ViewStates.Gone;
 						if (!string.IsNullOrEmpty(ev.tNailPath))
 						{
-							HideShowTextView(ViewStates.Gone, noteTitle, pendingTextLL);
-							HideShowWaveformView(ViewStates.Gone, imgRecordingStatusItem, pendingRelativeLL);
-							HideShowImageView(ViewStates.Visible, imgStatus, taskFileLL);
-							pendIconForScratch.Visibility = ViewStates.Gone;
 							imgStatus.Rotation = 0;
 
 							int w = (int) imgStatus.Width;
@@ -466,7 +468,8 @@ namespace DorlaFen.Droid
 						else
 						{
 							// Runs on a pool thread, because informationSelected blocks. The catch
-							// keeps an exception on that thread from taking down the process.
+							// keeps an exception on that thread from taking down the process, and
+							// takes down the HUD it left up.
 							ThreadPool.QueueUserWorkItem(state =>
 							{
 								try
@@ -475,6 +478,7 @@ namespace DorlaFen.Droid
 								}
 								catch (System.Exception)
 								{
+									cancelInfoError();
 								}
 							});
 						}
@@ -916,6 +920,7 @@ namespace DorlaFen.Droid
             // title are then hidden.
             if (ts.Days < 17885)
             {
+                view.FindViewById<ImageView>(Resource.Id.iconDueDate).Visibility = ViewStates.Visible;
                 // A negative span means the task is overdue. Duration() makes it positive, so the
                 // countdown shows how long ago the due date passed.
                 if (ts.Ticks < 0)

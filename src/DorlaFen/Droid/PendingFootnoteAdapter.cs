@@ -176,6 +176,8 @@ namespace DorlaFen.Droid
                 // listItemPosition at click time, so they follow the rebinding.
                 removeDownloadTaskFileEventHandlers(view);
                 ((ViewTagHolder)view.Tag).listItemPosition = position;
+                // A row collapsed by accept or reject is shown again at its layout height.
+                view.FindViewById<LinearLayout>(Resource.Id.pendingTaskContainer).LayoutParameters.Height = LinearLayout.LayoutParams.WrapContent;
             }
 
             FFNHRLayer.Note ev = DataManager.getPendingData(position);
@@ -322,13 +324,13 @@ namespace DorlaFen.Droid
                     {
                         view.FindViewById<TextView>(Resource.Id.pendingAttachmentView).Text = Android.App.Application.Context.Resources.GetString(Resource.String.tap_to_view_attachment);
 
+                        HideShowTextView(ViewStates.Gone);
+                        HideShowWaveformView(ViewStates.Gone);
+                        HideShowImageView(ViewStates.Visible);
+                        videoPlayIcon.Visibility = ViewStates.Gone;
+
                         if (!string.IsNullOrEmpty(ev.tNailPath))
                         {
-                            HideShowTextView(ViewStates.Gone);
-                            HideShowWaveformView(ViewStates.Gone);
-                            HideShowImageView(ViewStates.Visible);
-                            videoPlayIcon.Visibility = ViewStates.Gone;
-
                             Bitmap image = null;
                             imgStatus.Rotation = 0;
                             // Unviewed thumbnails are decoded as ARGB_8888 and shown blurred with
@@ -564,10 +566,18 @@ namespace DorlaFen.Droid
                 EventHandler getInformationEventHandler = (sender, e) =>
                 {
                     // informationSelected blocks on a network call, so it is queued to the thread
-                    // pool instead of running on the UI thread.
+                    // pool instead of running on the UI thread. The catch keeps an exception there
+                    // from ending the process, and takes down the HUD it left up.
                     System.Threading.ThreadPool.QueueUserWorkItem((object state) =>
                     {
-                        informationSelected(view);
+                        try
+                        {
+                            informationSelected(view);
+                        }
+                        catch (Exception)
+                        {
+                            cancelInfoError();
+                        }
                     });
                 };
                 adapterTaskInfo.Click += getInformationEventHandler;
@@ -743,7 +753,7 @@ namespace DorlaFen.Droid
                     ((ITaskCategoriesManager)this).addTaskCategory(ev.taskCategory, string.Empty);
                     MyPagerAdapterDRADERIO.mainActivity.loadCategoryNames();
                     ((ITaskCategoriesManager)this).categoryUpdated();
-                    iconAddTaskCategory.Visibility = ViewStates.Gone;
+                    view.FindViewById<ImageView>(Resource.Id.pendingIconAddTaskCategory).Visibility = ViewStates.Gone;
                 }
                 if (!addCategory || (addCategoryTopLL.Visibility == ViewStates.Gone))
                 {
@@ -1641,6 +1651,7 @@ namespace DorlaFen.Droid
             // set".
             if (timeSpan.Days < 17885)
             { // 50 year minus a few days
+                view.FindViewById<ImageView>(Resource.Id.pendingNotePinButton).Visibility = ViewStates.Visible;
                 // Past-due spans are made positive, so the countdown shows time since the due
                 // date. A task due 2h 30m ago shows " 2h 30m  " under the past-due label.
                 if (timeSpan.Ticks < 0)

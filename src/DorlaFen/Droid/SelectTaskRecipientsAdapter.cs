@@ -151,26 +151,25 @@ namespace DorlaFen.Droid
 			}
             if (taskRecipientDetails != null)
 			{
-				if (position == 0)
-				{
-					view.FindViewById<LinearLayout>(Resource.Id.recipientLayout).Visibility = (ViewStates.Visible);
-				}
+				// Shown on every bind: the view may come from a row 0 that had no results.
+				view.FindViewById<LinearLayout>(Resource.Id.recipientLayout).Visibility = (ViewStates.Visible);
 
 				TextView rnTextView = view.FindViewById<TextView>(Resource.Id.recipientName);
 				// Case-insensitive prefix match; the matched prefix is wrapped in red. An empty
 				// search string matches every name, giving an empty red span.
 				if (taskRecipientDetails.displayName.StartsWith(TeamCreationRowSearchString, true, System.Globalization.CultureInfo.CreateSpecificCulture("en-US")))
 				{
-					rnTextView.SetText(Html.FromHtml("<font color=#ee0000>" + TeamCreationRowSearchString + "</font>" + taskRecipientDetails.displayName.Substring(TeamCreationRowSearchString.Length)), TextView.BufferType.Spannable);
+					rnTextView.SetText(Html.FromHtml("<font color=#ee0000>" + taskRecipientDetails.displayName.Substring(0, TeamCreationRowSearchString.Length) + "</font>" + taskRecipientDetails.displayName.Substring(TeamCreationRowSearchString.Length)), TextView.BufferType.Spannable);
 					// re-assign initials variable to match the updated display name (needed for case where your user does a search and gets a result, then adds that user as recipient and finally goes back to the recipient selection)
 					taskRecipientDetails.initials = getDisplayNameInitials(taskRecipientDetails.displayName, taskRecipientDetails.displayNameReverse);
 				}
 				else if (taskRecipientDetails.displayNameReverse.StartsWith(TeamCreationRowSearchString, true, System.Globalization.CultureInfo.CreateSpecificCulture("en-US")))
 				{
 					// Highlights a match on the reversed name by colouring the part after the last
-					// space; it assumes the display name contains a space.
+					// space, at most to the end of the name; it assumes the display name contains a space.
 					int spceIndex = taskRecipientDetails.displayName.LastIndexOf(' ');
-					rnTextView.SetText(Html.FromHtml(taskRecipientDetails.displayName.Substring(0, spceIndex) + "<font color=#ee0000> " + TeamCreationRowSearchString + "</font>" + taskRecipientDetails.displayName.Substring(spceIndex + 1 + TeamCreationRowSearchString.Length)), TextView.BufferType.Spannable);
+					int matchLength = Math.Min(TeamCreationRowSearchString.Length, taskRecipientDetails.displayName.Length - spceIndex - 1);
+					rnTextView.SetText(Html.FromHtml(taskRecipientDetails.displayName.Substring(0, spceIndex) + "<font color=#ee0000> " + taskRecipientDetails.displayName.Substring(spceIndex + 1, matchLength) + "</font>" + taskRecipientDetails.displayName.Substring(spceIndex + 1 + matchLength)), TextView.BufferType.Spannable);
 					// re-assign initials variable to match the updated display name (needed for case where your user does a search and gets a result, then adds that user as recipient and finally goes back to the recipient selection)
 					taskRecipientDetails.initials = getDisplayNameInitials(taskRecipientDetails.displayName, taskRecipientDetails.displayNameReverse);
 				}
@@ -183,7 +182,7 @@ namespace DorlaFen.Droid
 				TextView reTextView = view.FindViewById<TextView>(Resource.Id.recipientEmail);
 				if (taskRecipientDetails.email.StartsWith(TeamCreationRowSearchString, true, System.Globalization.CultureInfo.CreateSpecificCulture("en-US")))
 				{
-					reTextView.SetText(Html.FromHtml("<font color=#ee0000>" + TeamCreationRowSearchString + "</font>" + taskRecipientDetails.email.Substring(TeamCreationRowSearchString.Length)), TextView.BufferType.Spannable);
+					reTextView.SetText(Html.FromHtml("<font color=#ee0000>" + taskRecipientDetails.email.Substring(0, TeamCreationRowSearchString.Length) + "</font>" + taskRecipientDetails.email.Substring(TeamCreationRowSearchString.Length)), TextView.BufferType.Spannable);
 					// fall back to initials from the email address when the display name yields none
 					if (taskRecipientDetails.initials.Length == 0)
 					{
@@ -195,14 +194,17 @@ namespace DorlaFen.Droid
 					reTextView.Text = taskRecipientDetails.email;
 				}
 
-				// Click handlers on the checkbox are added on every bind, so a recycled view
-				// accumulates them and one click runs checkBoxSelected once per bind.
+				// The checkbox's click handler is added once per view; it reads the row from the
+				// tag at click time, so it follows the rebinding.
 				CheckBox checkbox = view.FindViewById<CheckBox>(Resource.Id.recipientCheckbox);
 
-				checkbox.Click += delegate
+				if (!checkbox.HasOnClickListeners)
 				{
-					checkBoxSelected(view, checkbox, false);
-				};
+					checkbox.Click += delegate
+					{
+						checkBoxSelected(view, checkbox, false);
+					};
+				}
 
 
 				checkbox.LongClick += delegate
