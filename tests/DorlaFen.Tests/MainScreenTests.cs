@@ -312,5 +312,24 @@ namespace DorlaFen.Tests
             Phone("tap Assign");
             Assert.Equal(0, Collapsed(Resource.Id.task_main_window));
         }
+    
+
+        // "Blocked" from a Doing row's status menu is about that row's task.
+        [Fact]
+        public void BlockedFromADoingRowsStatusMenuIsAboutItsOwnTask()
+        {
+            SignedIn();
+            var id = Guid.NewGuid().ToString("N")[..8];
+            CreateTask("Blocked " + id);
+            CreateTask("Waiting " + id);
+            TapInRow("Blocked " + id, "pendingGetReminder");
+            Phone("tap Doing");
+            Assert.Contains("blockedTaskID", TapInRow("Blocked " + id, "taskStatus"));
+            var screen = Phone("menu blockedTaskID");
+            Assert.StartsWith("[RejectTaskActivity]", screen);
+            Assert.Contains("rejectTaskCaption TextView \"Blocked " + id + '"', screen);
+            Phone("type rejectReasonEditText Stuck");
+            Assert.Contains("taskStatus TextView \"Blocked\"", Row(Phone("tap rejectSend"), "Blocked " + id));
+        }
     }
 }
