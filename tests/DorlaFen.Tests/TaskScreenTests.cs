@@ -112,7 +112,7 @@ namespace DorlaFen.Tests
             var caption = Unique("Own photo");
             Assert.StartsWith("[MainActivity]", Create(Phone, other.Email, caption, "cameraPhoto"));
             var note = Original(caption).note;
-            // Checked before the tap: the viewer would wait on the UI thread for a file that is not there.
+            // Checked before the tap: the viewer shows the file that is there, not one it fetches again.
             Assert.True(File.Exists(DorlaFen.Droid.DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey).footNoteFile));
             var screen = TapInRow(Phone, caption, "imgStatus");
             Assert.Contains("noteImageView ImageView \"" + Path.GetFileName(note.footNoteFile) + '"', screen);
@@ -245,6 +245,50 @@ namespace DorlaFen.Tests
             Open(Phone, task.caption);
             Assert.True(Until(() => Regex.Matches(Phone("tap To-Do"), "You've got a new task").Count == Xamarin.ShortcutBadger.ShortcutBadger.BadgeCount));
             Assert.True(Until(() => LiveDeliveryTests.Row(other.Phone.Do("tap Assign"), task.caption).Contains("textViewStatus TextView \"Viewed\"")), other.Phone.Screen);
+        }
+
+        // A gallery file the conversation cannot send is refused and leaves no attachment pending.
+        [Fact]
+        public void AGalleryFileOfAnUnsupportedTypeLeavesNoAttachmentInTheConversation()
+        {
+            SignedIn();
+            var caption = Unique("Pick");
+            Create(Phone, other.Email, caption);
+            Phone("tap Assign");
+            Assert.StartsWith("[TaskConversationActivity]", TapInRow(Phone, caption, "iv_Chat"));
+            Phone("tap fab");
+            var file = Path.Combine(Home, "notes.txt");
+            File.WriteAllText(file, "just text");
+            Phone("pick " + file);
+            Phone("tap icCamera");
+            Assert.Contains("This file type cannot be sent.", Phone("menu galleryPhoto"));
+            Assert.Contains("editAttachmentLayout RelativeLayout [gone]", Phone("dialog Close"));
+            Phone("back");
+            Phone("back");
+        }
+
+        // The photo viewer fetches a photo whose local file is gone, and decodes a large photo sampled to its view.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ThePhotoViewerFetchesAMissingFileAndSamplesALargeOne(bool large)
+        {
+            SignedIn();
+            var caption = Unique("Viewer");
+            Create(Phone, other.Email, caption, "cameraPhoto");
+            var note = Original(caption).note;
+            Assert.True(Until(() => !FFNDB.getPendingNotes().Any(n => n.conversationKey == note.conversationKey)));
+            var file = DorlaFen.Droid.DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey).footNoteFile;
+            File.Delete(file);
+            if (large)
+                using (var fs = File.Create(file)) Android.Graphics.Bitmap.CreateBitmap(8000, 6000, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, fs);
+            Phone("tap Assign");
+            TapInRow(Phone, caption, "imgStatus");
+            Assert.Contains("noteImageView ImageView \"" + Path.GetFileName(file) + '"', Phone("wait"));
+            var width = Android.Stub.Host.Run(() => ((Android.Graphics.Drawables.BitmapDrawable)Android.Stub.Host.CurrentActivity
+                .FindViewById<Android.Widget.ImageView>(DorlaFen.Droid.Resource.Id.noteImageView).Drawable).Bitmap.Width);
+            Assert.True(large ? width < 8000 : File.Exists(file), "width " + width);
+            Phone("tap viewTaskTextView");
         }
     }
 }

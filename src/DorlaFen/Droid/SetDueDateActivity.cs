@@ -103,7 +103,7 @@ namespace DorlaFen.Droid {
             DatePickerDialog dpDialog = new DatePickerDialog(this, this, taskDueDate.Year, taskDueDate.Month - 1, taskDueDate.Day);
             // The minimum date is the start of tomorrow in local time, expressed as milliseconds
             // since the 1970 epoch, so today and earlier days cannot be picked.
-            System.Int64 localNowMillisMin = (System.Int64)(DateTime.Now.Date.AddDays(1) - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            System.Int64 localNowMillisMin = (System.Int64)(DateTime.Now.Date.AddDays(1).ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds;
             dpDialog.DatePicker.MinDate = localNowMillisMin;
             dpDialog.Show();
             dpDialog.GetButton((int) DialogButtonType.Positive).Click += delegate (object sender, EventArgs args) {
@@ -305,12 +305,11 @@ namespace DorlaFen.Droid {
                 bool participatingSender = FFNHRLayer.FFNDB.isParticipatingSender(note.footNotePrimaryKey);
                 if (participatingSender) {
                     FFNHRLayer.Note managingNote = DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey);
-                    // There is no null check here, unlike the same step in completeSetAnimation. A
-                    // missing managing note throws into the caller's empty catch, skipping the
-                    // broadcast and leaving dueDateRemoved false.
-                    managingNote.expirationDate = note.expirationDate;
-                    managingNote.lifetimeInMillis = note.lifetimeInMillis;
-                    MyPagerAdapterDRADERIO.redrawManagingTasksView();
+                    if(managingNote != null) {
+                        managingNote.expirationDate = note.expirationDate;
+                        managingNote.lifetimeInMillis = note.lifetimeInMillis;
+                        MyPagerAdapterDRADERIO.redrawManagingTasksView();
+                    }
                 }
             }
             if (pageSliderPosition == 3) {
@@ -342,13 +341,13 @@ namespace DorlaFen.Droid {
                 llParams.LeftMargin = (int)animator.AnimatedValue;
                 reminderMenueLL.LayoutParameters = llParams;
             };
-            // The HUD message is shown before the removal finishes. removeDueDate runs off the UI
-            // thread and its errors are swallowed.
+            // removeDueDate runs off the UI thread; the HUD message is shown only once it has
+            // finished, so a failed removal does not claim success.
             animator.AnimationEnd += delegate {
-                AndroidHUD.AndHUD.Shared.ShowError(this, Android.App.Application.Context.Resources.GetString(Resource.String.removingDueDate), AndroidHUD.MaskType.Clear, TimeSpan.FromSeconds(1.25));
                 System.Threading.Tasks.Task.Run(() => {
                     try {
                         removeDueDate();
+                        RunOnUiThread(() => AndroidHUD.AndHUD.Shared.ShowError(this, Android.App.Application.Context.Resources.GetString(Resource.String.removingDueDate), AndroidHUD.MaskType.Clear, TimeSpan.FromSeconds(1.25)));
                     } catch (Exception) {
                     }
                 });

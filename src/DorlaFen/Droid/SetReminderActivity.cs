@@ -791,7 +791,7 @@ namespace DorlaFen.Droid
             DatePickerDialog dpDialog = new DatePickerDialog(this, this, taskDueDate.Year, taskDueDate.Month - 1, taskDueDate.Day);
             // MinDate is Unix-epoch milliseconds at local midnight tomorrow, so today and earlier
             // days cannot be picked.
-            dpDialog.DatePicker.MinDate = (long)(System.DateTime.Now.Date.AddDays(1) - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
+            dpDialog.DatePicker.MinDate = (long)(System.DateTime.Now.Date.AddDays(1).ToUniversalTime() - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
             dpDialog.Show();
 
             // GetButton returns the buttons only after Show(), so these handlers must be attached

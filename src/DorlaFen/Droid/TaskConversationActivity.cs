@@ -84,6 +84,7 @@ namespace DorlaFen.Droid {
 			// removed on first launch.
 			if (savedInstanceState != null) {
 				conversationKey = savedInstanceState.GetString ("ConversationKey");
+				imageFilePath = savedInstanceState.GetString ("ImageFilePath");
 			} else {
 				conversationKey = Intent.GetStringExtra ("ConversationKey") ?? null;
 			}
@@ -297,6 +298,7 @@ namespace DorlaFen.Droid {
 		protected override void OnSaveInstanceState (Bundle outState)
 		{
 			outState.PutString ("ConversationKey", conversationKey);
+			outState.PutString ("ImageFilePath", imageFilePath);
 			base.OnSaveInstanceState (outState);
 		}
 
@@ -389,12 +391,12 @@ namespace DorlaFen.Droid {
 		}
 
 		/// <summary>
-		/// Entry point for playing a received audio note from a list row. downloadTaskFile is async
-		/// void, so this catch only sees errors raised before its first await.
+		/// Entry point for playing a received audio note from a list row. downloadTaskFile is
+		/// awaited, so this catch also sees errors raised after the download.
 		/// </summary>
-		internal void playAudio (Note ev, View view) {
+		internal async void playAudio (Note ev, View view) {
 			try {
-				downloadTaskFile (ev, view);
+				await downloadTaskFile (ev, view);
 			} catch (Exception) {
 				this.RunOnUiThread (() => {
 					ImageView imgAudio = view.FindViewById<ImageView> (Resource.Id.image_sound_icon);
@@ -407,9 +409,9 @@ namespace DorlaFen.Droid {
 			}
 		}
 
-		internal void playReplyVideoPicture (Note ev, View view) {
+		internal async void playReplyVideoPicture (Note ev, View view) {
 			try {
-				downloadTaskFile (ev, view);
+				await downloadTaskFile (ev, view);
 			} catch (Exception) {
 				this.RunOnUiThread (() => {
 					AndHUD.Shared.ShowErrorWithStatus (this, Application.Context.Resources.GetString (Resource.String.hud_download_error), MaskType.Black, TimeSpan.FromSeconds (2.5));
@@ -422,7 +424,7 @@ namespace DorlaFen.Droid {
 		/// viewer (picture or video). A failed download ends with success = false, and nothing is
 		/// played or opened.
 		/// </summary>
-		private async void downloadTaskFile (Note ev, View view) {
+		private async Task downloadTaskFile (Note ev, View view) {
 			bool success = true;
 			if (!File.Exists (API.noteFilePath + ev.fileNameFull)) {
 				var hrResponse = await downloadTask (ev);
@@ -567,6 +569,16 @@ namespace DorlaFen.Droid {
 				TaskConversationParcel.taskConversationActivity = null;
 				TaskConversationParcel.noteDetailsList = null;
 			}
+		}
+
+		/// <summary>
+		/// A recording still running when the screen is destroyed is stopped and its recorder
+		/// and wake lock released.
+		/// </summary>
+		protected override void OnDestroy ()
+		{
+			cleanUpRecorder ();
+			base.OnDestroy ();
 		}
 
 		protected override void OnRestart ()
@@ -760,17 +772,18 @@ namespace DorlaFen.Droid {
 			// because it was unregistered by OnStop while the camera or picker was showing.
 			if (requestCode == (int)notedetailRequest.GALLERY_PICTURE && resultCode == Result.Ok) {
 				resetStatus ();
-				processGalleryPicture (data.Data);
-				FindViewById<RelativeLayout> (Resource.Id.editAttachmentLayout).Visibility = FindViewById<ImageView> (Resource.Id.deleteAttachment).Visibility = ViewStates.Visible;
+				if (processGalleryPicture (data.Data))
+					FindViewById<RelativeLayout> (Resource.Id.editAttachmentLayout).Visibility = FindViewById<ImageView> (Resource.Id.deleteAttachment).Visibility = ViewStates.Visible;
 				textChangedEvent (FindViewById<EditText> (Resource.Id.taskConversationEditText));
 			}
 
 			if (requestCode == (int)notedetailRequest.CAMERA_PICTURE && resultCode == Result.Ok) {
 				// The captured photo is re-encoded in place as a JPEG capped at fullImageSize.
-				// OpenOrCreate does not truncate, so bytes left past the new end stay in the file.
+				// OpenOrCreate does not truncate, so the file is cut at the new end.
 				using (var fs = new FileStream (imageFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite)) {
 					Bitmap bitmap = API.generateBitmapFromFile (imageFilePath, Utilities.fullImageSize);
 					bitmap.Compress (Bitmap.CompressFormat.Jpeg, Utilities.jpgEncoderQualityLevel, fs);
+					fs.SetLength (fs.Position);
 					bitmap.Recycle ();
 				}
 				resetStatus ();
@@ -788,8 +801,8 @@ namespace DorlaFen.Droid {
 
 			if (requestCode == (int)notedetailRequest.GALLERY_VIDEO && resultCode == Result.Ok) {
 				resetStatus ();
-				processGalleryVideo (data.Data);
-				FindViewById<RelativeLayout> (Resource.Id.editAttachmentLayout).Visibility = FindViewById<ImageView> (Resource.Id.deleteAttachment).Visibility = ViewStates.Visible;
+				if (processGalleryVideo (data.Data))
+					FindViewById<RelativeLayout> (Resource.Id.editAttachmentLayout).Visibility = FindViewById<ImageView> (Resource.Id.deleteAttachment).Visibility = ViewStates.Visible;
 				textChangedEvent (FindViewById<EditText> (Resource.Id.taskConversationEditText));
 			}
 		}
@@ -804,13 +817,14 @@ namespace DorlaFen.Droid {
 			}
 		}
 
-		private void processGalleryVideo (Android.Net.Uri uri) {
+		private bool processGalleryVideo (Android.Net.Uri uri) {
 			try {
 				imageFilePath = API.getNotePath () + "video_" + DateTime.Now.Ticks.ToString () + ".mp4";
 				ImageView image = FindViewById<ImageView> (Resource.Id.deleteAttachment);
 				// When no file path can be resolved, the content is streamed through the resolver
 				// in 16 KB chunks. A resolved path is accepted only if it ends in .mp4. Any
-				// exception is swallowed and leaves the preview unchanged.
+				// exception is swallowed and, like a refused type, returns false so no preview
+				// is shown.
 				String path = Utils.GetPathToImage (this, uri);
 				if (path == null) {
 					using (var inputStream = ContentResolver.OpenInputStream (uri))
@@ -839,13 +853,16 @@ namespace DorlaFen.Droid {
 						image.SetImageBitmap (ThumbnailUtils.CreateVideoThumbnail (imageFilePath, ThumbnailKind.MiniKind));
 					} else {
 						selectionErrorDialog (Resources.GetString (Resource.String.invalid_file_type));
+						return false;
 					}
 				}
+				return true;
 			} catch (Exception) {
 			}
+			return false;
 		}
 
-		private void processGalleryPicture (Android.Net.Uri uri) {
+		private bool processGalleryPicture (Android.Net.Uri uri) {
 			try {
 				// Gallery images are always re-encoded as JPEG into a new file, and only png, jpg,
 				// jpeg and jpe are accepted. An image copied through the resolver is re-encoded
@@ -866,7 +883,7 @@ namespace DorlaFen.Droid {
 					}
 
 					Bitmap bitmap = API.generateBitmapFromFile (imageFilePath, Utilities.fullImageSize);
-					using (var fs = new FileStream (imageFilePath, FileMode.Open, FileAccess.Write)) 
+					using (var fs = new FileStream (imageFilePath, FileMode.Create, FileAccess.Write)) 
 					{
 						bitmap.Compress (Bitmap.CompressFormat.Jpeg, Utilities.jpgEncoderQualityLevel, fs);
 						bitmap.Recycle ();
@@ -884,13 +901,17 @@ namespace DorlaFen.Droid {
 							processPicture ();
 						} else {
 							selectionErrorDialog (Resources.GetString (Resource.String.invalid_file_type));
+							return false;
 						}
 					} else {
 						selectionErrorDialog (Resources.GetString (Resource.String.invalid_file_type));
+						return false;
 					}
 				}
+				return true;
 			} catch (Exception) {
 			}
+			return false;
 		}
 
 		private void processVideo () {
@@ -1002,9 +1023,12 @@ namespace DorlaFen.Droid {
 			try {
 				while (!System.Threading.Monitor.TryEnter (audioStartStopLock));
 				if (audioRecorder != null) {
-					// Stop can throw if the recording captured nothing. The catch then skips the
-					// UI reset and the wake lock release.
-					audioRecorder.Stop ();
+					// Stop throws if the recording captured nothing; the recorder is still
+					// released, the UI reset and the wake lock released.
+					try {
+						audioRecorder.Stop ();
+					} catch (Exception) {
+					}
 					audioRecorder.Release ();
 					audioRecorder = null;
 

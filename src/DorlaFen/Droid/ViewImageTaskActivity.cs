@@ -226,19 +226,20 @@ namespace DorlaFen.Droid {
                     // with no source.
                     Utils.SetVideoPlayerDataSource(ViewTaskParcel.note, mVideoView);
                     mVideoView.Start();
-                } catch (Exception e) {
-                    string text = e.Message;
+                } catch (Exception) {
+                    ib.SetImageResource(Resource.Drawable.playbutton);
+                    invalidVideo();
                 }
             }
         }
 
-        private void layoutChangeEventHandler(ImageView imageView) {
+        private async void layoutChangeEventHandler(ImageView imageView) {
             string fileName = Utils.GetFileDataSource(ViewTaskParcel.note);
             // A missing local file is fetched before decoding, so by the next line the path points
             // at the downloaded copy.
             if (!File.Exists(fileName)) {
-                Note response = API.getFootNoteByPK(ViewTaskParcel.note.footNotePrimaryKey).Result;
-                HRResponse hrResponse = downloadTask(response).GetAwaiter().GetResult();
+                Note response = await API.getFootNoteByPK(ViewTaskParcel.note.footNotePrimaryKey);
+                HRResponse hrResponse = await downloadTask(response);
             }
             // The view's current size is the target for sampling, so a large photo is reduced
             // toward the on-screen size rather than loaded at full resolution.
@@ -391,10 +392,12 @@ namespace DorlaFen.Droid {
 
                 // Calculate inSampleSize
                 options.InSampleSize = calculateInSampleSize(options, reqWidth, reqHeight, ScreenOrientation);
+                options.InJustDecodeBounds = false;
+                options.InPreferredConfig = Bitmap.Config.Rgb565;
 
                 // The decoded bitmap is kept in a field so finishViewTaskActivity can recycle it
                 // when the screen closes.
-                bitmap = Utils.decodeBitmapFileDescriptor(imageFilePath);
+                bitmap = BitmapFactory.DecodeFile(imageFilePath, options);
             } catch (Exception e) {
 
             }

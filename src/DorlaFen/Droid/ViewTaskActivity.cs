@@ -342,6 +342,7 @@ namespace DorlaFen.Droid
             base.OnPause();
 
             cleanUpMediaPlayer();
+            FindViewById<ImageView>(Resource.Id.btnStopAudio)?.SetImageResource(Resource.Drawable.playSmallMoreWhiteShadow);
 
         }
 

@@ -80,8 +80,8 @@ namespace DorlaFen.Droid
         protected override void OnDestroy()
         {
 
-            // base.OnDestroy runs inside the posted action, after the dialog is dismissed, so it
-            // is deferred and skipped if anything before it throws.
+            // The dialog is dismissed in the posted action; base.OnDestroy runs here whatever
+            // that action does, so a failed dismiss cannot skip it.
             this.RunOnUiThread(() =>
             {
                 try
@@ -93,14 +93,13 @@ namespace DorlaFen.Droid
                     }
 
                     _progressDialog = null;
-
-                    base.OnDestroy();
                 }
                 catch (Exception)
                 {
 
                 }
             });
+            base.OnDestroy();
         }
 
              public Action<bool> callbackFinishPlaying { get; set; }
