@@ -510,9 +510,9 @@ namespace DorlaFen.Droid
 
 			this.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 
-			//Allow transitional background image to be seen: finish after 1.5 s, without holding
-			//up the UI thread meanwhile.
-			System.Threading.Tasks.Task.Delay(1500).ContinueWith(t => RunOnUiThread(this.Finish));
+			//Allow transitional background image to be seen.
+			System.Threading.Thread.Sleep(1500);
+			this.Finish();
 		}
 
 		private async Task Login(string username, string password)
