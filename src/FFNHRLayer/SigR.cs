@@ -25,7 +25,7 @@ namespace FFNHRLayer
 		static bool everConnected = false;
 		static DateTime disconnectedTime = DateTime.Now;
 
-		static object processAlexaPullLock = new object();
+		static SemaphoreSlim processAlexaPullLock = new SemaphoreSlim(1, 1);
 		static object signalrConnectionLock = new object();
 
 		static Dictionary<string, MessageAttributeValue> messageAttributesAlert = new Dictionary<string, MessageAttributeValue>();
@@ -148,7 +148,8 @@ namespace FFNHRLayer
 					foreach (string arn in sendPacket.androidDeviceID)
 					{
 						publishRequest.TargetArn = arn;
-						await client.PublishAsync(publishRequest);
+						// One disabled or removed endpoint does not keep the push from the user's other devices.
+						try { await client.PublishAsync(publishRequest); } catch (Exception e) { }
 					}
 				}
 			}
@@ -170,7 +171,7 @@ namespace FFNHRLayer
 					foreach (string arn in sendPacket.iosDeviceID)
 					{
 						publishRequest.TargetArn = arn;
-						await client.PublishAsync(publishRequest);
+						try { await client.PublishAsync(publishRequest); } catch (Exception e) { }
 					}
 				}
 			}
@@ -182,6 +183,10 @@ namespace FFNHRLayer
 			}
 			catch (Exception e)
 			{
+			}
+			finally
+			{
+				client?.Dispose();
 			}
 		}
 
@@ -343,7 +348,7 @@ namespace FFNHRLayer
 		static async Task<bool> processAlexaNote(Dictionary<string, string> data)
 		{
 			bool success = false;
-			if (Monitor.TryEnter(processAlexaPullLock, 7000))
+			if (await processAlexaPullLock.WaitAsync(7000))
 			{
 				try
 				{
@@ -365,7 +370,7 @@ namespace FFNHRLayer
 				}
 				catch (Exception e) { }
 				finally
-				{ Monitor.Exit(processAlexaPullLock); }
+				{ processAlexaPullLock.Release(); }
 			}
 			return success;
 		}
@@ -574,7 +579,8 @@ namespace FFNHRLayer
 			try
 			{
 				int completedCount = DataManager.getMyCompletedDataCount();
-				for (int index = 0; index < completedCount; index++)
+				// From the end: a termination reloads the completed list without that note, which moves only the notes after it.
+				for (int index = completedCount - 1; index >= 0; index--)
 				{
 					shouldTerminateExpiredCompletedConversation(DataManager.getMyData(StatusTypes.Completed, index).footNotePrimaryKey);
 				}

@@ -95,6 +95,35 @@ namespace DorlaFen.Tests
             }
         }
 
+        // An Alexa note holds its lock across the server lookup; a run that resumes on another thread must still free it.
+        [Fact]
+        public void EveryAlexaNoteFreesItsLock()
+        {
+            MethodInfo process = typeof(SigR).GetMethod("processAlexaNote", BindingFlags.NonPublic | BindingFlags.Static);
+            for (int i = 0; i < 2; i++)
+            {
+                var data = new Dictionary<string, string> { ["footNotePK"] = Guid.NewGuid().ToString(), ["footNoteType"] = ((int)FootNoteType.ZERO_USER_TYPE).ToString() };
+                var run = Task.Run(() => (Task<bool>)process.Invoke(null, new object[] { data }));
+                Assert.True(run.Wait(5000), "note " + i);
+                Assert.False(run.Result);   // no such note on the server
+            }
+        }
+
+        // With the hub down a confirmation goes by push to each of the user's endpoints; a removed one ended the loop before the next.
+        [Fact]
+        public void PushFallbackReachesTheUsersDeviceListedAfterARemovedEndpoint()
+        {
+            var endpoints = new List<string> { "arn:aws:sns:us-east-1:000000000000:endpoint/GCM/removed/" + Guid.NewGuid().ToString("N") };
+            endpoints.AddRange(API.getDeviceIDFromEmailAddress(bob.Email).Result.androidDeviceID);
+            SigR.signalRDisconnect();
+            try
+            {
+                SigR.sendDeliveryConfirmationAsync(new SigRDeliveryPacket(AppFixture.Email, endpoints, null), bob.Email, "m1", Guid.NewGuid().ToString(), 0, (int)StatusTypes.Accepting).Wait();
+                Assert.StartsWith("delivered 1", bob.Phone.Do("push"));
+            }
+            finally { SigR.signalRConnect(Utils.currentUser).Wait(); }
+        }
+
         // The part of a list screen from the row showing this text to the next row.
         internal static string Row(string screen, string text)
         {
