@@ -699,7 +699,7 @@ namespace FFNHRLayer
         }
 
         /// <summary>
-        /// Only the first matching row is returned, so the list holds at most one email.
+        /// The emails of every invited non-user of the conversation.
         /// </summary>
         internal static List<string> getparticipatingNonUsers(string conversationKey)
         {
@@ -708,9 +708,8 @@ namespace FFNHRLayer
             parameterValues.Add(conversationKey);
             List<Hashtable> results = performSelect("getparticipatingNonUsers", parameterValues);
 
-            if (results != null && results.Count > 0)
+            foreach (Hashtable record in results)
             {
-                Hashtable record = results[0];
                 result.Add((string)record["invitedUserEmail"]);
             }
 
@@ -777,7 +776,7 @@ namespace FFNHRLayer
             ArrayList parameterValues = new ArrayList();
             parameterValues.Add(footNotePrimaryKey);
             parameterValues.Add(userPrimaryKey);
-            performDelete("deleteUserActiveNoteDeliveryStatus", parameterValues);
+            performDelete("deleteUserPKActiveNoteDeliveryStatus", parameterValues);
         }
 
         internal static void insertActiveNoteAcceptStatus(string conversationKey, string footNotePrimaryKey, StatusTypes acceptStatusType)
@@ -1690,20 +1689,19 @@ namespace FFNHRLayer
 
 
         /// <summary>
-        /// Any cast or parse failure on one row aborts the whole loop. The empty catch then returns
-        /// only the notes read before the bad row, so later valid rows are lost silently.
+        /// A cast or parse failure on one row skips that row; the rows after it are still read.
         /// </summary>
         private static List<Note> readNoteRecords(List<Hashtable> noteTable)
         {
             List<Note> noteList = new List<Note>();
-            try
+            foreach (Hashtable noteHash in noteTable)
             {
-                foreach (Hashtable noteHash in noteTable)
+                try
                 {
                     Note note = new Note();
                     note.conversationKey = (string)noteHash["conversationKey"];
                     // ParseExact throws if the stored text does not match API.dateTimeFormat in
-                    // API.dateTimeCultureInfo, which triggers the early exit described above.
+                    // API.dateTimeCultureInfo, which skips the row as described above.
                     note.datePosted = DateTime.ParseExact((string)noteHash["datePosted"], API.dateTimeFormat, API.dateTimeCultureInfo);
                     note.expirationDate = DateTime.ParseExact((string)noteHash["expirationDate"], API.dateTimeFormat, API.dateTimeCultureInfo);
                     note.fileName = (string)noteHash["fileName"];
@@ -1749,10 +1747,10 @@ namespace FFNHRLayer
                     }
                     noteList.Add(note);
                 }
-            }
-            catch(Exception exc)
-            {
+                catch(Exception exc)
+                {
 
+                }
             }
             return noteList;
         }
@@ -1776,7 +1774,7 @@ namespace FFNHRLayer
         }
 
         /// <summary>
-        /// Unlike readNoteRecords, a bad row here is skipped rather than ending the read. Its key
+        /// As in readNoteRecords, a bad row here is skipped rather than ending the read. Its key
         /// is collected and the pending row is deleted in finally, so a corrupt row cannot break
         /// every later read.
         /// </summary>
@@ -2721,15 +2719,18 @@ namespace FFNHRLayer
         }
 
         /// <summary>
-        /// Binds four values to insertPendingStatus, while insertPendingStatus above binds seven to
-        /// the same statement name.
+        /// Binds the seven values of insertPendingStatus in its column order, as insertPendingStatus
+        /// above does. A NoteStatus has no conversation key or reason, so those are stored empty.
         /// </summary>
         internal static void storeStatusToPendingTable(NoteStatus noteStatus)
         {
             ArrayList parameterValues = new ArrayList();
-            parameterValues.Add(noteStatus.draderioUserFK);
-            parameterValues.Add(noteStatus.userEmail);
+            parameterValues.Add(string.Empty);
             parameterValues.Add(noteStatus.footNoteFK);
+            parameterValues.Add(noteStatus.userEmail);
+            parameterValues.Add(noteStatus.userName);
+            parameterValues.Add(noteStatus.draderioUserFK);
+            parameterValues.Add(string.Empty);
             parameterValues.Add(noteStatus.statusType);
             performInsert("insertPendingStatus", parameterValues);
         }

@@ -123,5 +123,35 @@ namespace DorlaFen.Tests
                 FFNDB.deletePendingNoteParticipants(note.conversationKey);
             }
         }
+
+        // storeStatusToPendingTable bound four values, in another order, to the seven of insertPendingStatus: nothing was stored.
+        [Fact]
+        public void NoteStatusStoredAsPendingIsListedWithItsUserAndNote()
+        {
+            var status = new NoteStatus { draderioUserFK = 4242, footNoteFK = Key(), userEmail = "pending-" + Key() + "@example.com", userName = "Pat", statusType = (int)StatusTypes.Terminating };
+            FFNDB.storeStatusToPendingTable(status);
+            try
+            {
+                var read = Assert.Single(FFNDB.getPendingStatusList(StatusTypes.Terminating), p => p.footNotePrimaryKey == status.footNoteFK);
+                Assert.Equal((4242L, status.userEmail, "Pat"), (read.userPrimaryKey, read.userEmail, read.userName));
+            }
+            finally { FFNDB.deletePendingTerminateStatus(4242, status.footNoteFK); }
+        }
+
+        // The note-and-user overload ran the email-and-conversation statement, so it deleted nothing.
+        [Fact]
+        public void DeliveryStatusOfOneRecipientIsDeletedByNoteAndUserKey()
+        {
+            var note = NewNote("two-" + Key());
+            var recipients = new List<AddUserResponse> { new AddUserResponse { conversationKey = note.conversationKey, userEmail = "r1-" + Key() + "@example.com", userPrimaryKey = 11 },
+                                                          new AddUserResponse { conversationKey = note.conversationKey, userEmail = "r2-" + Key() + "@example.com", userPrimaryKey = 12 } };
+            FFNDB.saveOriginalNote(new StartConversationResponse(note), recipients, (int)StatusTypes.WaitingSending, false);
+            try
+            {
+                FFNDB.deleteUserActiveNoteDeliveryStatus(note.footNotePrimaryKey, 11L);
+                Assert.Equal(12L, Assert.Single(FFNDB.getNoteStatusFromNotePrimaryKey(note.footNotePrimaryKey)).draderioUserFK);
+            }
+            finally { FFNDB.deleteActiveNote(note.footNotePrimaryKey); }
+        }
     }
 }
