@@ -2448,14 +2448,14 @@ namespace FFNHRLayer
                         if (fileMetadataResponse.hrResponse.processingCode == 0 &&
                             fileMetadataResponse.hrResponse.hex == null)
                         {
-                            processingError = await setParticipatingUsersAndShareTheNote(fromUserEmail, note);
+                            processingError |= await setParticipatingUsersAndShareTheNote(fromUserEmail, note);
                         }
                         else if (fileMetadataResponse.hrResponse.processingCode == 9)
                         {
                             HRResponse hrResponse = await submitRecordFiles(readNote, serviceRequestOptions);
                             if (hrResponse.hex == null)
                             {
-                                processingError = await setParticipatingUsersAndShareTheNote(fromUserEmail, note);
+                                processingError |= await setParticipatingUsersAndShareTheNote(fromUserEmail, note);
                             }
                         }
                     }
@@ -2493,13 +2493,14 @@ namespace FFNHRLayer
                                 {
                                     insertRejectAlwaysRecord(fromUserEmail, note);
                                 }
-                                processingError = await setParticipatingUsersAndShareTheNote(fromUserEmail, note);
+                                processingError |= await setParticipatingUsersAndShareTheNote(fromUserEmail, note);
                             }
                             else
                             {
                                 // A missing local file means the note can never be sent, so its
                                 // whole pending conversation is removed rather than retried.
-                                if (addNoteResponse.note.hrResponse.hex.InnerException != null &&
+                                if (addNoteResponse.note.hrResponse.hex != null &&
+                                    addNoteResponse.note.hrResponse.hex.InnerException != null &&
                                     addNoteResponse.note.hrResponse.hex.InnerException.GetType().ToString().Equals("System.IO.FileNotFoundException"))
                                 {
                                     expiredPendingNoteConversationKeys.Clear();
@@ -2604,12 +2605,12 @@ namespace FFNHRLayer
             string orientation = exifInterface.GetAttribute("Orientation");
             // These are the same EXIF orientation codes used when drawing thumbnails. The rotation
             // is stored on the note and posted with it.
-            if (orientation.Equals("6"))
+            if ("6".Equals(orientation))
             {
                 note.rotation = 90;
             }
 
-            if (orientation.Equals("3"))
+            if ("3".Equals(orientation))
             {
                 note.rotation = 180;
             }
@@ -2736,12 +2737,12 @@ namespace FFNHRLayer
                 string orientation = exifInterface.GetAttribute("Orientation");
                 // EXIF orientation "6" is rotated 90 degrees and "3" is rotated 180. Other values
                 // are left as they are.
-                if (orientation.Equals("6"))
+                if ("6".Equals(orientation))
                 {
                     matrix.PreRotate(90);
                 }
 
-                if (orientation.Equals("3"))
+                if ("3".Equals(orientation))
                 {
                     matrix.PreRotate(180);
                 }
@@ -3509,7 +3510,7 @@ namespace FFNHRLayer
                 // are downloaded only when smaller than 20 * 1024 = 20480 bytes.
                 if (note.footNoteFileType == 0)
                 {
-                    downloadNoteToFile(note, null, CancellationToken.None);
+                    await downloadNoteToFile(note, null, CancellationToken.None);
                 }
                 if (note.footNoteFileType == 2)
                 {
@@ -3518,7 +3519,7 @@ namespace FFNHRLayer
                         fileMetadataResponse.hrResponse.hex == null &&
                         fileMetadataResponse.fileMetadata.ContentLength < oneK * 20)
                     {
-                        downloadNoteToFile(note, null, CancellationToken.None);
+                        await downloadNoteToFile(note, null, CancellationToken.None);
                     }
                 }
             }
@@ -4635,7 +4636,7 @@ namespace FFNHRLayer
                     {
                         hrSearchResponse = await hrSearchResponse.getNextPage();
                     }
-                } while (moreRecords && moreRecords == false);
+                } while (moreRecords);
             }
             catch (Exception) { }
 
