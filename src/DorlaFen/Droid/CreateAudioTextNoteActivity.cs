@@ -329,7 +329,7 @@ namespace DorlaFen.Droid
             DateTime startDate = taskDueDate == default(DateTime) ? TimePickerFragment.RoundUp(DateTime.Now, TimeSpan.FromMinutes(5)) : taskDueDate;
             SetTheme(Resource.Style.CalendarDialog);
             DatePickerDialog dpDialog = new DatePickerDialog(this, this, startDate.Year, startDate.Month - 1, startDate.Day);
-            dpDialog.DatePicker.MinDate = (long)(DateTime.Now.Date - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            dpDialog.DatePicker.MinDate = (long)(DateTime.Now.Date.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds;
             dpDialog.Show();
             dpDialog.GetButton((int)DialogButtonType.Positive).Click += delegate (object sender, EventArgs args)
             {
