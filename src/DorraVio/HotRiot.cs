@@ -78,7 +78,7 @@ namespace DorraVio
 
             if (uploadLater && response.getResultCode() == 0 && filesJson.Count > 0)
             {
-                var x = Task.Run(async () =>
+                _ = Task.Run(async () =>
                 {
                     try
                     {
