@@ -78,7 +78,7 @@ namespace DorlaFen.Droid
 				LaunchMainActivity();
 			}
 
-			Android.Views.View loginButton = (Android.Views.View)FindViewById<Button>(Resource.Id.btnLogin);
+			Android.Views.View loginButton = FindViewById<Button>(Resource.Id.btnLogin);
 			loginButton.Click += delegate
 			{
 				try

@@ -31,15 +31,15 @@ namespace DorlaFen.Droid
 			// Set, so SetExact is used there.
 			if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
 			{
-				alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, (long)Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
+				alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
 			else if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
 			{
-				alarmManager.SetExact(AlarmType.RtcWakeup, (long)Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
+				alarmManager.SetExact(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
 			else
 			{
-				alarmManager.Set(AlarmType.RtcWakeup, (long)Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
+				alarmManager.Set(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
 
 			// Delete then insert keeps at most one stored reminder per conversation key.

@@ -428,7 +428,7 @@ namespace DorlaFen.Droid {
 			bool success = true;
 			if (!File.Exists (API.noteFilePath + ev.fileNameFull)) {
 				var hrResponse = await downloadTask (ev);
-				if (hrResponse == null || hrResponse.processingCode != (int)ProcessingCode.Success || hrResponse.hex != null) {
+				if (hrResponse == null || hrResponse.processingCode != ProcessingCode.Success || hrResponse.hex != null) {
 					// A cancelled download shows no message. The server's 403 is reported as an
 					// expired message, and any other failure shows its message in a caution HUD.
 					if (hrResponse?.hex == null || !hrResponse.hex.Data ["exceptionType"].ToString ().Equals ("OperationCanceledException")) {

@@ -145,7 +145,7 @@ namespace DorlaFen.Droid {
                     PendingFootnoteAdapter.transitionTaskHeight(ViewTaskParcel.linearLayout, ViewTaskParcel.pendingFootnoteAdapter, 650, StatusTypes.Accepted);
                 };
 
-                View rejectButtonHolderImageView = (View)FindViewById<ImageView>(Resource.Id.rejectButtonHolderImageView);
+                View rejectButtonHolderImageView = FindViewById<ImageView>(Resource.Id.rejectButtonHolderImageView);
                 rejectButtonHolderImageView.Visibility = Android.Views.ViewStates.Visible;
                 rejectButtonHolderImageView.Click += (d, e) => {
                     // Users may not reject their own footnotes, so a message is shown and the

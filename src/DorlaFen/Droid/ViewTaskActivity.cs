@@ -150,7 +150,7 @@ namespace DorlaFen.Droid
                     // message is shown and nothing else changes.
                     if (ViewTaskParcel.note.userPrimaryKey == Utils.currentUser.userPrimaryKey)
                     {
-                        Utils.generalMessageDialog((Context)this,Resources.GetString(Resource.String.rejectionMessageMemberOfGroup) , "TaskMessenger");
+                        Utils.generalMessageDialog(this,Resources.GetString(Resource.String.rejectionMessageMemberOfGroup) , "TaskMessenger");
                         return;
                     }
 
