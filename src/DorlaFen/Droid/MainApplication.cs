@@ -25,7 +25,7 @@ namespace DorlaFen.Droid
         {
             base.OnCreate();
             RegisterActivityLifecycleCallbacks(this);
-            var start = new Anlaytics(this);
+            new Anlaytics(this);
             
         } 
 

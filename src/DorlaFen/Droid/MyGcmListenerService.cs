@@ -14,7 +14,6 @@ namespace DorlaFen.Droid
         // Routes on the "action" data key. Messages without it, or with other values, are ignored.
         public override void OnMessageReceived(RemoteMessage message)
         {
-            var from = message.From;
             var data = message.Data;
 			string dataType;
 			data.TryGetValue("action", out dataType);

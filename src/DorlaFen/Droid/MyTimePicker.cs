@@ -81,14 +81,10 @@ namespace DorlaFen.Droid
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             var date = TimePickerFragment.taskDueDate;
-            TimePickerDialog dialog = null;
-
             bool is24HourView = DateFormat.Is24HourFormat(Activity);
 
 
-            dialog = new MyTimePickerDialog(Activity, this, date.Hour, date.Minute, is24HourView);
-
-            return dialog;
+            return new MyTimePickerDialog(Activity, this, date.Hour, date.Minute, is24HourView);
         }
 
         public void OnTimeSet(TimePicker view, int hourOfDay, int minute)

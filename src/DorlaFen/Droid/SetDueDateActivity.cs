@@ -103,8 +103,7 @@ namespace DorlaFen.Droid {
             DatePickerDialog dpDialog = new DatePickerDialog(this, this, taskDueDate.Year, taskDueDate.Month - 1, taskDueDate.Day);
             // The minimum date is the start of tomorrow in local time, expressed as milliseconds
             // since the 1970 epoch, so today and earlier days cannot be picked.
-            System.Int64 localNowMillisMin = (System.Int64)(DateTime.Now.Date.AddDays(1).ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds;
-            dpDialog.DatePicker.MinDate = localNowMillisMin;
+            dpDialog.DatePicker.MinDate = (System.Int64)(DateTime.Now.Date.AddDays(1).ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds;
             dpDialog.Show();
             dpDialog.GetButton((int) DialogButtonType.Positive).Click += delegate (object sender, EventArgs args) {
                 dpDialog.Dismiss();

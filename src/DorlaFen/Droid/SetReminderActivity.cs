@@ -830,9 +830,6 @@ namespace DorlaFen.Droid
 
         private void swapInMinutes()
         {
-            var bottomLL = FindViewById(Resource.Id.repeatingDialogLL);
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInHoursTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Visible;
@@ -853,8 +850,6 @@ namespace DorlaFen.Droid
 
         private void swapInHours()
         {
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Visible;
@@ -874,8 +869,6 @@ namespace DorlaFen.Droid
 
         private void swapInTomorrow()
         {
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Gone;
@@ -908,8 +901,6 @@ namespace DorlaFen.Droid
         /// </summary>
         private void swapInCustom()
         {
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Gone;
@@ -1029,7 +1020,6 @@ namespace DorlaFen.Droid
         {
             int minMilli = oneMinute, hrMilli = minMilli * 60;
             int retVal = 0;
-            DateTime now = DateTime.Now;
 
             if (FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility == ViewStates.Visible)
             {
@@ -1077,7 +1067,6 @@ namespace DorlaFen.Droid
         private DateTime getReminderDate(int reminderIntervalInMillis)
         {
             DateTime reminderDate = System.DateTime.Now;
-            DateTime now = System.DateTime.Now;
 
             if (reminderSetFromNow == ViewStates.Gone) { reminderDate = note.expirationDate.ToLocalTime(); }
 
@@ -1116,7 +1105,7 @@ namespace DorlaFen.Droid
                 reminderDate = this.taskDueDate;
             }
 
-            // The check is made against a fresh Now rather than the local "now", so an "N min.
+            // The check is made against a fresh Now, read after the base time, so an "N min.
             // from now" reminder always passes, while a before-due-date time that has already gone
             // by is rejected. Example: due in 20 minutes with "30 min. before" gives a time 10
             // minutes in the past, which is rejected.

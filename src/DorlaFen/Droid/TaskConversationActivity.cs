@@ -457,9 +457,7 @@ namespace DorlaFen.Droid {
 
 		private void showReplyVideoPicture (Note ev, View view) {
 			ViewTaskParcel.viewTaskFactory (ev, view.FindViewById<LinearLayout> (Resource.Id.taskPictureLayout), view, this);
-			Intent i = null;
-			i = new Intent (this, typeof (ViewImageTaskActivity));
-			StartActivity (i);
+			StartActivity (new Intent (this, typeof (ViewImageTaskActivity)));
 			OverridePendingTransition (Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
 

@@ -206,9 +206,7 @@ namespace DorlaFen.Droid {
             // The parcel is filled with no adapter, so the opened ViewTaskActivity shows no accept
             // or reject buttons.
             ViewTaskParcel.viewTaskFactory(ViewTaskParcel.note, ViewTaskParcel.linearLayout, null, this, null);
-            Intent intent = null;
-            intent = new Intent(this, typeof(ViewTaskActivity));
-            this.StartActivity(intent);
+            this.StartActivity(new Intent(this, typeof(ViewTaskActivity)));
             OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
@@ -239,7 +237,7 @@ namespace DorlaFen.Droid {
             // at the downloaded copy.
             if (!File.Exists(fileName)) {
                 Note response = await API.getFootNoteByPK(ViewTaskParcel.note.footNotePrimaryKey);
-                HRResponse hrResponse = await downloadTask(response);
+                await downloadTask(response);
             }
             // The view's current size is the target for sampling, so a large photo is reduced
             // toward the on-screen size rather than loaded at full resolution.

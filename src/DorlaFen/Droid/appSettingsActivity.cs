@@ -84,13 +84,12 @@ namespace DorlaFen.Droid
 
             View view = FindViewById(Resource.Id.btnDoneEdit);
             // This button logs out instead of finishing an edit; it returns Result.Ok to the
-            // caller and closes. Intent i is never started.
+            // caller and closes.
             view.Click += delegate (object sender, EventArgs e)
             {
 
                 
                 API.logoutCurrentUser();
-                Intent i = new Intent(this, typeof(MainActivity));
               
 
                 SetResult(Result.Ok);
@@ -241,8 +240,7 @@ namespace DorlaFen.Droid
                     {
                         RunOnUiThread(() =>
                         {
-                            Toast t = Toast.MakeText(this, "The update failed.", ToastLength.Long);
-                            t.Show();
+                            Toast.MakeText(this, "The update failed.", ToastLength.Long).Show();
                         });
                     }
                     else
