@@ -26,11 +26,11 @@ namespace DorlaFen.Droid
             var alarmManager = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);
             // API 23+ needs the AllowWhileIdle variant to fire during Doze; API 19+ batches plain
             // Set alarms, so SetExact keeps the 7am time.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, calendar.TimeInMillis, pendingIntent);
             }
-            else if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            else if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
             {
                 alarmManager.SetExact(AlarmType.RtcWakeup, calendar.TimeInMillis, pendingIntent);
             }

@@ -270,7 +270,7 @@ namespace DorlaFen.Droid
 				FFNHRLayer.LoginLookup resp = await FFNHRLayer.API.loginLookup(email);
 				// Success needs a response with processingCode 0 and no hex error. Anything else
 				// is reported as a failure.
-				if (resp != null && resp.processingCode == 0 && resp.hex == null)
+				if (resp != null && resp.processingCode == ProcessingCode.Success && resp.hex == null)
 				{
 					success = true;
 				}
@@ -420,7 +420,7 @@ namespace DorlaFen.Droid
                 // The device serial is sent along with the new user.
                 user = await FFNHRLayer.API.userRegistration(user, null, null, Android.OS.Build.Serial, null, true);
 
-				if (user != null && user.hrResponse.processingCode == 0 && user.hrResponse.hex == null)
+				if (user != null && user.hrResponse.processingCode == ProcessingCode.Success && user.hrResponse.hex == null)
 				{
 					success = true;
 				}
@@ -526,7 +526,7 @@ namespace DorlaFen.Droid
 
 				user = await FFNHRLayer.API.getUserInfo(username, password);
 
-                if (user != null && user.hrResponse.processingCode == 0 && user.hrResponse.hex == null)
+                if (user != null && user.hrResponse.processingCode == ProcessingCode.Success && user.hrResponse.hex == null)
                 {
                     success = true;
                     // The user is saved locally only when no local user exists. An existing local

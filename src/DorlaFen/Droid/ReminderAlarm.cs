@@ -29,11 +29,11 @@ namespace DorlaFen.Droid
 
 			// API 23+ needs the allow-while-idle variant to fire in Doze; API 19+ batches plain
 			// Set, so SetExact is used there.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+			if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
 			{
 				alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
-			else if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+			else if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
 			{
 				alarmManager.SetExact(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
@@ -46,7 +46,7 @@ namespace DorlaFen.Droid
 			FFNHRLayer.FFNDB.deleteReminder(conversationKey);
 			// DateTime ticks are 100 ns, so dividing by 10,000 stores milliseconds; the receiver
 			// multiplies by 10,000 to get ticks back.
-			FFNHRLayer.FFNDB.insertReminder(conversationKey, (reminderTime.Ticks / (1000 * 10)), reminderIntervalInMillis, repeating, reminderOffset, reminderCount);
+			FFNHRLayer.FFNDB.insertReminder(conversationKey, (reminderTime.Ticks / TimeSpan.TicksPerMillisecond), reminderIntervalInMillis, repeating, reminderOffset, reminderCount);
 		}
 
 

@@ -69,7 +69,7 @@ namespace DorlaFen.Droid
 
                                 // Rebuilds the last fire time from stored milliseconds (×10,000
                                 // gives ticks).
-                                System.DateTime dt = new System.DateTime(reminder.reminderTimeMillis * (1000 * 10));
+                                System.DateTime dt = new System.DateTime(reminder.reminderTimeMillis * TimeSpan.TicksPerMillisecond);
 
                                 // Each frequency step fires halfway between the last fire and
                                 // expiration: last 08:00, expiry 16:00 gives 12:00, then 14:00,

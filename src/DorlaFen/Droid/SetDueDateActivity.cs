@@ -26,16 +26,16 @@ namespace DorlaFen.Droid {
             // completed, 3 managing. Any other value leaves note null.
             int notePosition = Intent.Extras.GetInt("notePosition");
             pageSliderPosition = Intent.Extras.GetInt("pageSliderPosition");
-            if (pageSliderPosition == 0) {
+            if (pageSliderPosition == (int)PageSliderPosition.Pending) {
                 note = DataManager.getPendingData(notePosition);
             }
-            if (pageSliderPosition == 1) {
+            if (pageSliderPosition == (int)PageSliderPosition.MyTasks) {
                 note = DataManager.getMyTasksData(notePosition);
             }
-            if (pageSliderPosition == 3) {
+            if (pageSliderPosition == (int)PageSliderPosition.Managing) {
                 note = DataManager.getManagingData(notePosition);
             }
-            if (pageSliderPosition == 2) {
+            if (pageSliderPosition == (int)PageSliderPosition.doneTasks) {
                 note = DataManager.getMyCompletedData(notePosition);
             }
 
@@ -254,7 +254,7 @@ namespace DorlaFen.Droid {
                         // Tabs 0 and 1 hold a separate Note object for the same task in the
                         // managing list, so that copy is updated by hand and the managing view
                         // redrawn.
-                        if (pageSliderPosition == 1 || pageSliderPosition == 0) {
+                        if (pageSliderPosition == (int)PageSliderPosition.MyTasks || pageSliderPosition == (int)PageSliderPosition.Pending) {
                             bool participatingSender = FFNHRLayer.FFNDB.isParticipatingSender(note.footNotePrimaryKey);
                             if (participatingSender) {
                                 FFNHRLayer.Note managingNote = DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey);
@@ -265,7 +265,7 @@ namespace DorlaFen.Droid {
                                 }
                             }
                         }
-                        if (pageSliderPosition == 3) {
+                        if (pageSliderPosition == (int)PageSliderPosition.Managing) {
                             bool participatingSender = FFNHRLayer.FFNDB.isParticipatingSender(note.footNotePrimaryKey);
                             if (participatingSender) {
                                 FFNHRLayer.API.updateNoteDueDateUI(note);
@@ -273,7 +273,7 @@ namespace DorlaFen.Droid {
                         }
                         // The change is broadcast only from the managing tab or when the current
                         // user wrote the original note of the conversation.
-                        if (pageSliderPosition == 3 || Utils.currentUser.userPrimaryKey == FFNHRLayer.FFNDB.getOriginalNoteUserPK(note.conversationKey)) {
+                        if (pageSliderPosition == (int)PageSliderPosition.Managing || Utils.currentUser.userPrimaryKey == FFNHRLayer.FFNDB.getOriginalNoteUserPK(note.conversationKey)) {
                             postDueDateChangeFromTaskAuthor();
                         }
                     }else{
@@ -300,7 +300,7 @@ namespace DorlaFen.Droid {
             note.lifetimeInMillis = (long)(DateTime.Now.AddYears(50) - note.datePosted.ToLocalTime()).TotalMilliseconds;
             note.expirationDate = note.datePosted.AddMilliseconds(note.lifetimeInMillis);
             FFNHRLayer.FFNDB.updateActiveNoteExpirationDate(note.lifetimeInMillis, note.footNotePrimaryKey, note.expirationDate);
-            if (pageSliderPosition == 1 || pageSliderPosition == 0) {
+            if (pageSliderPosition == (int)PageSliderPosition.MyTasks || pageSliderPosition == (int)PageSliderPosition.Pending) {
                 bool participatingSender = FFNHRLayer.FFNDB.isParticipatingSender(note.footNotePrimaryKey);
                 if (participatingSender) {
                     FFNHRLayer.Note managingNote = DataManager.getManagingNoteFromPrimaryKey(note.footNotePrimaryKey);
@@ -311,13 +311,13 @@ namespace DorlaFen.Droid {
                     }
                 }
             }
-            if (pageSliderPosition == 3) {
+            if (pageSliderPosition == (int)PageSliderPosition.Managing) {
                 bool participatingSender = FFNHRLayer.FFNDB.isParticipatingSender(note.footNotePrimaryKey);
                 if (participatingSender) {
                     FFNHRLayer.API.updateNoteDueDateUI(note);
                 }                    
             }
-            if (pageSliderPosition == 3 || Utils.currentUser.userPrimaryKey == FFNHRLayer.FFNDB.getOriginalNoteUserPK(note.conversationKey)) {
+            if (pageSliderPosition == (int)PageSliderPosition.Managing || Utils.currentUser.userPrimaryKey == FFNHRLayer.FFNDB.getOriginalNoteUserPK(note.conversationKey)) {
                 postDueDateChangeFromTaskAuthor();
             }
             dueDateRemoved = true;

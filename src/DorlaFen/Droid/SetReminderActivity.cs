@@ -107,9 +107,9 @@ namespace DorlaFen.Droid
             pageSliderPosition = Intent.Extras.GetInt("pageSliderPosition");
             // Only slider positions 0, 1 and 3 load a note. Any other position leaves note null,
             // and the next line then throws.
-            if (pageSliderPosition == 0) { note = DataManager.getPendingData(position); }
-            if (pageSliderPosition == 1) { note = DataManager.getMyTasksData(position); }
-            if (pageSliderPosition == 3) { note = DataManager.getManagingData(position); }
+            if (pageSliderPosition == (int)PageSliderPosition.Pending) { note = DataManager.getPendingData(position); }
+            if (pageSliderPosition == (int)PageSliderPosition.MyTasks) { note = DataManager.getMyTasksData(position); }
+            if (pageSliderPosition == (int)PageSliderPosition.Managing) { note = DataManager.getManagingData(position); }
             string conversationKey = note.conversationKey;
 
             SetContentView(Resource.Layout.SetReminderLayout);
@@ -291,7 +291,7 @@ namespace DorlaFen.Droid
             // reminderTimeMillis is multiplied by 10000 to get DateTime ticks (1 ms = 10,000 ticks
             // of 100 ns). This assumes it counts milliseconds from 0001-01-01, not from the Unix
             // epoch.
-            DateTime reminderTime = new DateTime(reminder.reminderTimeMillis * 10000);
+            DateTime reminderTime = new DateTime(reminder.reminderTimeMillis * TimeSpan.TicksPerMillisecond);
             if (reminder.repeating)
             {
                 FindViewById<TextView>(Resource.Id.reminderSetStatus).Text = "Reminder: " + GetReminderIntervalText(reminderInterval) + "\nStarting " + Utils.getCustomFormattedDueDate(reminderTime, false) + " @ " + reminderTime.ToShortTimeString();
@@ -748,7 +748,7 @@ namespace DorlaFen.Droid
         {
             if(reminder != null && reminder.reminderIntervalInMillis == 0)
             {
-                taskDueDate = new DateTime(reminder.reminderTimeMillis * 10000);
+                taskDueDate = new DateTime(reminder.reminderTimeMillis * TimeSpan.TicksPerMillisecond);
             }
             else
             {

@@ -280,13 +280,13 @@ namespace DorlaFen.Droid {
 					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Camera)) showTaskConversationPicture ();
 					break;
 				case Resource.Id.galleryPhoto:
-					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("image/*", 9);
+					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("image/*", (int)notedetailRequest.GALLERY_PICTURE);
 					break;
 				case Resource.Id.cameraVideo:
 					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Camera)) showTaskConversationVideo ();
 					break;
 				case Resource.Id.galleryVideo:
-					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("video/mp4", 15);
+					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("video/mp4", (int)notedetailRequest.GALLERY_VIDEO);
 					break;
 				}
 			};

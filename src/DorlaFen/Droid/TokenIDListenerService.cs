@@ -49,7 +49,7 @@ namespace DorlaFen.Droid
                         // Success needs both a zero processing code and no hex value in the user's
                         // response after the update.
                         if (
-                            cu.hrResponse.processingCode == 0 &&
+                            cu.hrResponse.processingCode == ProcessingCode.Success &&
                             cu.hrResponse.hex == null
                         )
                             tokenSaveStatus = true;

@@ -159,7 +159,7 @@ namespace DorlaFen.Droid {
                         Intent intent = new Intent(this, typeof(RejectTaskActivity));
                         // The reject screen is started from the calling context, not this one,
                         // because this activity finishes right after.
-                        ViewTaskParcel.context.StartActivityForResult(intent, 1);
+                        ViewTaskParcel.context.StartActivityForResult(intent, (int)ActivityEventIDs.rejectTask);
                         ViewTaskParcel.context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
                         finishViewTaskActivity();
                     }

@@ -160,7 +160,7 @@ namespace DorlaFen.Droid
                     Intent rejectTaskIntent = new Intent(this, typeof(RejectTaskActivity));
                     // Started from the parent context with request code 1, so the result goes to
                     // the parent and not to this activity, which finishes right after.
-                    ViewTaskParcel.context.StartActivityForResult(rejectTaskIntent, 1);
+                    ViewTaskParcel.context.StartActivityForResult(rejectTaskIntent, (int)ActivityEventIDs.rejectTask);
                     ViewTaskParcel.context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
                     finishViewTaskActivity();
                 };

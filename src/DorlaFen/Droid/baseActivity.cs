@@ -33,9 +33,9 @@ namespace DorlaFen.Droid
             // then throw while stophud checks for null.
             try
             {
-                if ((int)Build.VERSION.SdkInt > 13)
+                if (Build.VERSION.SdkInt > BuildVersionCodes.HoneycombMr2)
                 {
-                    themeDialog = 16973941;
+                    themeDialog = Android.Resource.Style.ThemeHoloLightDialog;
                     _progressDialog = new ProgressDialog(this, themeDialog) { Indeterminate = true };
                     _progressDialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
                 }
@@ -52,7 +52,7 @@ namespace DorlaFen.Droid
 
             // Colours the status bar; each call is inside the try so an unsupported call does not
             // stop OnCreate.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 try
                 {
