@@ -365,19 +365,19 @@ namespace DorlaFen.Droid
                 if (pwLength)
                     pwLength = password.Length <= 15;
                 
-                Boolean registerIsValid = !string.IsNullOrEmpty(password);
-                if(registerIsValid)
-                    registerIsValid = password.Length >= 8;
+                Boolean pwMinLength = !string.IsNullOrEmpty(password);
+                if(pwMinLength)
+                    pwMinLength = password.Length >= 8;
                 
                 Boolean nameIsValid = !string.IsNullOrEmpty(name);
 
-                if (!validEmail.Equals(true) || !registerIsValid.Equals(true) || !nameIsValid.Equals(true) || !pwLength.Equals(true))
+                if (!validEmail.Equals(true) || !pwMinLength.Equals(true) || !nameIsValid.Equals(true) || !pwLength.Equals(true))
                 {
                     string msg = "Invalid registration information";
                     if (!validEmail)
                         msg = "A valid Email is required for registration";
                         
-                    else if (!registerIsValid)
+                    else if (!pwMinLength)
                         msg = "A password that contains a minimum of 8 characters is required for registration.";
 
                     else if (!nameIsValid)
@@ -505,8 +505,8 @@ namespace DorlaFen.Droid
 		}
 		private void LaunchMainActivity()
 		{
-			Intent AddNewRoomIntent = new Intent(this, typeof(MainActivity));
-			this.StartActivity(AddNewRoomIntent);
+			Intent mainActivityIntent = new Intent(this, typeof(MainActivity));
+			this.StartActivity(mainActivityIntent);
 
 			this.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 

@@ -29,16 +29,16 @@ namespace DorlaFen.Droid
 
 		private void processDeliveryConfirmation(IDictionary<string, string> data)
 		{
-            string fromNode;
-			string toUserKeyStr;
+            string senderEmail;
+			string toUserEmail;
 			string messageID;
 			string shareItemPkStr;
 
 			string footNoteTypeStr;
 
 
-			data.TryGetValue("senderEmail", out fromNode);
-			data.TryGetValue("toUserEmail", out toUserKeyStr);
+			data.TryGetValue("senderEmail", out senderEmail);
+			data.TryGetValue("toUserEmail", out toUserEmail);
 			data.TryGetValue("messageID", out messageID);
 			data.TryGetValue("footNotePK", out shareItemPkStr);
 			data.TryGetValue("footNoteType", out footNoteTypeStr);
@@ -54,7 +54,7 @@ namespace DorlaFen.Droid
             JObject confirmationPayload = new JObject();
             // The confirmation is serialized and nested as a JSON string under the "GCM" key. The
             // messaging channel receives that wrapped form.
-            string confirmationJson = JsonConvert.SerializeObject(new FFNHRLayer.DRADERIOPushConfirmation(fromNode,toUserKeyStr, messageID, shareItemPkStr, footNoteType, statusType));
+            string confirmationJson = JsonConvert.SerializeObject(new FFNHRLayer.DRADERIOPushConfirmation(senderEmail,toUserEmail, messageID, shareItemPkStr, footNoteType, statusType));
             confirmationPayload.Add("GCM", confirmationJson);
 			
             FFNHRLayer.SigR.sigRDeliveryConfirmation(confirmationPayload.ToString());

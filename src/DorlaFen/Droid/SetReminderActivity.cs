@@ -116,9 +116,9 @@ namespace DorlaFen.Droid
 
             // Cancel and Save share one handler. Both slide the menu out, and the animation-end
             // callback checks which view was tapped to decide whether to finish or save.
-            EventHandler cancelIt = (sender, e) => { transitionHambugerMenuWidth((View)sender, conversationKey); };
-            FindViewById<TextView>(Resource.Id.CancelSelectionTextView).Click += cancelIt;
-            FindViewById<TextView>(Resource.Id.SaveSelectionTextView).Click += cancelIt;
+            EventHandler cancelOrSave = (sender, e) => { transitionHambugerMenuWidth((View)sender, conversationKey); };
+            FindViewById<TextView>(Resource.Id.CancelSelectionTextView).Click += cancelOrSave;
+            FindViewById<TextView>(Resource.Id.SaveSelectionTextView).Click += cancelOrSave;
 
             EventHandler swapInMinutes = (sender, e) => { this.swapInMinutes(); };
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Click += swapInMinutes;
@@ -141,14 +141,13 @@ namespace DorlaFen.Droid
             EventHandler modifyTomorrowReminderTime = (sender, e) => { this.modifyTomorrowReminderTime(); };
             FindViewById<TextView>(Resource.Id.tomorrowTimeTextView).Click += modifyTomorrowReminderTime;
 
-            // The cancel icon removes the existing alarm and its stored reminder. Despite the
-            // name, it does not set anything.
-            EventHandler setIt = (sender, e) =>
+            // The cancel icon removes the existing alarm and its stored reminder.
+            EventHandler cancelReminder = (sender, e) =>
             {
                 transitionReminderStatusMenu();
                 cancelAlarm(conversationKey);
             };
-            FindViewById<ImageView>(Resource.Id.cancelButtonImageView).Click += setIt;
+            FindViewById<ImageView>(Resource.Id.cancelButtonImageView).Click += cancelReminder;
 
             EventHandler setRepeat = (sender, e) =>
             {
@@ -165,15 +164,15 @@ namespace DorlaFen.Droid
             {
                 EventHandler showDetailsView = (sender, e) =>
                 {
-                    var d = FindViewById(Resource.Id.repeatingDialogLL);
-                    if (d.Visibility == ViewStates.Gone)
+                    var repeatingDialog = FindViewById(Resource.Id.repeatingDialogLL);
+                    if (repeatingDialog.Visibility == ViewStates.Gone)
                     {
-                        d.Visibility = ViewStates.Visible;
+                        repeatingDialog.Visibility = ViewStates.Visible;
                         FindViewById<ImageView>(Resource.Id.repeatingOptionImageView).SetImageResource(Resource.Drawable.remindicon_down);
                     }
                     else
                     {
-                        d.Visibility = ViewStates.Gone;
+                        repeatingDialog.Visibility = ViewStates.Gone;
                         FindViewById<ImageView>(Resource.Id.repeatingOptionImageView).SetImageResource(Resource.Drawable.remindicon);
                     }
 
@@ -971,12 +970,12 @@ namespace DorlaFen.Droid
                         // The interval must be computed before the date because getReminderDate
                         // uses it. A default (MinValue) date means validation failed, so the menu
                         // slides back in and the screen stays open.
-                        int setTimeInMillis = getReminderIntervalInMillis();
-                        DateTime reminderDate = getReminderDate(setTimeInMillis);
+                        int reminderIntervalInMillis = getReminderIntervalInMillis();
+                        DateTime reminderDate = getReminderDate(reminderIntervalInMillis);
                         if (reminderDate != new DateTime())
                         {
                             new ReminderAlarm(conversationKey).
-                                Remind(reminderDate, setTimeInMillis, getReminderRepeat(), (int)reminderSetFromNow, reminderCount);
+                                Remind(reminderDate, reminderIntervalInMillis, getReminderRepeat(), (int)reminderSetFromNow, reminderCount);
                             SetResult(Result.Ok);
                             Finish();
                         }
@@ -1191,48 +1190,48 @@ namespace DorlaFen.Droid
         /// </summary>
         private void showReminderOptionsDialog()
         {
-            View reminderOptionsDialogID = FindViewById(Resource.Id.repeatingDialogLL);
-            RadioButton fromNowRadio = reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.fromNowRadio);
-            RadioButton beforeDueDateRadio = reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio);
+            View reminderOptionsDialog = FindViewById(Resource.Id.repeatingDialogLL);
+            RadioButton fromNowRadio = reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.fromNowRadio);
+            RadioButton beforeDueDateRadio = reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio);
 
             EventHandler modifyReminderCount = (sender, e) =>
             {
-                this.modifyRepeatCount((View)sender, reminderOptionsDialogID);
+                this.modifyRepeatCount((View)sender, reminderOptionsDialog);
             };
-            reminderOptionsDialogID.FindViewById<TextView>(Resource.Id.plusRepCntImgView).Click += modifyReminderCount;
-            reminderOptionsDialogID.FindViewById<TextView>(Resource.Id.minusRepCntImgView).Click += modifyReminderCount;
+            reminderOptionsDialog.FindViewById<TextView>(Resource.Id.plusRepCntImgView).Click += modifyReminderCount;
+            reminderOptionsDialog.FindViewById<TextView>(Resource.Id.minusRepCntImgView).Click += modifyReminderCount;
 
             EventHandler reminderRadioSelected = (sender, e) =>
             {
-                this.reminderRadioSelected((View)sender, reminderOptionsDialogID, beforeDueDateRadio, fromNowRadio);
+                this.reminderRadioSelected((View)sender, reminderOptionsDialog, beforeDueDateRadio, fromNowRadio);
             };
-            reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.fromNowRadio).Click += reminderRadioSelected;
-            reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio).Click += reminderRadioSelected;
+            reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.fromNowRadio).Click += reminderRadioSelected;
+            reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio).Click += reminderRadioSelected;
 
-            reminderOptionsDialogID.FindViewById<TextView>(Resource.Id.repCountTV).Text = Resources.GetString(Resource.String.remindCountMessage) + reminderCount;
+            reminderOptionsDialog.FindViewById<TextView>(Resource.Id.repCountTV).Text = Resources.GetString(Resource.String.remindCountMessage) + reminderCount;
 
             if (reminderSetFromNow == ViewStates.Visible)
             {
                 fromNowRadio.Checked = true;
-                this.reminderRadioSelected(reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.fromNowRadio), reminderOptionsDialogID, beforeDueDateRadio, fromNowRadio);
+                this.reminderRadioSelected(reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.fromNowRadio), reminderOptionsDialog, beforeDueDateRadio, fromNowRadio);
             }
             else
             {
                 beforeDueDateRadio.Checked = true;
-                this.reminderRadioSelected(reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio), reminderOptionsDialogID, beforeDueDateRadio, fromNowRadio);
+                this.reminderRadioSelected(reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio), reminderOptionsDialog, beforeDueDateRadio, fromNowRadio);
             }
 
             EventHandler getReminderHelp = (sender, e) =>
             {
-                getHelp(reminderOptionsDialogID);
+                getHelp(reminderOptionsDialog);
             };
 
             EventHandler getNumRemindersHelp = (sender, e) =>
             {
-                this.getNumRemindersHelp(reminderOptionsDialogID);
+                this.getNumRemindersHelp(reminderOptionsDialog);
             };
-            reminderOptionsDialogID.FindViewById<ImageView>(Resource.Id.reminderHelpImageView).Click += getReminderHelp;
-            reminderOptionsDialogID.FindViewById<ImageView>(Resource.Id.remindersHelpImageView).Click += getNumRemindersHelp;
+            reminderOptionsDialog.FindViewById<ImageView>(Resource.Id.reminderHelpImageView).Click += getReminderHelp;
+            reminderOptionsDialog.FindViewById<ImageView>(Resource.Id.remindersHelpImageView).Click += getNumRemindersHelp;
              
         }
         private void getHelp(View rootView)
