@@ -356,9 +356,9 @@ namespace DorlaFen.Droid
         {
             PopupMenu menu = new PopupMenu(this, FindViewById(Resource.Id.icCamera));
             menu.Inflate(Resource.Menu.PictureMenu);
-            menu.MenuItemClick += (s1, arg1) =>
+            menu.MenuItemClick += (sender, e) =>
             {
-                pictureMenuSelected(arg1.Item.ItemId);
+                pictureMenuSelected(e.Item.ItemId);
             };
             menu.Show();
         }

@@ -271,8 +271,8 @@ namespace DorlaFen.Droid {
 		private void launchPictureMenu () {
 			PopupMenu menu = new PopupMenu (MainActivity.ctw, FindViewById (Resource.Id.icCamera));
 			menu.Inflate (Resource.Menu.PictureMenu);
-			menu.MenuItemClick += async (s1, arg1) => {
-				switch (arg1.Item.ItemId) {
+			menu.MenuItemClick += async (sender, e) => {
+				switch (e.Item.ItemId) {
 				case Resource.Id.cameraPhoto:
 					// Each option runs only after its permission is granted. A denial leaves the
 					// menu with no effect. The gallery request codes 9 and 15 must match the
@@ -290,7 +290,7 @@ namespace DorlaFen.Droid {
 					break;
 				}
 			};
-			menu.DismissEvent += (s2, arg2) => {
+			menu.DismissEvent += (sender, e) => {
 			};
 			menu.Show ();
 		}

@@ -64,10 +64,10 @@ namespace DorlaFen.Droid
 
         public static void writeTokenSaveStatus(bool tokenSaveStatus)
         {
-            var e = GetDefaultSharedPreferences(Android.App.Application.Context).Edit();
+            var editor = GetDefaultSharedPreferences(Android.App.Application.Context).Edit();
             
-            e.PutBoolean("tokenSaveStatus", tokenSaveStatus);
-            e.Apply();
+            editor.PutBoolean("tokenSaveStatus", tokenSaveStatus);
+            editor.Apply();
         }
 
         // Defaults to false when nothing has been written yet.

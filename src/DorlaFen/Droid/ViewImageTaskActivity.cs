@@ -18,7 +18,7 @@ namespace DorlaFen.Droid {
     [Activity(Label = "ViewImageTaskActivity", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, Theme = "@style/rejectTask")]
     public class ViewImageTaskActivity : Activity {
 
-        private EventHandler<View.LayoutChangeEventArgs> eh;
+        private EventHandler<View.LayoutChangeEventArgs> imageLayoutChangeHandler;
         private VideoView mVideoView;
         private Bitmap bitmap;
         int captionLength = 135;
@@ -62,8 +62,8 @@ namespace DorlaFen.Droid {
                 ImageView mImageView = FindViewById<ImageView>(Resource.Id.noteImageView);
                 // The handler runs on every layout change until it detaches itself, so the image
                 // is decoded only once the view has a real width and height to sample against.
-                eh = (sender, e) => { layoutChangeEventHandler(mImageView); };
-                mImageView.LayoutChange += eh;
+                imageLayoutChangeHandler = (sender, e) => { layoutChangeEventHandler(mImageView); };
+                mImageView.LayoutChange += imageLayoutChangeHandler;
                 if (!string.IsNullOrWhiteSpace(ViewTaskParcel.note.caption)) {
                     TextView mTextView = FindViewById<TextView>(Resource.Id.captionTextView);
                     Utils.setTextSize(mTextView);
@@ -211,21 +211,21 @@ namespace DorlaFen.Droid {
         }
 
         private void startStopVideo() {
-            ImageButton ib = FindViewById<ImageButton>(Resource.Id.mediaPlayEmbeddedButton);
+            ImageButton playButton = FindViewById<ImageButton>(Resource.Id.mediaPlayEmbeddedButton);
             // One button toggles playback. Stopping releases the player, so every start sets the
             // data source again.
             if (mVideoView.IsPlaying) {
-                ib.SetImageResource(Resource.Drawable.playbutton);
+                playButton.SetImageResource(Resource.Drawable.playbutton);
                 mVideoView.StopPlayback();
             } else {
                 try {
-                    ib.SetImageResource(Resource.Drawable.ic_pause_circle_filled_black_24dp);
+                    playButton.SetImageResource(Resource.Drawable.ic_pause_circle_filled_black_24dp);
                     // The data source is set before Start because StopPlayback leaves the view
                     // with no source.
                     Utils.SetVideoPlayerDataSource(ViewTaskParcel.note, mVideoView);
                     mVideoView.Start();
                 } catch (Exception) {
-                    ib.SetImageResource(Resource.Drawable.playbutton);
+                    playButton.SetImageResource(Resource.Drawable.playbutton);
                     invalidVideo();
                 }
             }
@@ -244,9 +244,9 @@ namespace DorlaFen.Droid {
             imageView.SetImageBitmap(decodeSampledBitmapFromResource(fileName, imageView.Width, imageView.Height, WindowManager.DefaultDisplay.Rotation));
             // Detaching after the first successful pass keeps later layout changes from decoding
             // the file again; the field is cleared so this check holds on any repeat call.
-            if (eh != null) {
-                imageView.LayoutChange -= eh;
-                eh = null;
+            if (imageLayoutChangeHandler != null) {
+                imageView.LayoutChange -= imageLayoutChangeHandler;
+                imageLayoutChangeHandler = null;
             }
         }
 

@@ -90,13 +90,13 @@ namespace DorlaFen.Droid
                 };
 
                 FindViewById<ScrollView>(Resource.Id.textScrollView).Visibility = this.FindViewById<TextView>(Resource.Id.txtNote).Visibility = ViewStates.Gone;
-                View view = FindViewById<ImageView>(Resource.Id.btnStartAudio);
-                view.Visibility = ViewStates.Visible;
-                view.Click += eventHandler;
+                View startAudioButton = FindViewById<ImageView>(Resource.Id.btnStartAudio);
+                startAudioButton.Visibility = ViewStates.Visible;
+                startAudioButton.Click += eventHandler;
 
-                View view2 = FindViewById<ImageView>(Resource.Id.btnStopAudio);
-                view2.Visibility = ViewStates.Visible;
-                view2.Click += eventHandler;
+                View stopAudioButton = FindViewById<ImageView>(Resource.Id.btnStopAudio);
+                stopAudioButton.Visibility = ViewStates.Visible;
+                stopAudioButton.Click += eventHandler;
 
                 // The IsNullOrWhiteSpace check alone would cover the IsNullOrEmpty case; the
                 // header shows only when the caption has visible text.
@@ -115,9 +115,9 @@ namespace DorlaFen.Droid
 
             if (ViewTaskParcel.pendingFootnoteAdapter != null)
             {
-                View view = FindViewById<ImageView>(Resource.Id.btnAcceptSender);
-                view.Visibility = ViewStates.Visible;
-                view.Click += delegate (object d, EventArgs e)
+                View acceptButton = FindViewById<ImageView>(Resource.Id.btnAcceptSender);
+                acceptButton.Visibility = ViewStates.Visible;
+                acceptButton.Click += delegate (object d, EventArgs e)
                 {
                     // The accept call runs in the background and any error is swallowed, so the
                     // note is marked Accepted locally even if the server call fails.
@@ -141,9 +141,9 @@ namespace DorlaFen.Droid
                     PendingFootnoteAdapter.transitionTaskHeight(ViewTaskParcel.linearLayout, ViewTaskParcel.pendingFootnoteAdapter, 650L, StatusTypes.Accepted);
                 };
 
-                View view2 = FindViewById<ImageView>(Resource.Id.btnRejectSender);
-                view2.Visibility = ViewStates.Visible;
-                view2.Click += delegate (object d, EventArgs e)
+                View rejectButton = FindViewById<ImageView>(Resource.Id.btnRejectSender);
+                rejectButton.Visibility = ViewStates.Visible;
+                rejectButton.Click += delegate (object d, EventArgs e)
                 {
 
                     // The current user cannot reject a note that carries their own user key; a
@@ -181,9 +181,9 @@ namespace DorlaFen.Droid
         }
         public void chatSelected()
         {
-            Intent taskConversationActivity = new Intent(this, typeof(TaskConversationActivity));
-            taskConversationActivity.PutExtra("ConversationKey", ViewTaskParcel.note.conversationKey);
-            this.StartActivity(taskConversationActivity);
+            Intent taskConversationIntent = new Intent(this, typeof(TaskConversationActivity));
+            taskConversationIntent.PutExtra("ConversationKey", ViewTaskParcel.note.conversationKey);
+            this.StartActivity(taskConversationIntent);
             this.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 

@@ -82,10 +82,10 @@ namespace DorlaFen.Droid
             };
 
 
-            View view = FindViewById(Resource.Id.btnDoneEdit);
+            View doneEditButton = FindViewById(Resource.Id.btnDoneEdit);
             // This button logs out instead of finishing an edit; it returns Result.Ok to the
             // caller and closes.
-            view.Click += delegate (object sender, EventArgs e)
+            doneEditButton.Click += delegate (object sender, EventArgs e)
             {
 
                 
@@ -99,14 +99,14 @@ namespace DorlaFen.Droid
             };
 
 
-            view.RequestFocus();
+            doneEditButton.RequestFocus();
 
-            View view2 = FindViewById(Resource.Id.acceptbtn);
+            View acceptButton = FindViewById(Resource.Id.acceptbtn);
 
-            view2.Enabled = false;
+            acceptButton.Enabled = false;
 
-            view2.SetBackgroundColor(Resources.GetColor(Resource.Color.whiteWithAlpha25));
-            view2.Click += delegate (object sender, EventArgs e)
+            acceptButton.SetBackgroundColor(Resources.GetColor(Resource.Color.whiteWithAlpha25));
+            acceptButton.Click += delegate (object sender, EventArgs e)
             {
 
 
