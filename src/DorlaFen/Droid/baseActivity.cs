@@ -35,7 +35,7 @@ namespace DorlaFen.Droid
             {
                 if (Build.VERSION.SdkInt > BuildVersionCodes.HoneycombMr2)
                 {
-                    themeDialog = Android.Resource.Style.ThemeHoloLightDialog;
+                    themeDialog = Android.Resource.Style.ThemeHoloLightDialogNoActionBar;
                     _progressDialog = new ProgressDialog(this, themeDialog) { Indeterminate = true };
                     _progressDialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
                 }

@@ -20,7 +20,7 @@ namespace Android
         public sealed partial class Style
         {
             public const int ThemeDeviceDefaultDialog = 16974126;
-            public const int ThemeHoloLightDialog = 16973941;
+            public const int ThemeHoloLightDialogNoActionBar = 16973941;
         }
     }
 }
