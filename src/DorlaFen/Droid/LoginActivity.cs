@@ -78,7 +78,7 @@ namespace DorlaFen.Droid
 				LaunchMainActivity();
 			}
 
-			Android.Views.View loginButton = (Android.Views.View)FindViewById<Button>(Resource.Id.btnLogin);
+			Android.Views.View loginButton = FindViewById<Button>(Resource.Id.btnLogin);
 			loginButton.Click += delegate
 			{
 				try
@@ -270,7 +270,7 @@ namespace DorlaFen.Droid
 				FFNHRLayer.LoginLookup resp = await FFNHRLayer.API.loginLookup(email);
 				// Success needs a response with processingCode 0 and no hex error. Anything else
 				// is reported as a failure.
-				if (resp != null && resp.processingCode == 0 && resp.hex == null)
+				if (resp != null && resp.processingCode == ProcessingCode.Success && resp.hex == null)
 				{
 					success = true;
 				}
@@ -365,19 +365,19 @@ namespace DorlaFen.Droid
                 if (pwLength)
                     pwLength = password.Length <= 15;
                 
-                Boolean registerIsValid = !string.IsNullOrEmpty(password);
-                if(registerIsValid)
-                    registerIsValid = password.Length >= 8;
+                Boolean pwMinLength = !string.IsNullOrEmpty(password);
+                if(pwMinLength)
+                    pwMinLength = password.Length >= 8;
                 
                 Boolean nameIsValid = !string.IsNullOrEmpty(name);
 
-                if (!validEmail.Equals(true) || !registerIsValid.Equals(true) || !nameIsValid.Equals(true) || !pwLength.Equals(true))
+                if (!validEmail.Equals(true) || !pwMinLength.Equals(true) || !nameIsValid.Equals(true) || !pwLength.Equals(true))
                 {
                     string msg = "Invalid registration information";
                     if (!validEmail)
                         msg = "A valid Email is required for registration";
                         
-                    else if (!registerIsValid)
+                    else if (!pwMinLength)
                         msg = "A password that contains a minimum of 8 characters is required for registration.";
 
                     else if (!nameIsValid)
@@ -420,7 +420,7 @@ namespace DorlaFen.Droid
                 // The device serial is sent along with the new user.
                 user = await FFNHRLayer.API.userRegistration(user, null, null, Android.OS.Build.Serial, null, true);
 
-				if (user != null && user.hrResponse.processingCode == 0 && user.hrResponse.hex == null)
+				if (user != null && user.hrResponse.processingCode == ProcessingCode.Success && user.hrResponse.hex == null)
 				{
 					success = true;
 				}
@@ -505,8 +505,8 @@ namespace DorlaFen.Droid
 		}
 		private void LaunchMainActivity()
 		{
-			Intent AddNewRoomIntent = new Intent(this, typeof(MainActivity));
-			this.StartActivity(AddNewRoomIntent);
+			Intent mainActivityIntent = new Intent(this, typeof(MainActivity));
+			this.StartActivity(mainActivityIntent);
 
 			this.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 
@@ -526,7 +526,7 @@ namespace DorlaFen.Droid
 
 				user = await FFNHRLayer.API.getUserInfo(username, password);
 
-                if (user != null && user.hrResponse.processingCode == 0 && user.hrResponse.hex == null)
+                if (user != null && user.hrResponse.processingCode == ProcessingCode.Success && user.hrResponse.hex == null)
                 {
                     success = true;
                     // The user is saved locally only when no local user exists. An existing local

@@ -29,24 +29,24 @@ namespace DorlaFen.Droid
 
 			// API 23+ needs the allow-while-idle variant to fire in Doze; API 19+ batches plain
 			// Set, so SetExact is used there.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+			if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
 			{
-				alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, (long)Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
+				alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
-			else if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+			else if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
 			{
-				alarmManager.SetExact(AlarmType.RtcWakeup, (long)Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
+				alarmManager.SetExact(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
 			else
 			{
-				alarmManager.Set(AlarmType.RtcWakeup, (long)Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
+				alarmManager.Set(AlarmType.RtcWakeup, Utils.ConvertToCalendar(reminderTime).TimeInMillis, pendingIntent);
 			}
 
 			// Delete then insert keeps at most one stored reminder per conversation key.
 			FFNHRLayer.FFNDB.deleteReminder(conversationKey);
 			// DateTime ticks are 100 ns, so dividing by 10,000 stores milliseconds; the receiver
 			// multiplies by 10,000 to get ticks back.
-			FFNHRLayer.FFNDB.insertReminder(conversationKey, (reminderTime.Ticks / (1000 * 10)), reminderIntervalInMillis, repeating, reminderOffset, reminderCount);
+			FFNHRLayer.FFNDB.insertReminder(conversationKey, (reminderTime.Ticks / TimeSpan.TicksPerMillisecond), reminderIntervalInMillis, repeating, reminderOffset, reminderCount);
 		}
 
 

@@ -107,18 +107,18 @@ namespace DorlaFen.Droid
             pageSliderPosition = Intent.Extras.GetInt("pageSliderPosition");
             // Only slider positions 0, 1 and 3 load a note. Any other position leaves note null,
             // and the next line then throws.
-            if (pageSliderPosition == 0) { note = DataManager.getPendingData(position); }
-            if (pageSliderPosition == 1) { note = DataManager.getMyTasksData(position); }
-            if (pageSliderPosition == 3) { note = DataManager.getManagingData(position); }
+            if (pageSliderPosition == (int)PageSliderPosition.Pending) { note = DataManager.getPendingData(position); }
+            if (pageSliderPosition == (int)PageSliderPosition.MyTasks) { note = DataManager.getMyTasksData(position); }
+            if (pageSliderPosition == (int)PageSliderPosition.Managing) { note = DataManager.getManagingData(position); }
             string conversationKey = note.conversationKey;
 
             SetContentView(Resource.Layout.SetReminderLayout);
 
             // Cancel and Save share one handler. Both slide the menu out, and the animation-end
             // callback checks which view was tapped to decide whether to finish or save.
-            EventHandler cancelIt = (sender, e) => { transitionHambugerMenuWidth((View)sender, conversationKey); };
-            FindViewById<TextView>(Resource.Id.CancelSelectionTextView).Click += cancelIt;
-            FindViewById<TextView>(Resource.Id.SaveSelectionTextView).Click += cancelIt;
+            EventHandler cancelOrSave = (sender, e) => { transitionHambugerMenuWidth((View)sender, conversationKey); };
+            FindViewById<TextView>(Resource.Id.CancelSelectionTextView).Click += cancelOrSave;
+            FindViewById<TextView>(Resource.Id.SaveSelectionTextView).Click += cancelOrSave;
 
             EventHandler swapInMinutes = (sender, e) => { this.swapInMinutes(); };
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Click += swapInMinutes;
@@ -141,14 +141,13 @@ namespace DorlaFen.Droid
             EventHandler modifyTomorrowReminderTime = (sender, e) => { this.modifyTomorrowReminderTime(); };
             FindViewById<TextView>(Resource.Id.tomorrowTimeTextView).Click += modifyTomorrowReminderTime;
 
-            // The cancel icon removes the existing alarm and its stored reminder. Despite the
-            // name, it does not set anything.
-            EventHandler setIt = (sender, e) =>
+            // The cancel icon removes the existing alarm and its stored reminder.
+            EventHandler cancelReminder = (sender, e) =>
             {
                 transitionReminderStatusMenu();
                 cancelAlarm(conversationKey);
             };
-            FindViewById<ImageView>(Resource.Id.cancelButtonImageView).Click += setIt;
+            FindViewById<ImageView>(Resource.Id.cancelButtonImageView).Click += cancelReminder;
 
             EventHandler setRepeat = (sender, e) =>
             {
@@ -165,15 +164,15 @@ namespace DorlaFen.Droid
             {
                 EventHandler showDetailsView = (sender, e) =>
                 {
-                    var d = FindViewById(Resource.Id.repeatingDialogLL);
-                    if (d.Visibility == ViewStates.Gone)
+                    var repeatingDialog = FindViewById(Resource.Id.repeatingDialogLL);
+                    if (repeatingDialog.Visibility == ViewStates.Gone)
                     {
-                        d.Visibility = ViewStates.Visible;
+                        repeatingDialog.Visibility = ViewStates.Visible;
                         FindViewById<ImageView>(Resource.Id.repeatingOptionImageView).SetImageResource(Resource.Drawable.remindicon_down);
                     }
                     else
                     {
-                        d.Visibility = ViewStates.Gone;
+                        repeatingDialog.Visibility = ViewStates.Gone;
                         FindViewById<ImageView>(Resource.Id.repeatingOptionImageView).SetImageResource(Resource.Drawable.remindicon);
                     }
 
@@ -291,7 +290,7 @@ namespace DorlaFen.Droid
             // reminderTimeMillis is multiplied by 10000 to get DateTime ticks (1 ms = 10,000 ticks
             // of 100 ns). This assumes it counts milliseconds from 0001-01-01, not from the Unix
             // epoch.
-            DateTime reminderTime = new DateTime(reminder.reminderTimeMillis * 10000);
+            DateTime reminderTime = new DateTime(reminder.reminderTimeMillis * TimeSpan.TicksPerMillisecond);
             if (reminder.repeating)
             {
                 FindViewById<TextView>(Resource.Id.reminderSetStatus).Text = "Reminder: " + GetReminderIntervalText(reminderInterval) + "\nStarting " + Utils.getCustomFormattedDueDate(reminderTime, false) + " @ " + reminderTime.ToShortTimeString();
@@ -748,7 +747,7 @@ namespace DorlaFen.Droid
         {
             if(reminder != null && reminder.reminderIntervalInMillis == 0)
             {
-                taskDueDate = new DateTime(reminder.reminderTimeMillis * 10000);
+                taskDueDate = new DateTime(reminder.reminderTimeMillis * TimeSpan.TicksPerMillisecond);
             }
             else
             {
@@ -830,9 +829,6 @@ namespace DorlaFen.Droid
 
         private void swapInMinutes()
         {
-            var bottomLL = FindViewById(Resource.Id.repeatingDialogLL);
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInHoursTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Visible;
@@ -853,8 +849,6 @@ namespace DorlaFen.Droid
 
         private void swapInHours()
         {
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Visible;
@@ -874,8 +868,6 @@ namespace DorlaFen.Droid
 
         private void swapInTomorrow()
         {
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Gone;
@@ -908,8 +900,6 @@ namespace DorlaFen.Droid
         /// </summary>
         private void swapInCustom()
         {
-            var lp = (LinearLayout.LayoutParams)FindViewById<LinearLayout>(Resource.Id.holeLL).LayoutParameters;
-
             FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility = ViewStates.Gone;
             FindViewById<TextView>(Resource.Id.timeInMinutesTextView).Visibility = ViewStates.Visible;
             FindViewById<LinearLayout>(Resource.Id.tomorrowHoursLL).Visibility = ViewStates.Gone;
@@ -980,12 +970,12 @@ namespace DorlaFen.Droid
                         // The interval must be computed before the date because getReminderDate
                         // uses it. A default (MinValue) date means validation failed, so the menu
                         // slides back in and the screen stays open.
-                        int setTimeInMillis = getReminderIntervalInMillis();
-                        DateTime reminderDate = getReminderDate(setTimeInMillis);
+                        int reminderIntervalInMillis = getReminderIntervalInMillis();
+                        DateTime reminderDate = getReminderDate(reminderIntervalInMillis);
                         if (reminderDate != new DateTime())
                         {
                             new ReminderAlarm(conversationKey).
-                                Remind(reminderDate, setTimeInMillis, getReminderRepeat(), (int)reminderSetFromNow, reminderCount);
+                                Remind(reminderDate, reminderIntervalInMillis, getReminderRepeat(), (int)reminderSetFromNow, reminderCount);
                             SetResult(Result.Ok);
                             Finish();
                         }
@@ -1029,7 +1019,6 @@ namespace DorlaFen.Droid
         {
             int minMilli = oneMinute, hrMilli = minMilli * 60;
             int retVal = 0;
-            DateTime now = DateTime.Now;
 
             if (FindViewById<LinearLayout>(Resource.Id.minutesLL).Visibility == ViewStates.Visible)
             {
@@ -1077,7 +1066,6 @@ namespace DorlaFen.Droid
         private DateTime getReminderDate(int reminderIntervalInMillis)
         {
             DateTime reminderDate = System.DateTime.Now;
-            DateTime now = System.DateTime.Now;
 
             if (reminderSetFromNow == ViewStates.Gone) { reminderDate = note.expirationDate.ToLocalTime(); }
 
@@ -1116,7 +1104,7 @@ namespace DorlaFen.Droid
                 reminderDate = this.taskDueDate;
             }
 
-            // The check is made against a fresh Now rather than the local "now", so an "N min.
+            // The check is made against a fresh Now, read after the base time, so an "N min.
             // from now" reminder always passes, while a before-due-date time that has already gone
             // by is rejected. Example: due in 20 minutes with "30 min. before" gives a time 10
             // minutes in the past, which is rejected.
@@ -1202,48 +1190,48 @@ namespace DorlaFen.Droid
         /// </summary>
         private void showReminderOptionsDialog()
         {
-            View reminderOptionsDialogID = FindViewById(Resource.Id.repeatingDialogLL);
-            RadioButton fromNowRadio = reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.fromNowRadio);
-            RadioButton beforeDueDateRadio = reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio);
+            View reminderOptionsDialog = FindViewById(Resource.Id.repeatingDialogLL);
+            RadioButton fromNowRadio = reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.fromNowRadio);
+            RadioButton beforeDueDateRadio = reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio);
 
             EventHandler modifyReminderCount = (sender, e) =>
             {
-                this.modifyRepeatCount((View)sender, reminderOptionsDialogID);
+                this.modifyRepeatCount((View)sender, reminderOptionsDialog);
             };
-            reminderOptionsDialogID.FindViewById<TextView>(Resource.Id.plusRepCntImgView).Click += modifyReminderCount;
-            reminderOptionsDialogID.FindViewById<TextView>(Resource.Id.minusRepCntImgView).Click += modifyReminderCount;
+            reminderOptionsDialog.FindViewById<TextView>(Resource.Id.plusRepCntImgView).Click += modifyReminderCount;
+            reminderOptionsDialog.FindViewById<TextView>(Resource.Id.minusRepCntImgView).Click += modifyReminderCount;
 
             EventHandler reminderRadioSelected = (sender, e) =>
             {
-                this.reminderRadioSelected((View)sender, reminderOptionsDialogID, beforeDueDateRadio, fromNowRadio);
+                this.reminderRadioSelected((View)sender, reminderOptionsDialog, beforeDueDateRadio, fromNowRadio);
             };
-            reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.fromNowRadio).Click += reminderRadioSelected;
-            reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio).Click += reminderRadioSelected;
+            reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.fromNowRadio).Click += reminderRadioSelected;
+            reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio).Click += reminderRadioSelected;
 
-            reminderOptionsDialogID.FindViewById<TextView>(Resource.Id.repCountTV).Text = Resources.GetString(Resource.String.remindCountMessage) + reminderCount;
+            reminderOptionsDialog.FindViewById<TextView>(Resource.Id.repCountTV).Text = Resources.GetString(Resource.String.remindCountMessage) + reminderCount;
 
             if (reminderSetFromNow == ViewStates.Visible)
             {
                 fromNowRadio.Checked = true;
-                this.reminderRadioSelected(reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.fromNowRadio), reminderOptionsDialogID, beforeDueDateRadio, fromNowRadio);
+                this.reminderRadioSelected(reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.fromNowRadio), reminderOptionsDialog, beforeDueDateRadio, fromNowRadio);
             }
             else
             {
                 beforeDueDateRadio.Checked = true;
-                this.reminderRadioSelected(reminderOptionsDialogID.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio), reminderOptionsDialogID, beforeDueDateRadio, fromNowRadio);
+                this.reminderRadioSelected(reminderOptionsDialog.FindViewById<RadioButton>(Resource.Id.beforeDueDateRadio), reminderOptionsDialog, beforeDueDateRadio, fromNowRadio);
             }
 
             EventHandler getReminderHelp = (sender, e) =>
             {
-                getHelp(reminderOptionsDialogID);
+                getHelp(reminderOptionsDialog);
             };
 
             EventHandler getNumRemindersHelp = (sender, e) =>
             {
-                this.getNumRemindersHelp(reminderOptionsDialogID);
+                this.getNumRemindersHelp(reminderOptionsDialog);
             };
-            reminderOptionsDialogID.FindViewById<ImageView>(Resource.Id.reminderHelpImageView).Click += getReminderHelp;
-            reminderOptionsDialogID.FindViewById<ImageView>(Resource.Id.remindersHelpImageView).Click += getNumRemindersHelp;
+            reminderOptionsDialog.FindViewById<ImageView>(Resource.Id.reminderHelpImageView).Click += getReminderHelp;
+            reminderOptionsDialog.FindViewById<ImageView>(Resource.Id.remindersHelpImageView).Click += getNumRemindersHelp;
              
         }
         private void getHelp(View rootView)

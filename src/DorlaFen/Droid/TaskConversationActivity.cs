@@ -271,8 +271,8 @@ namespace DorlaFen.Droid {
 		private void launchPictureMenu () {
 			PopupMenu menu = new PopupMenu (MainActivity.ctw, FindViewById (Resource.Id.icCamera));
 			menu.Inflate (Resource.Menu.PictureMenu);
-			menu.MenuItemClick += async (s1, arg1) => {
-				switch (arg1.Item.ItemId) {
+			menu.MenuItemClick += async (sender, e) => {
+				switch (e.Item.ItemId) {
 				case Resource.Id.cameraPhoto:
 					// Each option runs only after its permission is granted. A denial leaves the
 					// menu with no effect. The gallery request codes 9 and 15 must match the
@@ -280,17 +280,17 @@ namespace DorlaFen.Droid {
 					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Camera)) showTaskConversationPicture ();
 					break;
 				case Resource.Id.galleryPhoto:
-					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("image/*", 9);
+					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("image/*", (int)notedetailRequest.GALLERY_PICTURE);
 					break;
 				case Resource.Id.cameraVideo:
 					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Camera)) showTaskConversationVideo ();
 					break;
 				case Resource.Id.galleryVideo:
-					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("video/mp4", 15);
+					if (await Permissions.grantPermissions (Android.App.Application.Context, Plugin.Permissions.Abstractions.Permission.Storage)) getGallaryImage ("video/mp4", (int)notedetailRequest.GALLERY_VIDEO);
 					break;
 				}
 			};
-			menu.DismissEvent += (s2, arg2) => {
+			menu.DismissEvent += (sender, e) => {
 			};
 			menu.Show ();
 		}
@@ -428,7 +428,7 @@ namespace DorlaFen.Droid {
 			bool success = true;
 			if (!File.Exists (API.noteFilePath + ev.fileNameFull)) {
 				var hrResponse = await downloadTask (ev);
-				if (hrResponse == null || hrResponse.processingCode != (int)ProcessingCode.Success || hrResponse.hex != null) {
+				if (hrResponse == null || hrResponse.processingCode != ProcessingCode.Success || hrResponse.hex != null) {
 					// A cancelled download shows no message. The server's 403 is reported as an
 					// expired message, and any other failure shows its message in a caution HUD.
 					if (hrResponse?.hex == null || !hrResponse.hex.Data ["exceptionType"].ToString ().Equals ("OperationCanceledException")) {
@@ -457,9 +457,7 @@ namespace DorlaFen.Droid {
 
 		private void showReplyVideoPicture (Note ev, View view) {
 			ViewTaskParcel.viewTaskFactory (ev, view.FindViewById<LinearLayout> (Resource.Id.taskPictureLayout), view, this);
-			Intent i = null;
-			i = new Intent (this, typeof (ViewImageTaskActivity));
-			StartActivity (i);
+			StartActivity (new Intent (this, typeof (ViewImageTaskActivity)));
 			OverridePendingTransition (Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
 

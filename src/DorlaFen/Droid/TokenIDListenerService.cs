@@ -49,7 +49,7 @@ namespace DorlaFen.Droid
                         // Success needs both a zero processing code and no hex value in the user's
                         // response after the update.
                         if (
-                            cu.hrResponse.processingCode == 0 &&
+                            cu.hrResponse.processingCode == ProcessingCode.Success &&
                             cu.hrResponse.hex == null
                         )
                             tokenSaveStatus = true;
@@ -64,10 +64,10 @@ namespace DorlaFen.Droid
 
         public static void writeTokenSaveStatus(bool tokenSaveStatus)
         {
-            var e = GetDefaultSharedPreferences(Android.App.Application.Context).Edit();
+            var editor = GetDefaultSharedPreferences(Android.App.Application.Context).Edit();
             
-            e.PutBoolean("tokenSaveStatus", tokenSaveStatus);
-            e.Apply();
+            editor.PutBoolean("tokenSaveStatus", tokenSaveStatus);
+            editor.Apply();
         }
 
         // Defaults to false when nothing has been written yet.

@@ -18,7 +18,7 @@ namespace DorlaFen.Droid {
     [Activity(Label = "ViewImageTaskActivity", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, Theme = "@style/rejectTask")]
     public class ViewImageTaskActivity : Activity {
 
-        private EventHandler<View.LayoutChangeEventArgs> eh;
+        private EventHandler<View.LayoutChangeEventArgs> imageLayoutChangeHandler;
         private VideoView mVideoView;
         private Bitmap bitmap;
         int captionLength = 135;
@@ -62,8 +62,8 @@ namespace DorlaFen.Droid {
                 ImageView mImageView = FindViewById<ImageView>(Resource.Id.noteImageView);
                 // The handler runs on every layout change until it detaches itself, so the image
                 // is decoded only once the view has a real width and height to sample against.
-                eh = (sender, e) => { layoutChangeEventHandler(mImageView); };
-                mImageView.LayoutChange += eh;
+                imageLayoutChangeHandler = (sender, e) => { layoutChangeEventHandler(mImageView); };
+                mImageView.LayoutChange += imageLayoutChangeHandler;
                 if (!string.IsNullOrWhiteSpace(ViewTaskParcel.note.caption)) {
                     TextView mTextView = FindViewById<TextView>(Resource.Id.captionTextView);
                     Utils.setTextSize(mTextView);
@@ -145,7 +145,7 @@ namespace DorlaFen.Droid {
                     PendingFootnoteAdapter.transitionTaskHeight(ViewTaskParcel.linearLayout, ViewTaskParcel.pendingFootnoteAdapter, 650, StatusTypes.Accepted);
                 };
 
-                View rejectButtonHolderImageView = (View)FindViewById<ImageView>(Resource.Id.rejectButtonHolderImageView);
+                View rejectButtonHolderImageView = FindViewById<ImageView>(Resource.Id.rejectButtonHolderImageView);
                 rejectButtonHolderImageView.Visibility = Android.Views.ViewStates.Visible;
                 rejectButtonHolderImageView.Click += (d, e) => {
                     // Users may not reject their own footnotes, so a message is shown and the
@@ -159,7 +159,7 @@ namespace DorlaFen.Droid {
                         Intent intent = new Intent(this, typeof(RejectTaskActivity));
                         // The reject screen is started from the calling context, not this one,
                         // because this activity finishes right after.
-                        ViewTaskParcel.context.StartActivityForResult(intent, 1);
+                        ViewTaskParcel.context.StartActivityForResult(intent, (int)ActivityEventIDs.rejectTask);
                         ViewTaskParcel.context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
                         finishViewTaskActivity();
                     }
@@ -206,28 +206,26 @@ namespace DorlaFen.Droid {
             // The parcel is filled with no adapter, so the opened ViewTaskActivity shows no accept
             // or reject buttons.
             ViewTaskParcel.viewTaskFactory(ViewTaskParcel.note, ViewTaskParcel.linearLayout, null, this, null);
-            Intent intent = null;
-            intent = new Intent(this, typeof(ViewTaskActivity));
-            this.StartActivity(intent);
+            this.StartActivity(new Intent(this, typeof(ViewTaskActivity)));
             OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
         private void startStopVideo() {
-            ImageButton ib = FindViewById<ImageButton>(Resource.Id.mediaPlayEmbeddedButton);
+            ImageButton playButton = FindViewById<ImageButton>(Resource.Id.mediaPlayEmbeddedButton);
             // One button toggles playback. Stopping releases the player, so every start sets the
             // data source again.
             if (mVideoView.IsPlaying) {
-                ib.SetImageResource(Resource.Drawable.playbutton);
+                playButton.SetImageResource(Resource.Drawable.playbutton);
                 mVideoView.StopPlayback();
             } else {
                 try {
-                    ib.SetImageResource(Resource.Drawable.ic_pause_circle_filled_black_24dp);
+                    playButton.SetImageResource(Resource.Drawable.ic_pause_circle_filled_black_24dp);
                     // The data source is set before Start because StopPlayback leaves the view
                     // with no source.
                     Utils.SetVideoPlayerDataSource(ViewTaskParcel.note, mVideoView);
                     mVideoView.Start();
                 } catch (Exception) {
-                    ib.SetImageResource(Resource.Drawable.playbutton);
+                    playButton.SetImageResource(Resource.Drawable.playbutton);
                     invalidVideo();
                 }
             }
@@ -239,16 +237,16 @@ namespace DorlaFen.Droid {
             // at the downloaded copy.
             if (!File.Exists(fileName)) {
                 Note response = await API.getFootNoteByPK(ViewTaskParcel.note.footNotePrimaryKey);
-                HRResponse hrResponse = await downloadTask(response);
+                await downloadTask(response);
             }
             // The view's current size is the target for sampling, so a large photo is reduced
             // toward the on-screen size rather than loaded at full resolution.
             imageView.SetImageBitmap(decodeSampledBitmapFromResource(fileName, imageView.Width, imageView.Height, WindowManager.DefaultDisplay.Rotation));
             // Detaching after the first successful pass keeps later layout changes from decoding
             // the file again; the field is cleared so this check holds on any repeat call.
-            if (eh != null) {
-                imageView.LayoutChange -= eh;
-                eh = null;
+            if (imageLayoutChangeHandler != null) {
+                imageView.LayoutChange -= imageLayoutChangeHandler;
+                imageLayoutChangeHandler = null;
             }
         }
 

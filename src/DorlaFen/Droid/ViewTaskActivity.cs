@@ -90,13 +90,13 @@ namespace DorlaFen.Droid
                 };
 
                 FindViewById<ScrollView>(Resource.Id.textScrollView).Visibility = this.FindViewById<TextView>(Resource.Id.txtNote).Visibility = ViewStates.Gone;
-                View view = FindViewById<ImageView>(Resource.Id.btnStartAudio);
-                view.Visibility = ViewStates.Visible;
-                view.Click += eventHandler;
+                View startAudioButton = FindViewById<ImageView>(Resource.Id.btnStartAudio);
+                startAudioButton.Visibility = ViewStates.Visible;
+                startAudioButton.Click += eventHandler;
 
-                View view2 = FindViewById<ImageView>(Resource.Id.btnStopAudio);
-                view2.Visibility = ViewStates.Visible;
-                view2.Click += eventHandler;
+                View stopAudioButton = FindViewById<ImageView>(Resource.Id.btnStopAudio);
+                stopAudioButton.Visibility = ViewStates.Visible;
+                stopAudioButton.Click += eventHandler;
 
                 // The IsNullOrWhiteSpace check alone would cover the IsNullOrEmpty case; the
                 // header shows only when the caption has visible text.
@@ -115,9 +115,9 @@ namespace DorlaFen.Droid
 
             if (ViewTaskParcel.pendingFootnoteAdapter != null)
             {
-                View view = FindViewById<ImageView>(Resource.Id.btnAcceptSender);
-                view.Visibility = ViewStates.Visible;
-                view.Click += delegate (object d, EventArgs e)
+                View acceptButton = FindViewById<ImageView>(Resource.Id.btnAcceptSender);
+                acceptButton.Visibility = ViewStates.Visible;
+                acceptButton.Click += delegate (object d, EventArgs e)
                 {
                     // The accept call runs in the background and any error is swallowed, so the
                     // note is marked Accepted locally even if the server call fails.
@@ -141,16 +141,16 @@ namespace DorlaFen.Droid
                     PendingFootnoteAdapter.transitionTaskHeight(ViewTaskParcel.linearLayout, ViewTaskParcel.pendingFootnoteAdapter, 650L, StatusTypes.Accepted);
                 };
 
-                View view2 = FindViewById<ImageView>(Resource.Id.btnRejectSender);
-                view2.Visibility = ViewStates.Visible;
-                view2.Click += delegate (object d, EventArgs e)
+                View rejectButton = FindViewById<ImageView>(Resource.Id.btnRejectSender);
+                rejectButton.Visibility = ViewStates.Visible;
+                rejectButton.Click += delegate (object d, EventArgs e)
                 {
 
                     // The current user cannot reject a note that carries their own user key; a
                     // message is shown and nothing else changes.
                     if (ViewTaskParcel.note.userPrimaryKey == Utils.currentUser.userPrimaryKey)
                     {
-                        Utils.generalMessageDialog((Context)this,Resources.GetString(Resource.String.rejectionMessageMemberOfGroup) , "TaskMessenger");
+                        Utils.generalMessageDialog(this,Resources.GetString(Resource.String.rejectionMessageMemberOfGroup) , "TaskMessenger");
                         return;
                     }
 
@@ -160,7 +160,7 @@ namespace DorlaFen.Droid
                     Intent rejectTaskIntent = new Intent(this, typeof(RejectTaskActivity));
                     // Started from the parent context with request code 1, so the result goes to
                     // the parent and not to this activity, which finishes right after.
-                    ViewTaskParcel.context.StartActivityForResult(rejectTaskIntent, 1);
+                    ViewTaskParcel.context.StartActivityForResult(rejectTaskIntent, (int)ActivityEventIDs.rejectTask);
                     ViewTaskParcel.context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
                     finishViewTaskActivity();
                 };
@@ -181,9 +181,9 @@ namespace DorlaFen.Droid
         }
         public void chatSelected()
         {
-            Intent taskConversationActivity = new Intent(this, typeof(TaskConversationActivity));
-            taskConversationActivity.PutExtra("ConversationKey", ViewTaskParcel.note.conversationKey);
-            this.StartActivity(taskConversationActivity);
+            Intent taskConversationIntent = new Intent(this, typeof(TaskConversationActivity));
+            taskConversationIntent.PutExtra("ConversationKey", ViewTaskParcel.note.conversationKey);
+            this.StartActivity(taskConversationIntent);
             this.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 

@@ -82,15 +82,14 @@ namespace DorlaFen.Droid
             };
 
 
-            View view = FindViewById(Resource.Id.btnDoneEdit);
+            View doneEditButton = FindViewById(Resource.Id.btnDoneEdit);
             // This button logs out instead of finishing an edit; it returns Result.Ok to the
-            // caller and closes. Intent i is never started.
-            view.Click += delegate (object sender, EventArgs e)
+            // caller and closes.
+            doneEditButton.Click += delegate (object sender, EventArgs e)
             {
 
                 
                 API.logoutCurrentUser();
-                Intent i = new Intent(this, typeof(MainActivity));
               
 
                 SetResult(Result.Ok);
@@ -100,14 +99,14 @@ namespace DorlaFen.Droid
             };
 
 
-            view.RequestFocus();
+            doneEditButton.RequestFocus();
 
-            View view2 = FindViewById(Resource.Id.acceptbtn);
+            View acceptButton = FindViewById(Resource.Id.acceptbtn);
 
-            view2.Enabled = false;
+            acceptButton.Enabled = false;
 
-            view2.SetBackgroundColor(Resources.GetColor(Resource.Color.whiteWithAlpha25));
-            view2.Click += delegate (object sender, EventArgs e)
+            acceptButton.SetBackgroundColor(Resources.GetColor(Resource.Color.whiteWithAlpha25));
+            acceptButton.Click += delegate (object sender, EventArgs e)
             {
 
 
@@ -241,8 +240,7 @@ namespace DorlaFen.Droid
                     {
                         RunOnUiThread(() =>
                         {
-                            Toast t = Toast.MakeText(this, "The update failed.", ToastLength.Long);
-                            t.Show();
+                            Toast.MakeText(this, "The update failed.", ToastLength.Long).Show();
                         });
                     }
                     else
