@@ -66,7 +66,7 @@ namespace DorlaFen.Droid
 			TaskCategoriesDetails taskCategoriesDetails = iTaskCategoriesManager.getTaskCategory(position);
 
 			//** categoryName **
-			TextView categoryNameLabel = (TextView)convertView.FindViewById<TextView>(Resource.Id.TaskCategoryName);
+			TextView categoryNameLabel = convertView.FindViewById<TextView>(Resource.Id.TaskCategoryName);
 
 			//** removeCategoryImageView **
 			if (((ViewTagHolder)convertView.Tag).listItemPosition == 0)
@@ -78,7 +78,7 @@ namespace DorlaFen.Droid
 				convertView.FindViewById<ImageView>(Resource.Id.removeCategoryImageView).Visibility = ViewStates.Visible;
 			}
 
-			ImageView categoryRadioButton = (ImageView)convertView.FindViewById<ImageView>(Resource.Id.TaskCategoryNameRadioButton);
+			ImageView categoryRadioButton = convertView.FindViewById<ImageView>(Resource.Id.TaskCategoryNameRadioButton);
 			categoryNameLabel.Text = taskCategoriesDetails.categoryName;
 			
 			// Handlers are attached once per view and read the position from the tag at click

@@ -82,14 +82,14 @@ namespace DorlaFen.Droid
 				listItemCount = 6;
 			}
 			linlayout.LayoutParameters.Height = Utils.pxFromDP(300) + ((listItemCount-1) * Utils.pxFromDP(20));
-			linlayout.LayoutParameters.Width = (int)(Android.App.Application.Context.Resources.DisplayMetrics.WidthPixels) - Utils.pxFromDP(65);
+			linlayout.LayoutParameters.Width = Android.App.Application.Context.Resources.DisplayMetrics.WidthPixels - Utils.pxFromDP(65);
 
 			// Centres the popup vertically: (screen height + status bar - popup height) / 2.
-			int popupYPosition = (int)(Android.App.Application.Context.Resources.DisplayMetrics.HeightPixels + statusBarHeight - linlayout.LayoutParameters.Height) / 2;
+			int popupYPosition = (Android.App.Application.Context.Resources.DisplayMetrics.HeightPixels + statusBarHeight - linlayout.LayoutParameters.Height) / 2;
 
 			TextView cancelbut = layout.FindViewById<TextView>(Resource.Id.TaskCategoryPopupCancel);
 
-			(layout.FindViewById<LinearLayout>(Resource.Id.TaskCategoryPopupAdd).LayoutParameters as RelativeLayout.LayoutParams).BottomMargin = (int)(cancelbut.LineHeight) + Utils.pxFromDP(32);
+			(layout.FindViewById<LinearLayout>(Resource.Id.TaskCategoryPopupAdd).LayoutParameters as RelativeLayout.LayoutParams).BottomMargin = cancelbut.LineHeight + Utils.pxFromDP(32);
 
 			if (iTaskCategoriesManager.getTaskCategoryCount() == 1)
 			{
@@ -225,7 +225,7 @@ namespace DorlaFen.Droid
 		void defineCategoryName(ITaskCategoriesManager iTaskCategoriesManager, Activity activity, PopupWindow popupWindow, int MeasuredHeight, int MeasuredWidth, View layout)
 		{
 			View view = activity.LayoutInflater.Inflate(Resource.Layout.add_category, null);
-			view.FindViewById<LinearLayout>(Resource.Id.TaskCategoryPopupLinearLayout).LayoutParameters.Width = (int)(Android.App.Application.Context.Resources.DisplayMetrics.WidthPixels) - Utils.pxFromDP(50);
+			view.FindViewById<LinearLayout>(Resource.Id.TaskCategoryPopupLinearLayout).LayoutParameters.Width = Android.App.Application.Context.Resources.DisplayMetrics.WidthPixels - Utils.pxFromDP(50);
 
 			EditText categoryName = view.FindViewById<EditText>(Resource.Id.TaskCategoryName);
 			EditText categoryDescription = view.FindViewById<EditText>(Resource.Id.TaskCategoryDescription);

@@ -926,7 +926,7 @@ namespace DorlaFen.Droid
             ValueAnimator animator = ValueAnimator.OfInt(initHeight, finalHeight);
             animator.SetDuration((long)Utils.rollupAdapterFadeDuration);
             animator.StartDelay = startDelay;
-            animator.SetInterpolator(new DecelerateInterpolator((float)Utils.rollupAdapterDecelerateInterpolator));
+            animator.SetInterpolator(new DecelerateInterpolator(Utils.rollupAdapterDecelerateInterpolator));
 
             animator.Update += (object sender, ValueAnimator.AnimatorUpdateEventArgs e) =>
             {

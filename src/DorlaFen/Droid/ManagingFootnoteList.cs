@@ -53,7 +53,7 @@ namespace DorlaFen.Droid
 
             try
             {
-                ((ManagingFootnoteAdapter)ManagingFootnoteAdapter)?.stopUpdateTimer();
+                ManagingFootnoteAdapter?.stopUpdateTimer();
             }
             catch (Exception e)
             {
@@ -71,9 +71,9 @@ namespace DorlaFen.Droid
 
             try
             {
-                Activity.RunOnUiThread(() => { ((BaseAdapter)ManagingFootnoteAdapter)?.NotifyDataSetChanged(); });
+                Activity.RunOnUiThread(() => { ManagingFootnoteAdapter?.NotifyDataSetChanged(); });
 
-                ((ManagingFootnoteAdapter)ManagingFootnoteAdapter)?.startUpdateTimer();
+                ManagingFootnoteAdapter?.startUpdateTimer();
             }
             catch (Exception)
             {

@@ -49,7 +49,7 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void blinkTabText(int position)
         {
-            var tabStrip = (LinearLayout)MyPagerAdapterDRADERIO.getTabView();
+            var tabStrip = MyPagerAdapterDRADERIO.getTabView();
             var v = tabStrip.GetChildAt(position);
             TextView tv = (TextView)v;
 
@@ -68,7 +68,7 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void setTabTextCount(int position, int count)
         {
-            var tabStrip = (LinearLayout)MyPagerAdapterDRADERIO.getTabView();
+            var tabStrip = MyPagerAdapterDRADERIO.getTabView();
             var v = tabStrip.GetChildAt(position);
             TextView tv = (TextView)v;
 
@@ -95,7 +95,7 @@ namespace DorlaFen.Droid
         {
             // The first child of the tab control is taken as the LinearLayout that holds one
             // TextView per tab, in the same order as Titles.
-            var tabStrip = (LinearLayout)((ViewGroup)mainActivity.tabs).GetChildAt(0);
+            var tabStrip = (LinearLayout)mainActivity.tabs.GetChildAt(0);
             return tabStrip;
         }
 
@@ -225,7 +225,7 @@ namespace DorlaFen.Droid
         {
             if (position == 0)
             {
-                pendingFootnoteList = (PendingFootnoteList)PendingFootnoteList.PendingFootnoteListFactory();
+                pendingFootnoteList = PendingFootnoteList.PendingFootnoteListFactory();
                 return pendingFootnoteList;
             }
             else if (position == 1)
@@ -240,7 +240,7 @@ namespace DorlaFen.Droid
             }
             else if (position == 3)
             {
-                managingFootnoteList = (ManagingFootnoteList)ManagingFootnoteList.ManagingFootNoteListFactory();
+                managingFootnoteList = ManagingFootnoteList.ManagingFootNoteListFactory();
                 return managingFootnoteList;
             }
             // Positions outside 0 to 3 return null; Count keeps the pager within range.

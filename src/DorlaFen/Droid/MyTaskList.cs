@@ -89,7 +89,7 @@ namespace DorlaFen.Droid
 				// Only the Completed list sets the empty-list text from code.
 				if (statusType == FFNHRLayer.StatusTypes.Completed)
 				{
-				    TextView noCompletedTasksTextView = (TextView)view.FindViewById<TextView>(Resource.Id.your_completed_tasks_none);
+				    TextView noCompletedTasksTextView = view.FindViewById<TextView>(Resource.Id.your_completed_tasks_none);
                     noCompletedTasksTextView.Text = "You have no completed tasks.";
                 }
             } catch(Exception ex)

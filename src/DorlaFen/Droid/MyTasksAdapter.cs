@@ -258,7 +258,7 @@ namespace DorlaFen.Droid
                 iv1.Invalidate();
 
 				hideAcceptRejectButtons(view);
-				string color = context.Resources.GetString(Resource.Color.draderio_green).ToString();
+				string color = context.Resources.GetString(Resource.Color.draderio_green);
 				// The color string has the form #AARRGGBB. Substring(3) drops the '#' and the
 				// alpha pair, so the HTML font tag gets the six RRGGBB digits.
 				fromName.SetText(Html.FromHtml("<font color='#000000'>From: </font><font color='#" + color.Substring(3) + "'>" + Utils.getNoteAuthorName(ev) + "</font>"), TextView.BufferType.Spannable);
@@ -1027,7 +1027,7 @@ namespace DorlaFen.Droid
             if (ev.footNoteFileType == FootNote.FileTypeImage || ev.footNoteFileType == FootNote.FileTypeVideo || ev.footNoteFileType == FootNote.FileTypeText)
                 intent = new Intent(context, typeof(ViewImageTaskActivity));
 
-            ((Activity)context).StartActivity(intent);
+            context.StartActivity(intent);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
@@ -1042,7 +1042,7 @@ namespace DorlaFen.Droid
 			intent = new Intent(context, typeof(TaskConversationActivity));
 			intent.PutExtra("ConversationKey", ev.conversationKey);
 
-			((Activity)context).StartActivity(intent);
+			context.StartActivity(intent);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
 
@@ -1103,7 +1103,7 @@ namespace DorlaFen.Droid
 					});
 
 					intent = new Android.Content.Intent(context, typeof(TaskInfoActivity));
-					((Android.Content.Context)context).StartActivity(intent);
+					context.StartActivity(intent);
 					context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 				}
 				else
@@ -1246,7 +1246,7 @@ namespace DorlaFen.Droid
 
 			if (statusType == StatusTypes.Accepted)
 			{
-                ((Activity)MyPagerAdapterDRADERIO.mainActivity).RunOnUiThread(() =>
+                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                 {
                     // A progress of -1 shows an open-ended HUD. AnimationEnd dismisses it.
                     AndHUD.Shared.Show(taskMainWindow.Context, Android.App.Application.Context.Resources.GetString(Resource.String.accept_status_accepted), -1, MaskType.Black);
@@ -1254,7 +1254,7 @@ namespace DorlaFen.Droid
 			}
 			if (statusType == StatusTypes.Completed)
 			{
-                ((Activity)MyPagerAdapterDRADERIO.mainActivity).RunOnUiThread(() =>
+                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                 {
                     AndHUD.Shared.Show(taskMainWindow.Context, Android.App.Application.Context.Resources.GetString(Resource.String.accept_status_done), -1, MaskType.Black);
                 });
@@ -1264,7 +1264,7 @@ namespace DorlaFen.Droid
 			ValueAnimator animator = ValueAnimator.OfInt(taskMainWindowHeight, finalHeight);
 			animator.SetDuration((long)Utils.rollupAdapterFadeDuration);
 			animator.StartDelay = startDelay;
-			animator.SetInterpolator(new DecelerateInterpolator((float)Utils.rollupAdapterDecelerateInterpolator));
+			animator.SetInterpolator(new DecelerateInterpolator(Utils.rollupAdapterDecelerateInterpolator));
 			animator.Update += (sender, e) =>
 			{
 				ViewGroup.LayoutParams layoutParams = taskMainWindow.LayoutParameters;
@@ -1373,7 +1373,7 @@ namespace DorlaFen.Droid
 			animator.StartDelay = startDelay;
 			if (llParams.LeftMargin != 0)
 			{
-				animator.SetInterpolator(new DecelerateInterpolator((float)Utils.rollupAdapterDecelerateInterpolator));
+				animator.SetInterpolator(new DecelerateInterpolator(Utils.rollupAdapterDecelerateInterpolator));
 			}
 			else
 			{

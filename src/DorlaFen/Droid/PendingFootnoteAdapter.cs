@@ -238,7 +238,7 @@ namespace DorlaFen.Droid
             setAcceptStatus(view, wasNoteViewed);
 
             //set concatenated string
-            string sColor = ((string)context.Resources.GetString(Resource.Color.draderio_red)).ToString();
+            string sColor = context.Resources.GetString(Resource.Color.draderio_red);
             waitingUser.SetText(Html.FromHtml("<font color='#000000'>From: </font><font color='#" + sColor.Substring(3) + "'>" + Utils.getNoteAuthorName(ev) + "</font>"), TextView.BufferType.Spannable);
 
             // format date information
@@ -667,7 +667,7 @@ namespace DorlaFen.Droid
             // user does not have chat access to a task they have not accepted
             if (!ev.wasViewed)
             {
-                Utils.generalMessageDialog(context, (string)context.Resources.GetString(Resource.String.chat_private_message), "TaskMessenger");
+                Utils.generalMessageDialog(context, context.Resources.GetString(Resource.String.chat_private_message), "TaskMessenger");
                 return;
             }
 
@@ -1461,7 +1461,7 @@ namespace DorlaFen.Droid
             // 0xFFFFFFFF becomes -1.
             Android.Graphics.Color fromColor = view.Resources.GetColor(Resource.Color.draderioBackGroundColor);
             fromColor.A = 255;
-            uint start = (uint)uint.MaxValue;
+            uint start = uint.MaxValue;
             uint finish = (uint)fromColor.ToArgb();
 
             ObjectAnimator colorFade = ObjectAnimator.OfInt(noteTitle, "textColor", (int)start, (int)finish);
@@ -1777,7 +1777,7 @@ namespace DorlaFen.Droid
             // A user cannot reject a note that carries their own key; they get a message instead.
             if (ev.userPrimaryKey == Utils.currentUser.userPrimaryKey)
             {
-                Utils.generalMessageDialog(context, (string)Android.App.Application.Context.Resources.GetString(Resource.String.cant_reject_task_message), "TaskMessenger");
+                Utils.generalMessageDialog(context, Android.App.Application.Context.Resources.GetString(Resource.String.cant_reject_task_message), "TaskMessenger");
                 return;
             }
 

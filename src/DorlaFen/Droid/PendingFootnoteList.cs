@@ -42,7 +42,7 @@ namespace DorlaFen.Droid
 
             try
             {
-                ((PendingFootnoteAdapter)PendingFootnoteAdapter)?.stopUpdateTimer();
+                PendingFootnoteAdapter?.stopUpdateTimer();
             }
             catch (Exception e)
             {
@@ -58,9 +58,9 @@ namespace DorlaFen.Droid
 
             try
             {
-                Activity.RunOnUiThread(() => { ((BaseAdapter)PendingFootnoteAdapter)?.NotifyDataSetChanged(); });
+                Activity.RunOnUiThread(() => { PendingFootnoteAdapter?.NotifyDataSetChanged(); });
 
-                ((PendingFootnoteAdapter)PendingFootnoteAdapter)?.startUpdateTimer();
+                PendingFootnoteAdapter?.startUpdateTimer();
             }
             catch (Exception)
             {

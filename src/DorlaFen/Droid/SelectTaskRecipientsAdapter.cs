@@ -104,7 +104,7 @@ namespace DorlaFen.Droid
 			{// pattern for any other list (includs "no results" case)
 				// The create-team section shows only on row 0; other rows hide it, because views
 				// are recycled across positions.
-				view.FindViewById<LinearLayout>(Resource.Id.normaltaskrecipientLayout).Visibility = (ViewStates.Visible);
+				view.FindViewById<LinearLayout>(Resource.Id.normaltaskrecipientLayout).Visibility = ViewStates.Visible;
 
 				if (!String.IsNullOrEmpty(TeamCreationRowSearchString))
 				{
@@ -141,18 +141,18 @@ namespace DorlaFen.Droid
 				if (String.IsNullOrEmpty(TeamCreationRowSearchString))
 				{
 					// The row button area is shown only when no search is active.
-					view.FindViewById<LinearLayout>(Resource.Id.taskrecipientButtonLayout).Visibility = (ViewStates.Visible);
+					view.FindViewById<LinearLayout>(Resource.Id.taskrecipientButtonLayout).Visibility = ViewStates.Visible;
 				}
 				else
 				{
-					view.FindViewById<LinearLayout>(Resource.Id.taskrecipientButtonLayout).Visibility = (ViewStates.Gone);
+					view.FindViewById<LinearLayout>(Resource.Id.taskrecipientButtonLayout).Visibility = ViewStates.Gone;
 				}
-				view.FindViewById<LinearLayout>(Resource.Id.normaltaskrecipientLayout).Visibility = (ViewStates.Gone);
+				view.FindViewById<LinearLayout>(Resource.Id.normaltaskrecipientLayout).Visibility = ViewStates.Gone;
 			}
             if (taskRecipientDetails != null)
 			{
 				// Shown on every bind: the view may come from a row 0 that had no results.
-				view.FindViewById<LinearLayout>(Resource.Id.recipientLayout).Visibility = (ViewStates.Visible);
+				view.FindViewById<LinearLayout>(Resource.Id.recipientLayout).Visibility = ViewStates.Visible;
 
 				TextView rnTextView = view.FindViewById<TextView>(Resource.Id.recipientName);
 				// Case-insensitive prefix match; the matched prefix is wrapped in red. An empty
@@ -237,12 +237,12 @@ namespace DorlaFen.Droid
 					// Colour is derived from position, so a recipient's icon colour can change as
 					// the list shifts, e.g. after a search.
 					taskRecipientDetails.colorPosition = position % Utils.TaskRecipientIconColors.Length;
-					view.FindViewById<ImageView>(Resource.Id.Image).Visibility = (ViewStates.Gone);
+					view.FindViewById<ImageView>(Resource.Id.Image).Visibility = ViewStates.Gone;
 					TextView initialsTextView = view.FindViewById<TextView>(Resource.Id.initials);
 					initialsTextView.Text = taskRecipientDetails.initials;
 					initialsTextView.SetBackgroundColor(Color.ParseColor(Utils.TaskRecipientIconColors[taskRecipientDetails.colorPosition]));
 					RelativeLayout initialsIconLayout = view.FindViewById<RelativeLayout>(Resource.Id.initialsIconLayout);
-					initialsIconLayout.Visibility = (ViewStates.Visible);
+					initialsIconLayout.Visibility = ViewStates.Visible;
 					if (!initialsIconLayout.HasOnClickListeners)
 						initialsIconLayout.Click += recipientRowEvent;
 
@@ -257,10 +257,10 @@ namespace DorlaFen.Droid
 				}
 				else
 				{
-					view.FindViewById<RelativeLayout>(Resource.Id.initialsIconLayout).Visibility = (ViewStates.Gone);
+					view.FindViewById<RelativeLayout>(Resource.Id.initialsIconLayout).Visibility = ViewStates.Gone;
 					ImageView contactTnailPhotoImageView = view.FindViewById<ImageView>(Resource.Id.Image);
 					contactTnailPhotoImageView.SetImageBitmap(taskRecipientDetails.contactTnailPhoto);
-					contactTnailPhotoImageView.Visibility = (ViewStates.Visible);
+					contactTnailPhotoImageView.Visibility = ViewStates.Visible;
 					if (!contactTnailPhotoImageView.HasOnClickListeners)
 						contactTnailPhotoImageView.Click += recipientRowEvent;
 				}
@@ -288,7 +288,7 @@ namespace DorlaFen.Droid
 			}
 			else
 			{ // search results list has no elements to display 
-				view.FindViewById<LinearLayout>(Resource.Id.recipientLayout).Visibility = (ViewStates.Gone);
+				view.FindViewById<LinearLayout>(Resource.Id.recipientLayout).Visibility = ViewStates.Gone;
 			}
 
 
@@ -302,7 +302,7 @@ namespace DorlaFen.Droid
 				userToBedeleted = email;
 			}
 
-			Android.App.AlertDialog.Builder alertDialogBuilder = new Android.App.AlertDialog.Builder((Context)context, Resource.Style.AlertStyle);
+			Android.App.AlertDialog.Builder alertDialogBuilder = new Android.App.AlertDialog.Builder(context, Resource.Style.AlertStyle);
 			alertDialogBuilder.SetTitle(Application.Context.Resources.GetString(Resource.String.title_delete_subtask_recipient));
 			alertDialogBuilder.SetMessage(Html.FromHtml(String.Format(Application.Context.Resources.GetString(Resource.String.confirmation_delete_subtask_recipient), userToBedeleted)));
 			alertDialogBuilder.SetPositiveButton(Resource.String.delete, (senderAlert, args) =>
