@@ -50,10 +50,7 @@ namespace DorlaFen.Droid
         public static void blinkTabText(int position)
         {
             var tabStrip = MyPagerAdapterDRADERIO.getTabView();
-            var v = tabStrip.GetChildAt(position);
-            TextView tv = (TextView)v;
-
-            var textColor = tv.TextColors;
+            TextView tv = (TextView)tabStrip.GetChildAt(position);
 
             var anim = new AlphaAnimation(0.0f, 1.0f);
             anim.Duration = 150;
@@ -69,8 +66,7 @@ namespace DorlaFen.Droid
         public static void setTabTextCount(int position, int count)
         {
             var tabStrip = MyPagerAdapterDRADERIO.getTabView();
-            var v = tabStrip.GetChildAt(position);
-            TextView tv = (TextView)v;
+            TextView tv = (TextView)tabStrip.GetChildAt(position);
 
             if (count == 0)
             {
@@ -95,8 +91,7 @@ namespace DorlaFen.Droid
         {
             // The first child of the tab control is taken as the LinearLayout that holds one
             // TextView per tab, in the same order as Titles.
-            var tabStrip = (LinearLayout)mainActivity.tabs.GetChildAt(0);
-            return tabStrip;
+            return (LinearLayout)mainActivity.tabs.GetChildAt(0);
         }
 
         /// <summary>
@@ -214,8 +209,7 @@ namespace DorlaFen.Droid
 
         public override int GetItemPosition(Object objectValue)
         {
-            var r = base.GetItemPosition(objectValue);
-            return r;
+            return base.GetItemPosition(objectValue);
         }
 
         public override Int32 Count => Titles.Length;

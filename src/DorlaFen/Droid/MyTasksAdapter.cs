@@ -315,8 +315,6 @@ namespace DorlaFen.Droid
 						{
 							imgStatus.Rotation = 0;
 
-							int w = (int) imgStatus.Width;
-							int h = (int) imgStatus.Height;
                             Bitmap bm = Utils.decodeBitmapFileDescriptor(ev.tNailPath);
 							imgStatus.SetImageBitmap(bm);
 						}
