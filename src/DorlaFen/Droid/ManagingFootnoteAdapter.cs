@@ -491,7 +491,7 @@ namespace DorlaFen.Droid
             intent.PutExtra("notePosition", position);
             intent.PutExtra("pageSliderPosition", 3);
 
-            context.StartActivityForResult(intent, 16);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 
         }
@@ -507,7 +507,7 @@ namespace DorlaFen.Droid
 
             // Request code 11 marks the reminder result. It is kept separate from the due-date
             // code 16 so the caller can tell the two results apart.
-            context.StartActivityForResult(intent, 11);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
         

@@ -792,7 +792,7 @@ namespace DorlaFen.Droid
 			else
 				intent.PutExtra("pageSliderPosition", 1);
 
-			context.StartActivityForResult(intent, 16);
+			context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
 
@@ -1437,7 +1437,7 @@ namespace DorlaFen.Droid
 
 			intent.PutExtra("pageSliderPosition", 1);
 
-			context.StartActivityForResult(intent, 11);
+			context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
@@ -1834,7 +1834,7 @@ namespace DorlaFen.Droid
 
 			// Request code 17. The reject parcel is filled before the activity starts, so it is
 			// ready when the screen opens.
-			context.StartActivityForResult(intent, 17);
+			context.StartActivityForResult(intent, (int)ActivityEventIDs.blockedTask);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
   	}

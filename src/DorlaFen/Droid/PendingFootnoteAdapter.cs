@@ -1785,7 +1785,7 @@ namespace DorlaFen.Droid
             // under request code 1.
             RejectTaskParcel.rejectTaskFactory(view.FindViewById<LinearLayout>(Resource.Id.pendingTaskContainer), this, ev, ActivityEventIDs.rejectTask, null);
             Android.Content.Intent intent = new Android.Content.Intent(context, typeof(RejectTaskActivity));
-            context.StartActivityForResult(intent, 1);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.rejectTask);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
