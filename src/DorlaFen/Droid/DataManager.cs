@@ -646,10 +646,10 @@ namespace DorlaFen.Droid
                 // there.
                 MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                 {
-                    MyPagerAdapterDRADERIO.setTabTextCount(0, getPendingDataCount());
-                    MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
-                    MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
-                    MyPagerAdapterDRADERIO.setTabTextCount(3, getManagingDataCount());
+                    MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.Pending, getPendingDataCount());
+                    MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.MyTasks, getMyTasksDataCount());
+                    MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.doneTasks, getMyCompletedDataCount());
+                    MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.Managing, getManagingDataCount());
                 });
                 
             }
@@ -700,7 +700,7 @@ namespace DorlaFen.Droid
                         // This runs later on the UI thread and takes the pending lock again.
                         // Monitor locks can be re-entered, so this call never waits on the lock
                         // this method holds.
-                        MyPagerAdapterDRADERIO.setTabTextCount(0, getPendingDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.Pending, getPendingDataCount());
                     });
 
                     // The redraw is called while the pending lock is still held.
@@ -823,7 +823,7 @@ namespace DorlaFen.Droid
 
                     MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                     {
-                        MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.MyTasks, getMyTasksDataCount());
                     });
 
                     MyPagerAdapterDRADERIO.redrawMyTasksView();
@@ -869,7 +869,7 @@ namespace DorlaFen.Droid
 
                     MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                     {
-                        MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.doneTasks, getMyCompletedDataCount());
                     });
 
                     MyPagerAdapterDRADERIO.redrawDoneView();
@@ -933,8 +933,8 @@ namespace DorlaFen.Droid
 
                     MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                     {
-                        MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
-                        MyPagerAdapterDRADERIO.setTabTextCount(2, getMyCompletedDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.MyTasks, getMyTasksDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.doneTasks, getMyCompletedDataCount());
                     });
 
                     MyPagerAdapterDRADERIO.redrawMyTasksView();
@@ -1001,8 +1001,8 @@ namespace DorlaFen.Droid
 
                     MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                     {
-                        MyPagerAdapterDRADERIO.setTabTextCount(0, getPendingDataCount());
-                        MyPagerAdapterDRADERIO.setTabTextCount(1, getMyTasksDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.Pending, getPendingDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.MyTasks, getMyTasksDataCount());
                     });
 
                     MyPagerAdapterDRADERIO.redrawPendingTasksView();
@@ -1187,7 +1187,7 @@ namespace DorlaFen.Droid
 
                     MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                     {
-                        MyPagerAdapterDRADERIO.setTabTextCount(3, getManagingDataCount());
+                        MyPagerAdapterDRADERIO.setTabTextCount((int)PageSliderPosition.Managing, getManagingDataCount());
                     });
 
                     MyPagerAdapterDRADERIO.redrawManagingTasksView();

@@ -489,7 +489,7 @@ namespace DorlaFen.Droid
 
             intent = new Intent(context, typeof(SetDueDateActivity));
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 3);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Managing);
 
             context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
@@ -503,7 +503,7 @@ namespace DorlaFen.Droid
 
             intent = new Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 3);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Managing);
 
             // Request code 11 marks the reminder result. It is kept separate from the due-date
             // code 16 so the caller can tell the two results apart.

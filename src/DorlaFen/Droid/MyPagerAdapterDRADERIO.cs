@@ -74,7 +74,7 @@ namespace DorlaFen.Droid
             }
             else
             {
-                if (position == 3)
+                if (position == (int)PageSliderPosition.Managing)
                 {
                     // The Assign tab uses a localized string read as HTML instead of its plain
                     // title, so the resource may hold markup.
@@ -104,11 +104,11 @@ namespace DorlaFen.Droid
             {
                 if (mainActivity?.viewPager != null)
                 {
-                        if (mainActivity.viewPager.CurrentItem == 1)
+                        if (mainActivity.viewPager.CurrentItem == (int)PageSliderPosition.MyTasks)
                         {
                             redrawMyTasksView();
                         }
-                        if (mainActivity.viewPager.CurrentItem == 0)
+                        if (mainActivity.viewPager.CurrentItem == (int)PageSliderPosition.Pending)
                         {
                             redrawPendingTasksView();
                         }
@@ -217,22 +217,22 @@ namespace DorlaFen.Droid
         // Return the Fragment associated with a specified position
         public override Android.Support.V4.App.Fragment GetItem(Int32 position)
         {
-            if (position == 0)
+            if (position == (int)PageSliderPosition.Pending)
             {
                 pendingFootnoteList = PendingFootnoteList.PendingFootnoteListFactory();
                 return pendingFootnoteList;
             }
-            else if (position == 1)
+            else if (position == (int)PageSliderPosition.MyTasks)
             {
                 myTasksList = MyTaskList.MyTaskListFactory(StatusTypes.Accepted);
                 return myTasksList;
             }
-            else if (position == 2)
+            else if (position == (int)PageSliderPosition.doneTasks)
             {
                 doneTaskList = MyTaskList.MyTaskListFactory(StatusTypes.Completed);
                 return doneTaskList;
             }
-            else if (position == 3)
+            else if (position == (int)PageSliderPosition.Managing)
             {
                 managingFootnoteList = ManagingFootnoteList.ManagingFootNoteListFactory();
                 return managingFootnoteList;

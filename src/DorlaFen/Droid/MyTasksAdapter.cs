@@ -788,9 +788,9 @@ namespace DorlaFen.Droid
             intent.PutExtra("notePosition", ListItemPosition);
 
 			if (statusType == StatusTypes.Completed)
-				intent.PutExtra("pageSliderPosition", 2);
+				intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.doneTasks);
 			else
-				intent.PutExtra("pageSliderPosition", 1);
+				intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.MyTasks);
 
 			context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
@@ -1283,11 +1283,11 @@ namespace DorlaFen.Droid
 			// Blinks the tab the task is moving to: index 2 when accepting, 1 when completing.
 			if (statusType == StatusTypes.Accepted)
 			{
-				MyPagerAdapterDRADERIO.blinkTabText(2);
+				MyPagerAdapterDRADERIO.blinkTabText((int)PageSliderPosition.doneTasks);
 			}
 			if (statusType == StatusTypes.Completed)
 			{
-				MyPagerAdapterDRADERIO.blinkTabText(1);
+				MyPagerAdapterDRADERIO.blinkTabText((int)PageSliderPosition.MyTasks);
 			}
 		}
 
@@ -1435,7 +1435,7 @@ namespace DorlaFen.Droid
             intent = new Android.Content.Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", listItemPosition);
 
-			intent.PutExtra("pageSliderPosition", 1);
+			intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.MyTasks);
 
 			context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);

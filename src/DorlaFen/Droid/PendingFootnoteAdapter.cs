@@ -1545,7 +1545,7 @@ namespace DorlaFen.Droid
             // update the count for the accepted view
             if (statusType == StatusTypes.Accepted)
             {
-                MyPagerAdapterDRADERIO.blinkTabText(1);
+                MyPagerAdapterDRADERIO.blinkTabText((int)PageSliderPosition.MyTasks);
             }
         }
 
@@ -1861,7 +1861,7 @@ namespace DorlaFen.Droid
             // The due-date and reminder screens receive the list position, not a key. It
             // identifies the note only while the pending list keeps its order.
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 0);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Pending);
             context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
@@ -1873,7 +1873,7 @@ namespace DorlaFen.Droid
             Android.Content.Intent intent = null;
             intent = new Android.Content.Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 0);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Pending);
             context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
