@@ -763,15 +763,15 @@ namespace DorlaFen.Droid
 			// Priority lives in the low two bits of rotation: 0 is normal, 1 is low and 2 is high.
 			// A value of 3 matches no branch, so the icon keeps the image it already had.
 			int p = priority & 0x3;
-			if ((priority & 0x3) == 0)
+			if ((priority & 0x3) == NoteRotation.Normal)
 			{
 				iv.SetImageResource(Resource.Drawable.normal_priority_icon);
 			}
-			if (p == 1)
+			if (p == NoteRotation.Low)
 			{
 				iv.SetImageResource(Resource.Drawable.low_priority_icon);
 			}
-			if (p == 2)
+			if (p == NoteRotation.High)
 			{
 				iv.SetImageResource(Resource.Drawable.high_priority_icon);
 			}
@@ -1486,15 +1486,15 @@ namespace DorlaFen.Droid
             LinearLayout highPriorityLL = layout.FindViewById<LinearLayout>(Resource.Id.highPriorityLL);
 
 			// Highlights the note's current priority when the popup opens.
-			if ((ev.rotation & 0x03) == 0)
+			if ((ev.rotation & 0x03) == NoteRotation.Normal)
             {
                 normalPriorityLL.SetBackgroundResource(Resource.Drawable.collect_circle_mid);
             }
-            if ((ev.rotation & 0x03) == 1)
+            if ((ev.rotation & 0x03) == NoteRotation.Low)
             {
                 lowPriorityLL.SetBackgroundResource(Resource.Drawable.pink_left_click);
             }
-            if ((ev.rotation & 0x03) == 2)
+            if ((ev.rotation & 0x03) == NoteRotation.High)
             {
                 highPriorityLL.SetBackgroundResource(Resource.Drawable.orange_right_click);
             }
@@ -1562,40 +1562,40 @@ namespace DorlaFen.Droid
 				lowPriorityLL.SetBackgroundResource(Resource.Drawable.pink_left_click);
                 normalPriorityLL.SetBackgroundColor(Color.Transparent);
                 highPriorityLL.SetBackgroundColor(Color.Transparent);
-                return 0x00000001;
+                return NoteRotation.Low;
 			}
 			if (sender.Id == normalPriorityID.Id || sender.Id == normalPriorityImageID.Id)
 			{
 				normalPriorityLL.SetBackgroundResource(Resource.Drawable.collect_circle_mid);
 				lowPriorityLL.SetBackgroundColor(Color.Transparent);
 				highPriorityLL.SetBackgroundColor(Color.Transparent);
-				return 0x00000000;
+				return NoteRotation.Normal;
 			}
 			if (sender.Id == highPriorityID.Id || sender.Id == highPriorityImageID.Id)
 			{
 				highPriorityLL.SetBackgroundResource(Resource.Drawable.orange_right_click);
 				normalPriorityLL.SetBackgroundColor(Color.Transparent);
 				lowPriorityLL.SetBackgroundColor(Color.Transparent);
-				return 0x00000002;
+				return NoteRotation.High;
 			}
-			return 0x00000000;
+			return NoteRotation.Normal;
 		}
 
 		private void setTaskPriorityUI(Note ev, View view)
 		{
-			if ((ev.rotation & 0x03) == 0)
+			if ((ev.rotation & 0x03) == NoteRotation.Normal)
 			{
 				view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).SetImageResource(Resource.Drawable.normal_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).SetImageResource(Resource.Drawable.normal_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).SetImageResource(Resource.Drawable.normal_priority_icon);
 			}
-			if ((ev.rotation & 0x03) == 1)
+			if ((ev.rotation & 0x03) == NoteRotation.Low)
 			{
 				view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).SetImageResource(Resource.Drawable.low_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).SetImageResource(Resource.Drawable.low_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).SetImageResource(Resource.Drawable.low_priority_icon);
 			}
-			if ((ev.rotation & 0x03) == 2)
+			if ((ev.rotation & 0x03) == NoteRotation.High)
 			{
 				view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).SetImageResource(Resource.Drawable.high_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).SetImageResource(Resource.Drawable.high_priority_icon);
