@@ -303,14 +303,14 @@ namespace DorlaFen.Droid
                     int? noteType = FFNDB.getNoteTypeFromPrimaryKey(footNotePrimaryKey);
                     // A null type goes down the message path with type 1. Any other type counts as
                     // a new assignment and is collected for one batched step after the loop.
-                    if (noteType == null || noteType == 1)
+                    if (noteType == null || noteType == (int)FootNoteType.Reply)
                     {
                         Note note = null;
                         string ck = null;
                         var footNoteSubType = FFNDB.getNoteSubTypeFromPrimaryKey(footNotePrimaryKey);
                         if (footNoteSubType != null)
                         {
-                            if (footNoteSubType == 6)
+                            if (footNoteSubType == (int)FootNoteSubType.DueDateChange)
                             {
                                 ck = FFNDB.getNoteConversationKeyFromPK(footNotePrimaryKey);
                                 Note r = FFNDB.getOriginalNote(ck);
@@ -319,7 +319,7 @@ namespace DorlaFen.Droid
                                 // the original note of the conversation.
                                 updateActiveNoteExpirationDate(r, note.caption); // The caption holds the number of millis until reminder
                             }
-                            else if (footNoteSubType == 7)
+                            else if (footNoteSubType == (int)FootNoteSubType.TaskPriorityChange)
                             {
                                 ck = FFNDB.getNoteConversationKeyFromPK(footNotePrimaryKey);
                                 Note r = FFNDB.getOriginalNote(ck);
@@ -355,7 +355,7 @@ namespace DorlaFen.Droid
                                 // assignments, are still handled.
                                 continue;
                             }
-                            else if (footNoteSubType != null && footNoteSubType == 2)
+                            else if (footNoteSubType != null && footNoteSubType == (int)FootNoteSubType.Completed)
                             {
                                 if (note == null)
                                 {
@@ -378,7 +378,7 @@ namespace DorlaFen.Droid
                                 note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey);
                             }
 
-                            if (note.footNoteSubType == 2)
+                            if (note.footNoteSubType == (int)FootNoteSubType.Completed)
                             {
                                 Notifications.createCompletedNotification(instanceOfOurApplication, note.conversationKey, note.fromUserName);
                             }

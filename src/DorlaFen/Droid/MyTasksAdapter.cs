@@ -1088,7 +1088,7 @@ namespace DorlaFen.Droid
 				{
 					// When the current user is not a participating sender and the subtype is not
 					// 4, the owner and unnamed entries are removed before display.
-					if (FFNDB.isParticipatingSender(ev.footNotePrimaryKey) == false && ev.footNoteSubType != 4)
+					if (FFNDB.isParticipatingSender(ev.footNotePrimaryKey) == false && ev.footNoteSubType != (int)FootNoteSubType.Reassigned)
 					{
 						removeTaskOwnerFromList(ev, userStatusList);
 					}
