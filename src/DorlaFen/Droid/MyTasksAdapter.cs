@@ -235,27 +235,27 @@ namespace DorlaFen.Droid
 				}
 
 				// Copies the current layout params so that only the right margin changes (31 dp).
-				ImageView iv1 = view.FindViewById<ImageView>(Resource.Id.attachmentArrowRight);
-				LinearLayout.LayoutParams ll1 = new LinearLayout.LayoutParams(iv1.LayoutParameters);
-				ll1.RightMargin = Utils.pxFromDP(31);
-				iv1.LayoutParameters = ll1;
+				ImageView attachmentArrow = view.FindViewById<ImageView>(Resource.Id.attachmentArrowRight);
+				LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(attachmentArrow.LayoutParameters);
+				layoutParams.RightMargin = Utils.pxFromDP(31);
+				attachmentArrow.LayoutParameters = layoutParams;
 
-				View v = view.FindViewById<TextView>(Resource.Id.taskStatus);
-				ll1 = new LinearLayout.LayoutParams(v.LayoutParameters);
-				ll1.RightMargin = Utils.pxFromDP(31);
-				v.LayoutParameters = ll1;
+				View taskStatusView = view.FindViewById<TextView>(Resource.Id.taskStatus);
+				layoutParams = new LinearLayout.LayoutParams(taskStatusView.LayoutParameters);
+				layoutParams.RightMargin = Utils.pxFromDP(31);
+				taskStatusView.LayoutParameters = layoutParams;
 
-				iv1.Visibility = ViewStates.Visible;
+				attachmentArrow.Visibility = ViewStates.Visible;
 
 				// The clip icon shows reply state: orange active for unviewed replies, gray active
 				// when all replies are viewed, and orange inactive when there are none.
 				if (FFNDB.anyUnviewedReplyNotes(ev.conversationKey))
-                    iv1.SetImageResource(Resource.Drawable.roll_orange_active_clip);
+                    attachmentArrow.SetImageResource(Resource.Drawable.roll_orange_active_clip);
                 else if (FFNDB.anyViewedReplyNotes(ev.conversationKey))
-                    iv1.SetImageResource(Resource.Drawable.roll_gray_active_clip);
+                    attachmentArrow.SetImageResource(Resource.Drawable.roll_gray_active_clip);
                 else
-                    iv1.SetImageResource(Resource.Drawable.roll_orange_inactive_clip);
-                iv1.Invalidate();
+                    attachmentArrow.SetImageResource(Resource.Drawable.roll_orange_inactive_clip);
+                attachmentArrow.Invalidate();
 
 				hideAcceptRejectButtons(view);
 				string color = context.Resources.GetString(Resource.Color.draderio_green);
@@ -500,7 +500,7 @@ namespace DorlaFen.Droid
 					iconReminder.Click += getDueDateEventHandler;
 				}
 
-				if (iv1.HasOnClickListeners == false)
+				if (attachmentArrow.HasOnClickListeners == false)
 				{
 					EventHandler getChatEventHandler = (sender, e) =>
 					{
@@ -511,7 +511,7 @@ namespace DorlaFen.Droid
 							chatSelected(view);
 						}
 					};
-					iv1.Click += getChatEventHandler;
+					attachmentArrow.Click += getChatEventHandler;
 					((ViewTagHolder)view.Tag).getChatEventHandler = getChatEventHandler;
 				}
 
@@ -1218,7 +1218,7 @@ namespace DorlaFen.Droid
             // anything directly.
             if (statusType == StatusTypes.Accepted)
             {
-                launchPictureMenu(taskDone, ev, view);
+                launchTaskStatusMenu(taskDone, ev, view);
 			}
 			else
             {
@@ -1501,14 +1501,14 @@ namespace DorlaFen.Droid
 
             EventHandler prioritySelectEvent = (sender, e) =>
             {
-                int setRInt = 0;
-                setRInt = prioritySelected((View)sender, lowPriorityID, lowPriorityImageID, lowPriorityLL,
+                int priority = 0;
+                priority = prioritySelected((View)sender, lowPriorityID, lowPriorityImageID, lowPriorityLL,
                     normalPriorityID, normalPriorityImageID, normalPriorityLL, highPriorityID, highPriorityImageID, highPriorityLL);
                 // Writes the chosen priority into the low two bits of rotation and keeps every
                 // higher bit. OR-ing with 3 sets both bits, then the mask clears them and puts
-                // back setRInt. For example, rotation 0x15 with high (2) selected gives 0x15 | 3 =
+                // back priority. For example, rotation 0x15 with high (2) selected gives 0x15 | 3 =
                 // 0x17, then 0x17 & 0xFFFFFFFE = 0x16.
-                ev.rotation = (ev.rotation | 0x00000003) & (int)(0xFFFFFFFC | setRInt);
+                ev.rotation = (ev.rotation | 0x00000003) & (int)(0xFFFFFFFC | priority);
                 setTaskPriorityUI(ev, view);
                 FFNDB.updateActiveNotePriority(ev.rotation, ev.footNotePrimaryKey);
                 // Only the task's original author pushes a priority change to the server. For
@@ -1651,10 +1651,10 @@ namespace DorlaFen.Droid
 			// insertTaskCategory.
 			if (taskCategoryName != null)
 			{
-				string x = taskCategoryName.ToLower();
+				string taskCategoryNameLowerCase = taskCategoryName.ToLower();
 				foreach (TaskCategoriesDetails item in Utils.taskCategoriesList)
 				{
-					if (item.categoryName.ToLower().Equals(x))
+					if (item.categoryName.ToLower().Equals(taskCategoryNameLowerCase))
 					{
 						return;
 					}
@@ -1723,21 +1723,21 @@ namespace DorlaFen.Droid
 			}
 		}
 
-		private void launchPictureMenu(TextView attachmentTextView, Note ev, View view)
+		private void launchTaskStatusMenu(TextView statusTextView, Note ev, View view)
 		{
-			PopupMenu menu = new PopupMenu(MainActivity.ctw, attachmentTextView, GravityFlags.Right);
+			PopupMenu menu = new PopupMenu(MainActivity.ctw, statusTextView, GravityFlags.Right);
 			// PopupMenu has no public switch to show item icons. This reaches its private "mPopup"
 			// field through reflection and calls setForceShowIcon(true). If the platform lacks
 			// that field or method, the reflection call throws.
-			Java.Lang.Reflect.Field mWidthPopup = menu.Class.GetDeclaredField("mPopup");
-			mWidthPopup.Accessible = true;
-			Java.Lang.Object foo1 = mWidthPopup.Get(menu);
-			foo1.Class.GetDeclaredMethod("setForceShowIcon", new Java.Lang.Class[] { Java.Lang.Boolean.Type }).Invoke(foo1, new Java.Lang.Object[] { true });
+			Java.Lang.Reflect.Field popupField = menu.Class.GetDeclaredField("mPopup");
+			popupField.Accessible = true;
+			Java.Lang.Object popup = popupField.Get(menu);
+			popup.Class.GetDeclaredMethod("setForceShowIcon", new Java.Lang.Class[] { Java.Lang.Boolean.Type }).Invoke(popup, new Java.Lang.Object[] { true });
 			menu.Inflate(Resource.Menu.task_status_menu);
 
-			menu.MenuItemClick += async delegate (object s1, PopupMenu.MenuItemClickEventArgs arg1)
+			menu.MenuItemClick += async delegate (object sender, PopupMenu.MenuItemClickEventArgs e)
 			{
-				int itemId = arg1.Item.ItemId;
+				int itemId = e.Item.ItemId;
 				// Accepted and paused change only the in-memory note, the label and the server.
 				// The completed branch below also writes the database.
 				if (itemId == Resource.Id.acceptedTaskID)
@@ -1816,7 +1816,7 @@ namespace DorlaFen.Droid
 				menu.Menu.GetItem(2).SetTitle(WebUtility.HtmlDecode(context.Resources.GetString(Resource.String.dot_with_space)) + Android.App.Application.Context.Resources.GetString(Resource.String.accept_status_blocked));
 			}
 
-			menu.DismissEvent += (s2, arg2) =>
+			menu.DismissEvent += (sender, e) =>
 			{
 			};
 
