@@ -1115,16 +1115,16 @@ namespace DorlaFen.Droid
             }
         }
 
-        public void showPriorityOptionsDialog(View view, View priorityTextTaskID)
+        public void showPriorityOptionsDialog(View view, View anchorView)
         {
             int[] coordinates = new int[2];
-            priorityTextTaskID.GetLocationOnScreen(coordinates);
+            anchorView.GetLocationOnScreen(coordinates);
             System.Drawing.Point clickPoint = new System.Drawing.Point(coordinates[0], coordinates[1]);
 
-            ShowStatusPopup(clickPoint, view);
+            ShowPriorityPopup(clickPoint, view);
         }
 
-        private void ShowStatusPopup(System.Drawing.Point p, View view)
+        private void ShowPriorityPopup(System.Drawing.Point p, View view)
         {
             View layout = context.LayoutInflater.Inflate(Resource.Layout.taskPriorityPopUpView, null);
             int position = ((ViewTagHolder)view.Tag).listItemPosition;

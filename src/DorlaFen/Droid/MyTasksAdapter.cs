@@ -1441,15 +1441,15 @@ namespace DorlaFen.Droid
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
-		public void showPriorityOptionsDialog(View view, View priorityTextTaskID)
+		public void showPriorityOptionsDialog(View view, View anchorView)
         {
             int[] viewLocation = new int[2];
-            priorityTextTaskID.GetLocationOnScreen(viewLocation);
+            anchorView.GetLocationOnScreen(viewLocation);
             System.Drawing.Point viewLocationPoint = new System.Drawing.Point(viewLocation[0], viewLocation[1]);
-            ShowStatusPopup(viewLocationPoint, view);
+            ShowPriorityPopup(viewLocationPoint, view);
         }
 
-		void ShowStatusPopup(System.Drawing.Point p, View view)
+		void ShowPriorityPopup(System.Drawing.Point p, View view)
 		{
 			View layout = context.LayoutInflater.Inflate(Resource.Layout.change_priority_menu, null);
 

@@ -1881,16 +1881,16 @@ namespace DorlaFen.Droid
         /// <summary>
         /// Opens the priority popup anchored at the screen position of the given view.
         /// </summary>
-        public void showPriorityOptionsDialog(View view, View priorityTextTaskID)
+        public void showPriorityOptionsDialog(View view, View anchorView)
         {
             int[] viewLocation = new int[2];
-            priorityTextTaskID.GetLocationOnScreen(viewLocation);
+            anchorView.GetLocationOnScreen(viewLocation);
             System.Drawing.Point p = new System.Drawing.Point(viewLocation[0], viewLocation[1]);
 
-            ShowStatusPopup(p, view);
+            ShowPriorityPopup(p, view);
         }
 
-        private void ShowStatusPopup(System.Drawing.Point p, View view)
+        private void ShowPriorityPopup(System.Drawing.Point p, View view)
         {
             // Inflate the popup layout
             View layout = context.LayoutInflater.Inflate(Resource.Layout.priority_adapter, null);
