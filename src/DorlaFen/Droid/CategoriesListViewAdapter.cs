@@ -102,7 +102,7 @@ namespace DorlaFen.Droid
 					// Re-reads the category at click time because the captured one belongs to
 					// whichever position first bound this view.
 					taskCategoriesDetails = iTaskCategoriesManager.getTaskCategory(itemPosition);
-					removeUserFromList(itemPosition, taskCategoriesDetails.categoryName);
+					removeCategoryFromList(itemPosition, taskCategoriesDetails.categoryName);
 				};
 				removeCategoryButton.Click += clickremoveCategory;
 			}
@@ -136,7 +136,7 @@ namespace DorlaFen.Droid
 			iTaskCategoriesManager.setSelectedTaskCategory(position, ev);
 		}
 
-		void removeUserFromList(int position, string categoryName)
+		void removeCategoryFromList(int position, string categoryName)
 		{
 
 			// Deleting at or above the selection falls back to row 0, e.g. deleting row 2 while

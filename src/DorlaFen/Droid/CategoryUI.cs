@@ -151,10 +151,10 @@ namespace DorlaFen.Droid
 					// user; the database is updated in either case.
 					if (Utils.currentUser.userPrimaryKey == ev.userPrimaryKey)
 					{
-						FFNHRLayer.Note evn = DataManager.getManagingNoteFromPrimaryKey(ev.footNotePrimaryKey);
-						if (evn != null)
+						FFNHRLayer.Note managingNote = DataManager.getManagingNoteFromPrimaryKey(ev.footNotePrimaryKey);
+						if (managingNote != null)
 						{
-							evn.taskCategory = ev.taskCategory;
+							managingNote.taskCategory = ev.taskCategory;
 						}
 
 					}

@@ -163,9 +163,9 @@ namespace DorlaFen.Droid
         {
             PopupMenu menu = new PopupMenu(MainActivity.ctw, icCamera);
             menu.Inflate(Resource.Menu.PictureType);
-            menu.MenuItemClick += async (s1, arg1) =>
+            menu.MenuItemClick += async (sender, e) =>
             {
-                switch (arg1.Item.ItemId)
+                switch (e.Item.ItemId)
                 {
                     case Resource.Id.takePicture:
                         // The picture activity starts only after the matching permission is
@@ -183,7 +183,7 @@ namespace DorlaFen.Droid
                         break;
                 }
             };
-            menu.DismissEvent += (s2, arg2) =>
+            menu.DismissEvent += (sender, e) =>
             {
             };
             menu.Show();

@@ -313,19 +313,19 @@ namespace DorlaFen.Droid
                             if (footNoteSubType == (int)FootNoteSubType.DueDateChange)
                             {
                                 ck = FFNDB.getNoteConversationKeyFromPK(footNotePrimaryKey);
-                                Note r = FFNDB.getOriginalNote(ck);
+                                Note originalNote = FFNDB.getOriginalNote(ck);
                                 note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey);
                                 // Subtype 6 means the caption holds a lifetime in milliseconds for
                                 // the original note of the conversation.
-                                updateActiveNoteExpirationDate(r, note.caption); // The caption holds the number of millis until reminder
+                                updateActiveNoteExpirationDate(originalNote, note.caption); // The caption holds the number of millis until reminder
                             }
                             else if (footNoteSubType == (int)FootNoteSubType.TaskPriorityChange)
                             {
                                 ck = FFNDB.getNoteConversationKeyFromPK(footNotePrimaryKey);
-                                Note r = FFNDB.getOriginalNote(ck);
+                                Note originalNote = FFNDB.getOriginalNote(ck);
                                 note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey);
                                 // For subtype 7 the caption holds the new priority as an integer.
-                                updateActiveNotePriority(r, note.caption);
+                                updateActiveNotePriority(originalNote, note.caption);
                             }
                             else
                             {

@@ -123,17 +123,17 @@ namespace DorlaFen.Droid
 					view.FindViewById<TextView>(Resource.Id.createTeamTextView).SetText(Html.FromHtml(Application.Context.Resources.GetString(Resource.String.createTeam3)), TextView.BufferType.Spannable);
 				}
 				view.FindViewById<TextView>(Resource.Id.addUserText).Text = Application.Context.Resources.GetString(Resource.String.addSubTask);
-				TextView createTeamEvent = view.FindViewById<TextView>(Resource.Id.addUserText);
+				TextView addUserTextView = view.FindViewById<TextView>(Resource.Id.addUserText);
 				// Listeners are added only once per view; the handler reads nothing
 				// position-specific, so recycling keeps it valid.
-				if (!createTeamEvent.HasOnClickListeners)
+				if (!addUserTextView.HasOnClickListeners)
 				{
 					EventHandler createTeamEventHandler = async delegate (object sender, EventArgs e)
 					{
 						await iTaskRecipientsDetailsManager.showTeams();
 					};
 
-					createTeamEvent.Click += createTeamEventHandler;
+					addUserTextView.Click += createTeamEventHandler;
 				}
 			}
 			else
