@@ -211,12 +211,12 @@ namespace DorlaFen.Droid
                 // example three recipients show the first name and then " +2".
                 if (UserStatusList.Count >= 0)
                 {
-                    tv_status.SetText(Html.FromHtml(("<font color='#000000'>To: </font>" + statusText)), TextView.BufferType.Spannable);
+                    tv_status.SetText(Html.FromHtml("<font color='#000000'>To: </font>" + statusText), TextView.BufferType.Spannable);
                 }
 
                 if (UserStatusList.Count > 1)
                 {
-                    tv_status.SetText(Html.FromHtml(("<font color='#000000'>To: </font>" + statusText) + "<font color='#000000'> +" + (UserStatusList.Count - 1) + "</font>"), TextView.BufferType.Spannable);
+                    tv_status.SetText(Html.FromHtml("<font color='#000000'>To: </font>" + statusText + "<font color='#000000'> +" + (UserStatusList.Count - 1) + "</font>"), TextView.BufferType.Spannable);
                 }
 
                 ImageView iv_reminderIcon = view.FindViewById<ImageView>(Resource.Id.iv_reminderIcon);
@@ -616,7 +616,7 @@ namespace DorlaFen.Droid
             {
                 tvExpires.Visibility = ViewStates.Gone;
                 var fmt = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString((Utils.timeFormat), Utils.dateTimeCultureInfo));
+                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
                 return;
             }
 
@@ -665,7 +665,7 @@ namespace DorlaFen.Droid
                 nDisplayProp.dueDateFormat = DueDateFormat.Date;
                 tvExpires.Visibility = ViewStates.Gone;
                 var fmt = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString((Utils.timeFormat), Utils.dateTimeCultureInfo));
+                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
             }
             else if (nDisplayProp.dueDateFormat == DueDateFormat.Date)
             {
