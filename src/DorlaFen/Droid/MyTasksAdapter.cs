@@ -939,8 +939,8 @@ namespace DorlaFen.Droid
 				if (ndp.dueDateFormat == DueDateFormat.Date)
                 {
 					pendingTitle.Visibility = ViewStates.Gone;
-                    string strM = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-                    pendingExpirationDate.Text = string.Format("{0} {1}  ", strM, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
+                    string customFormattedDueDate = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
+                    pendingExpirationDate.Text = string.Format("{0} {1}  ", customFormattedDueDate, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
                 }
 				else if (ndp.dueDateFormat == DueDateFormat.CountDown)
 				{
@@ -992,8 +992,8 @@ namespace DorlaFen.Droid
             {
 				ndp.dueDateFormat = DueDateFormat.Date;
 				pendingTitle.Visibility = ViewStates.Gone;
-				string strM = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-				pendingExpirationDate.Text = string.Format("{0} {1}  ", strM, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
+				string customFormattedDueDate = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
+				pendingExpirationDate.Text = string.Format("{0} {1}  ", customFormattedDueDate, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
 			}
 			else if (ndp.dueDateFormat == DueDateFormat.Date)
 			{
