@@ -982,16 +982,16 @@ namespace DorlaFen.Droid
 
         private void setStatusView(View view, List<UserStatus> UserStatusList)
         {
-            LinearLayout ll = view.FindViewById<LinearLayout>(Resource.Id.statusViews);
+            LinearLayout statusViews = view.FindViewById<LinearLayout>(Resource.Id.statusViews);
             // The per-recipient status rows are rebuilt on every bind, so a recycled view does not
             // keep the previous task's recipients.
-            ll.RemoveAllViews();
+            statusViews.RemoveAllViews();
 
             // Tapping the status strip opens details only when recipients exist. The handler is
             // attached once and is never detached on recycle.
-            if (UserStatusList.Count > 0 && !ll.HasOnClickListeners)
+            if (UserStatusList.Count > 0 && !statusViews.HasOnClickListeners)
             {
-                ll.Click += (object sender, EventArgs e) =>
+                statusViews.Click += (object sender, EventArgs e) =>
                 {
                     ThreadPool.QueueUserWorkItem(o => informationSelected(view));
                 };
@@ -999,11 +999,11 @@ namespace DorlaFen.Droid
 
             foreach (UserStatus us in UserStatusList)
             {
-                View v = context.LayoutInflater.Inflate(Resource.Layout.taskInfoListStatusInfo, null);
-                ll.AddView(v);
-                ImageView imgViewIcon = v.FindViewById<ImageView>(Resource.Id.imgViewIcon);
+                View statusRow = context.LayoutInflater.Inflate(Resource.Layout.taskInfoListStatusInfo, null);
+                statusViews.AddView(statusRow);
+                ImageView imgViewIcon = statusRow.FindViewById<ImageView>(Resource.Id.imgViewIcon);
                 imgViewIcon.SetBackgroundColor(Android.Graphics.Color.Transparent);
-                TextView textViewStatus = v.FindViewById<TextView>(Resource.Id.textViewStatus);
+                TextView textViewStatus = statusRow.FindViewById<TextView>(Resource.Id.textViewStatus);
                 // Several recipients show "Status: name" per line. A lone recipient shows only the
                 // status with a narrower icon, because the "To:" line already names them.
                 if (UserStatusList.Count > 1)
