@@ -66,7 +66,7 @@ namespace DorlaFen.Droid
 			TaskCategoriesDetails taskCategoriesDetails = iTaskCategoriesManager.getTaskCategory(position);
 
 			//** categoryName **
-			TextView categoryNameLabel = (TextView)convertView.FindViewById<TextView>(Resource.Id.TaskCategoryName);
+			TextView categoryNameLabel = convertView.FindViewById<TextView>(Resource.Id.TaskCategoryName);
 
 			//** removeCategoryImageView **
 			if (((ViewTagHolder)convertView.Tag).listItemPosition == 0)
@@ -78,7 +78,7 @@ namespace DorlaFen.Droid
 				convertView.FindViewById<ImageView>(Resource.Id.removeCategoryImageView).Visibility = ViewStates.Visible;
 			}
 
-			ImageView categoryRadioButton = (ImageView)convertView.FindViewById<ImageView>(Resource.Id.TaskCategoryNameRadioButton);
+			ImageView categoryRadioButton = convertView.FindViewById<ImageView>(Resource.Id.TaskCategoryNameRadioButton);
 			categoryNameLabel.Text = taskCategoriesDetails.categoryName;
 			
 			// Handlers are attached once per view and read the position from the tag at click
@@ -102,7 +102,7 @@ namespace DorlaFen.Droid
 					// Re-reads the category at click time because the captured one belongs to
 					// whichever position first bound this view.
 					taskCategoriesDetails = iTaskCategoriesManager.getTaskCategory(itemPosition);
-					removeUserFromList(itemPosition, taskCategoriesDetails.categoryName);
+					removeCategoryFromList(itemPosition, taskCategoriesDetails.categoryName);
 				};
 				removeCategoryButton.Click += clickremoveCategory;
 			}
@@ -136,7 +136,7 @@ namespace DorlaFen.Droid
 			iTaskCategoriesManager.setSelectedTaskCategory(position, ev);
 		}
 
-		void removeUserFromList(int position, string categoryName)
+		void removeCategoryFromList(int position, string categoryName)
 		{
 
 			// Deleting at or above the selection falls back to row 0, e.g. deleting row 2 while

@@ -211,12 +211,12 @@ namespace DorlaFen.Droid
                 // example three recipients show the first name and then " +2".
                 if (UserStatusList.Count >= 0)
                 {
-                    tv_status.SetText(Html.FromHtml(("<font color='#000000'>To: </font>" + statusText)), TextView.BufferType.Spannable);
+                    tv_status.SetText(Html.FromHtml("<font color='#000000'>To: </font>" + statusText), TextView.BufferType.Spannable);
                 }
 
                 if (UserStatusList.Count > 1)
                 {
-                    tv_status.SetText(Html.FromHtml(("<font color='#000000'>To: </font>" + statusText) + "<font color='#000000'> +" + (UserStatusList.Count - 1) + "</font>"), TextView.BufferType.Spannable);
+                    tv_status.SetText(Html.FromHtml("<font color='#000000'>To: </font>" + statusText + "<font color='#000000'> +" + (UserStatusList.Count - 1) + "</font>"), TextView.BufferType.Spannable);
                 }
 
                 ImageView iv_reminderIcon = view.FindViewById<ImageView>(Resource.Id.iv_reminderIcon);
@@ -489,9 +489,9 @@ namespace DorlaFen.Droid
 
             intent = new Intent(context, typeof(SetDueDateActivity));
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 3);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Managing);
 
-            context.StartActivityForResult(intent, 16);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 
         }
@@ -503,11 +503,11 @@ namespace DorlaFen.Droid
 
             intent = new Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 3);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Managing);
 
             // Request code 11 marks the reminder result. It is kept separate from the due-date
             // code 16 so the caller can tell the two results apart.
-            context.StartActivityForResult(intent, 11);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
         
@@ -616,7 +616,7 @@ namespace DorlaFen.Droid
             {
                 tvExpires.Visibility = ViewStates.Gone;
                 var fmt = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString((Utils.timeFormat), Utils.dateTimeCultureInfo));
+                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
                 return;
             }
 
@@ -665,7 +665,7 @@ namespace DorlaFen.Droid
                 nDisplayProp.dueDateFormat = DueDateFormat.Date;
                 tvExpires.Visibility = ViewStates.Gone;
                 var fmt = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString((Utils.timeFormat), Utils.dateTimeCultureInfo));
+                waitingTime.Text = string.Format("{0} {1}  ", fmt, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
             }
             else if (nDisplayProp.dueDateFormat == DueDateFormat.Date)
             {
@@ -926,7 +926,7 @@ namespace DorlaFen.Droid
             ValueAnimator animator = ValueAnimator.OfInt(initHeight, finalHeight);
             animator.SetDuration((long)Utils.rollupAdapterFadeDuration);
             animator.StartDelay = startDelay;
-            animator.SetInterpolator(new DecelerateInterpolator((float)Utils.rollupAdapterDecelerateInterpolator));
+            animator.SetInterpolator(new DecelerateInterpolator(Utils.rollupAdapterDecelerateInterpolator));
 
             animator.Update += (object sender, ValueAnimator.AnimatorUpdateEventArgs e) =>
             {
@@ -982,16 +982,16 @@ namespace DorlaFen.Droid
 
         private void setStatusView(View view, List<UserStatus> UserStatusList)
         {
-            LinearLayout ll = view.FindViewById<LinearLayout>(Resource.Id.statusViews);
+            LinearLayout statusViews = view.FindViewById<LinearLayout>(Resource.Id.statusViews);
             // The per-recipient status rows are rebuilt on every bind, so a recycled view does not
             // keep the previous task's recipients.
-            ll.RemoveAllViews();
+            statusViews.RemoveAllViews();
 
             // Tapping the status strip opens details only when recipients exist. The handler is
             // attached once and is never detached on recycle.
-            if (UserStatusList.Count > 0 && !ll.HasOnClickListeners)
+            if (UserStatusList.Count > 0 && !statusViews.HasOnClickListeners)
             {
-                ll.Click += (object sender, EventArgs e) =>
+                statusViews.Click += (object sender, EventArgs e) =>
                 {
                     ThreadPool.QueueUserWorkItem(o => informationSelected(view));
                 };
@@ -999,11 +999,11 @@ namespace DorlaFen.Droid
 
             foreach (UserStatus us in UserStatusList)
             {
-                View v = context.LayoutInflater.Inflate(Resource.Layout.taskInfoListStatusInfo, null);
-                ll.AddView(v);
-                ImageView imgViewIcon = v.FindViewById<ImageView>(Resource.Id.imgViewIcon);
+                View statusRow = context.LayoutInflater.Inflate(Resource.Layout.taskInfoListStatusInfo, null);
+                statusViews.AddView(statusRow);
+                ImageView imgViewIcon = statusRow.FindViewById<ImageView>(Resource.Id.imgViewIcon);
                 imgViewIcon.SetBackgroundColor(Android.Graphics.Color.Transparent);
-                TextView textViewStatus = v.FindViewById<TextView>(Resource.Id.textViewStatus);
+                TextView textViewStatus = statusRow.FindViewById<TextView>(Resource.Id.textViewStatus);
                 // Several recipients show "Status: name" per line. A lone recipient shows only the
                 // status with a narrower icon, because the "To:" line already names them.
                 if (UserStatusList.Count > 1)
@@ -1115,16 +1115,16 @@ namespace DorlaFen.Droid
             }
         }
 
-        public void showPriorityOptionsDialog(View view, View priorityTextTaskID)
+        public void showPriorityOptionsDialog(View view, View anchorView)
         {
             int[] coordinates = new int[2];
-            priorityTextTaskID.GetLocationOnScreen(coordinates);
+            anchorView.GetLocationOnScreen(coordinates);
             System.Drawing.Point clickPoint = new System.Drawing.Point(coordinates[0], coordinates[1]);
 
-            ShowStatusPopup(clickPoint, view);
+            ShowPriorityPopup(clickPoint, view);
         }
 
-        private void ShowStatusPopup(System.Drawing.Point p, View view)
+        private void ShowPriorityPopup(System.Drawing.Point p, View view)
         {
             View layout = context.LayoutInflater.Inflate(Resource.Layout.taskPriorityPopUpView, null);
             int position = ((ViewTagHolder)view.Tag).listItemPosition;

@@ -49,11 +49,8 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void blinkTabText(int position)
         {
-            var tabStrip = (LinearLayout)MyPagerAdapterDRADERIO.getTabView();
-            var v = tabStrip.GetChildAt(position);
-            TextView tv = (TextView)v;
-
-            var textColor = tv.TextColors;
+            var tabStrip = MyPagerAdapterDRADERIO.getTabView();
+            TextView tv = (TextView)tabStrip.GetChildAt(position);
 
             var anim = new AlphaAnimation(0.0f, 1.0f);
             anim.Duration = 150;
@@ -68,9 +65,8 @@ namespace DorlaFen.Droid
         /// </summary>
         public static void setTabTextCount(int position, int count)
         {
-            var tabStrip = (LinearLayout)MyPagerAdapterDRADERIO.getTabView();
-            var v = tabStrip.GetChildAt(position);
-            TextView tv = (TextView)v;
+            var tabStrip = MyPagerAdapterDRADERIO.getTabView();
+            TextView tv = (TextView)tabStrip.GetChildAt(position);
 
             if (count == 0)
             {
@@ -78,7 +74,7 @@ namespace DorlaFen.Droid
             }
             else
             {
-                if (position == 3)
+                if (position == (int)PageSliderPosition.Managing)
                 {
                     // The Assign tab uses a localized string read as HTML instead of its plain
                     // title, so the resource may hold markup.
@@ -95,8 +91,7 @@ namespace DorlaFen.Droid
         {
             // The first child of the tab control is taken as the LinearLayout that holds one
             // TextView per tab, in the same order as Titles.
-            var tabStrip = (LinearLayout)((ViewGroup)mainActivity.tabs).GetChildAt(0);
-            return tabStrip;
+            return (LinearLayout)mainActivity.tabs.GetChildAt(0);
         }
 
         /// <summary>
@@ -109,11 +104,11 @@ namespace DorlaFen.Droid
             {
                 if (mainActivity?.viewPager != null)
                 {
-                        if (mainActivity.viewPager.CurrentItem == 1)
+                        if (mainActivity.viewPager.CurrentItem == (int)PageSliderPosition.MyTasks)
                         {
                             redrawMyTasksView();
                         }
-                        if (mainActivity.viewPager.CurrentItem == 0)
+                        if (mainActivity.viewPager.CurrentItem == (int)PageSliderPosition.Pending)
                         {
                             redrawPendingTasksView();
                         }
@@ -214,8 +209,7 @@ namespace DorlaFen.Droid
 
         public override int GetItemPosition(Object objectValue)
         {
-            var r = base.GetItemPosition(objectValue);
-            return r;
+            return base.GetItemPosition(objectValue);
         }
 
         public override Int32 Count => Titles.Length;
@@ -223,24 +217,24 @@ namespace DorlaFen.Droid
         // Return the Fragment associated with a specified position
         public override Android.Support.V4.App.Fragment GetItem(Int32 position)
         {
-            if (position == 0)
+            if (position == (int)PageSliderPosition.Pending)
             {
-                pendingFootnoteList = (PendingFootnoteList)PendingFootnoteList.PendingFootnoteListFactory();
+                pendingFootnoteList = PendingFootnoteList.PendingFootnoteListFactory();
                 return pendingFootnoteList;
             }
-            else if (position == 1)
+            else if (position == (int)PageSliderPosition.MyTasks)
             {
                 myTasksList = MyTaskList.MyTaskListFactory(StatusTypes.Accepted);
                 return myTasksList;
             }
-            else if (position == 2)
+            else if (position == (int)PageSliderPosition.doneTasks)
             {
                 doneTaskList = MyTaskList.MyTaskListFactory(StatusTypes.Completed);
                 return doneTaskList;
             }
-            else if (position == 3)
+            else if (position == (int)PageSliderPosition.Managing)
             {
-                managingFootnoteList = (ManagingFootnoteList)ManagingFootnoteList.ManagingFootNoteListFactory();
+                managingFootnoteList = ManagingFootnoteList.ManagingFootNoteListFactory();
                 return managingFootnoteList;
             }
             // Positions outside 0 to 3 return null; Count keeps the pager within range.
@@ -309,29 +303,29 @@ namespace DorlaFen.Droid
                     int? noteType = FFNDB.getNoteTypeFromPrimaryKey(footNotePrimaryKey);
                     // A null type goes down the message path with type 1. Any other type counts as
                     // a new assignment and is collected for one batched step after the loop.
-                    if (noteType == null || noteType == 1)
+                    if (noteType == null || noteType == (int)FootNoteType.Reply)
                     {
                         Note note = null;
                         string ck = null;
                         var footNoteSubType = FFNDB.getNoteSubTypeFromPrimaryKey(footNotePrimaryKey);
                         if (footNoteSubType != null)
                         {
-                            if (footNoteSubType == 6)
+                            if (footNoteSubType == (int)FootNoteSubType.DueDateChange)
                             {
                                 ck = FFNDB.getNoteConversationKeyFromPK(footNotePrimaryKey);
-                                Note r = FFNDB.getOriginalNote(ck);
+                                Note originalNote = FFNDB.getOriginalNote(ck);
                                 note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey);
                                 // Subtype 6 means the caption holds a lifetime in milliseconds for
                                 // the original note of the conversation.
-                                updateActiveNoteExpirationDate(r, note.caption); // The caption holds the number of millis until reminder
+                                updateActiveNoteExpirationDate(originalNote, note.caption); // The caption holds the number of millis until reminder
                             }
-                            else if (footNoteSubType == 7)
+                            else if (footNoteSubType == (int)FootNoteSubType.TaskPriorityChange)
                             {
                                 ck = FFNDB.getNoteConversationKeyFromPK(footNotePrimaryKey);
-                                Note r = FFNDB.getOriginalNote(ck);
+                                Note originalNote = FFNDB.getOriginalNote(ck);
                                 note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey);
                                 // For subtype 7 the caption holds the new priority as an integer.
-                                updateActiveNotePriority(r, note.caption);
+                                updateActiveNotePriority(originalNote, note.caption);
                             }
                             else
                             {
@@ -361,7 +355,7 @@ namespace DorlaFen.Droid
                                 // assignments, are still handled.
                                 continue;
                             }
-                            else if (footNoteSubType != null && footNoteSubType == 2)
+                            else if (footNoteSubType != null && footNoteSubType == (int)FootNoteSubType.Completed)
                             {
                                 if (note == null)
                                 {
@@ -384,7 +378,7 @@ namespace DorlaFen.Droid
                                 note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey);
                             }
 
-                            if (note.footNoteSubType == 2)
+                            if (note.footNoteSubType == (int)FootNoteSubType.Completed)
                             {
                                 Notifications.createCompletedNotification(instanceOfOurApplication, note.conversationKey, note.fromUserName);
                             }

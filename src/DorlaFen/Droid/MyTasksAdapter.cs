@@ -235,30 +235,30 @@ namespace DorlaFen.Droid
 				}
 
 				// Copies the current layout params so that only the right margin changes (31 dp).
-				ImageView iv1 = view.FindViewById<ImageView>(Resource.Id.attachmentArrowRight);
-				LinearLayout.LayoutParams ll1 = new LinearLayout.LayoutParams(iv1.LayoutParameters);
-				ll1.RightMargin = Utils.pxFromDP(31);
-				iv1.LayoutParameters = ll1;
+				ImageView attachmentArrow = view.FindViewById<ImageView>(Resource.Id.attachmentArrowRight);
+				LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(attachmentArrow.LayoutParameters);
+				layoutParams.RightMargin = Utils.pxFromDP(31);
+				attachmentArrow.LayoutParameters = layoutParams;
 
-				View v = view.FindViewById<TextView>(Resource.Id.taskStatus);
-				ll1 = new LinearLayout.LayoutParams(v.LayoutParameters);
-				ll1.RightMargin = Utils.pxFromDP(31);
-				v.LayoutParameters = ll1;
+				View taskStatusView = view.FindViewById<TextView>(Resource.Id.taskStatus);
+				layoutParams = new LinearLayout.LayoutParams(taskStatusView.LayoutParameters);
+				layoutParams.RightMargin = Utils.pxFromDP(31);
+				taskStatusView.LayoutParameters = layoutParams;
 
-				iv1.Visibility = ViewStates.Visible;
+				attachmentArrow.Visibility = ViewStates.Visible;
 
 				// The clip icon shows reply state: orange active for unviewed replies, gray active
 				// when all replies are viewed, and orange inactive when there are none.
 				if (FFNDB.anyUnviewedReplyNotes(ev.conversationKey))
-                    iv1.SetImageResource(Resource.Drawable.roll_orange_active_clip);
+                    attachmentArrow.SetImageResource(Resource.Drawable.roll_orange_active_clip);
                 else if (FFNDB.anyViewedReplyNotes(ev.conversationKey))
-                    iv1.SetImageResource(Resource.Drawable.roll_gray_active_clip);
+                    attachmentArrow.SetImageResource(Resource.Drawable.roll_gray_active_clip);
                 else
-                    iv1.SetImageResource(Resource.Drawable.roll_orange_inactive_clip);
-                iv1.Invalidate();
+                    attachmentArrow.SetImageResource(Resource.Drawable.roll_orange_inactive_clip);
+                attachmentArrow.Invalidate();
 
 				hideAcceptRejectButtons(view);
-				string color = context.Resources.GetString(Resource.Color.draderio_green).ToString();
+				string color = context.Resources.GetString(Resource.Color.draderio_green);
 				// The color string has the form #AARRGGBB. Substring(3) drops the '#' and the
 				// alpha pair, so the HTML font tag gets the six RRGGBB digits.
 				fromName.SetText(Html.FromHtml("<font color='#000000'>From: </font><font color='#" + color.Substring(3) + "'>" + Utils.getNoteAuthorName(ev) + "</font>"), TextView.BufferType.Spannable);
@@ -315,8 +315,6 @@ namespace DorlaFen.Droid
 						{
 							imgStatus.Rotation = 0;
 
-							int w = (int) imgStatus.Width;
-							int h = (int) imgStatus.Height;
                             Bitmap bm = Utils.decodeBitmapFileDescriptor(ev.tNailPath);
 							imgStatus.SetImageBitmap(bm);
 						}
@@ -502,7 +500,7 @@ namespace DorlaFen.Droid
 					iconReminder.Click += getDueDateEventHandler;
 				}
 
-				if (iv1.HasOnClickListeners == false)
+				if (attachmentArrow.HasOnClickListeners == false)
 				{
 					EventHandler getChatEventHandler = (sender, e) =>
 					{
@@ -513,7 +511,7 @@ namespace DorlaFen.Droid
 							chatSelected(view);
 						}
 					};
-					iv1.Click += getChatEventHandler;
+					attachmentArrow.Click += getChatEventHandler;
 					((ViewTagHolder)view.Tag).getChatEventHandler = getChatEventHandler;
 				}
 
@@ -765,15 +763,15 @@ namespace DorlaFen.Droid
 			// Priority lives in the low two bits of rotation: 0 is normal, 1 is low and 2 is high.
 			// A value of 3 matches no branch, so the icon keeps the image it already had.
 			int p = priority & 0x3;
-			if ((priority & 0x3) == 0)
+			if ((priority & 0x3) == NoteRotation.Normal)
 			{
 				iv.SetImageResource(Resource.Drawable.normal_priority_icon);
 			}
-			if (p == 1)
+			if (p == NoteRotation.Low)
 			{
 				iv.SetImageResource(Resource.Drawable.low_priority_icon);
 			}
-			if (p == 2)
+			if (p == NoteRotation.High)
 			{
 				iv.SetImageResource(Resource.Drawable.high_priority_icon);
 			}
@@ -790,11 +788,11 @@ namespace DorlaFen.Droid
             intent.PutExtra("notePosition", ListItemPosition);
 
 			if (statusType == StatusTypes.Completed)
-				intent.PutExtra("pageSliderPosition", 2);
+				intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.doneTasks);
 			else
-				intent.PutExtra("pageSliderPosition", 1);
+				intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.MyTasks);
 
-			context.StartActivityForResult(intent, 16);
+			context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
 
@@ -941,8 +939,8 @@ namespace DorlaFen.Droid
 				if (ndp.dueDateFormat == DueDateFormat.Date)
                 {
 					pendingTitle.Visibility = ViewStates.Gone;
-                    string strM = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-                    pendingExpirationDate.Text = string.Format("{0} {1}  ", strM, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
+                    string customFormattedDueDate = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
+                    pendingExpirationDate.Text = string.Format("{0} {1}  ", customFormattedDueDate, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
                 }
 				else if (ndp.dueDateFormat == DueDateFormat.CountDown)
 				{
@@ -994,8 +992,8 @@ namespace DorlaFen.Droid
             {
 				ndp.dueDateFormat = DueDateFormat.Date;
 				pendingTitle.Visibility = ViewStates.Gone;
-				string strM = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
-				pendingExpirationDate.Text = string.Format("{0} {1}  ", strM, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
+				string customFormattedDueDate = Utils.getCustomFormattedDueDate(ev.expirationDate, true);
+				pendingExpirationDate.Text = string.Format("{0} {1}  ", customFormattedDueDate, ev.expirationDate.ToLocalTime().ToString(Utils.timeFormat, Utils.dateTimeCultureInfo));
 			}
 			else if (ndp.dueDateFormat == DueDateFormat.Date)
 			{
@@ -1027,7 +1025,7 @@ namespace DorlaFen.Droid
             if (ev.footNoteFileType == FootNote.FileTypeImage || ev.footNoteFileType == FootNote.FileTypeVideo || ev.footNoteFileType == FootNote.FileTypeText)
                 intent = new Intent(context, typeof(ViewImageTaskActivity));
 
-            ((Activity)context).StartActivity(intent);
+            context.StartActivity(intent);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
@@ -1042,7 +1040,7 @@ namespace DorlaFen.Droid
 			intent = new Intent(context, typeof(TaskConversationActivity));
 			intent.PutExtra("ConversationKey", ev.conversationKey);
 
-			((Activity)context).StartActivity(intent);
+			context.StartActivity(intent);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
 
@@ -1090,7 +1088,7 @@ namespace DorlaFen.Droid
 				{
 					// When the current user is not a participating sender and the subtype is not
 					// 4, the owner and unnamed entries are removed before display.
-					if (FFNDB.isParticipatingSender(ev.footNotePrimaryKey) == false && ev.footNoteSubType != 4)
+					if (FFNDB.isParticipatingSender(ev.footNotePrimaryKey) == false && ev.footNoteSubType != (int)FootNoteSubType.Reassigned)
 					{
 						removeTaskOwnerFromList(ev, userStatusList);
 					}
@@ -1103,7 +1101,7 @@ namespace DorlaFen.Droid
 					});
 
 					intent = new Android.Content.Intent(context, typeof(TaskInfoActivity));
-					((Android.Content.Context)context).StartActivity(intent);
+					context.StartActivity(intent);
 					context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 				}
 				else
@@ -1220,7 +1218,7 @@ namespace DorlaFen.Droid
             // anything directly.
             if (statusType == StatusTypes.Accepted)
             {
-                launchPictureMenu(taskDone, ev, view);
+                launchTaskStatusMenu(taskDone, ev, view);
 			}
 			else
             {
@@ -1246,7 +1244,7 @@ namespace DorlaFen.Droid
 
 			if (statusType == StatusTypes.Accepted)
 			{
-                ((Activity)MyPagerAdapterDRADERIO.mainActivity).RunOnUiThread(() =>
+                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                 {
                     // A progress of -1 shows an open-ended HUD. AnimationEnd dismisses it.
                     AndHUD.Shared.Show(taskMainWindow.Context, Android.App.Application.Context.Resources.GetString(Resource.String.accept_status_accepted), -1, MaskType.Black);
@@ -1254,7 +1252,7 @@ namespace DorlaFen.Droid
 			}
 			if (statusType == StatusTypes.Completed)
 			{
-                ((Activity)MyPagerAdapterDRADERIO.mainActivity).RunOnUiThread(() =>
+                MyPagerAdapterDRADERIO.mainActivity.RunOnUiThread(() =>
                 {
                     AndHUD.Shared.Show(taskMainWindow.Context, Android.App.Application.Context.Resources.GetString(Resource.String.accept_status_done), -1, MaskType.Black);
                 });
@@ -1264,7 +1262,7 @@ namespace DorlaFen.Droid
 			ValueAnimator animator = ValueAnimator.OfInt(taskMainWindowHeight, finalHeight);
 			animator.SetDuration((long)Utils.rollupAdapterFadeDuration);
 			animator.StartDelay = startDelay;
-			animator.SetInterpolator(new DecelerateInterpolator((float)Utils.rollupAdapterDecelerateInterpolator));
+			animator.SetInterpolator(new DecelerateInterpolator(Utils.rollupAdapterDecelerateInterpolator));
 			animator.Update += (sender, e) =>
 			{
 				ViewGroup.LayoutParams layoutParams = taskMainWindow.LayoutParameters;
@@ -1285,11 +1283,11 @@ namespace DorlaFen.Droid
 			// Blinks the tab the task is moving to: index 2 when accepting, 1 when completing.
 			if (statusType == StatusTypes.Accepted)
 			{
-				MyPagerAdapterDRADERIO.blinkTabText(2);
+				MyPagerAdapterDRADERIO.blinkTabText((int)PageSliderPosition.doneTasks);
 			}
 			if (statusType == StatusTypes.Completed)
 			{
-				MyPagerAdapterDRADERIO.blinkTabText(1);
+				MyPagerAdapterDRADERIO.blinkTabText((int)PageSliderPosition.MyTasks);
 			}
 		}
 
@@ -1373,7 +1371,7 @@ namespace DorlaFen.Droid
 			animator.StartDelay = startDelay;
 			if (llParams.LeftMargin != 0)
 			{
-				animator.SetInterpolator(new DecelerateInterpolator((float)Utils.rollupAdapterDecelerateInterpolator));
+				animator.SetInterpolator(new DecelerateInterpolator(Utils.rollupAdapterDecelerateInterpolator));
 			}
 			else
 			{
@@ -1437,21 +1435,21 @@ namespace DorlaFen.Droid
             intent = new Android.Content.Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", listItemPosition);
 
-			intent.PutExtra("pageSliderPosition", 1);
+			intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.MyTasks);
 
-			context.StartActivityForResult(intent, 11);
+			context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
-		public void showPriorityOptionsDialog(View view, View priorityTextTaskID)
+		public void showPriorityOptionsDialog(View view, View anchorView)
         {
             int[] viewLocation = new int[2];
-            priorityTextTaskID.GetLocationOnScreen(viewLocation);
+            anchorView.GetLocationOnScreen(viewLocation);
             System.Drawing.Point viewLocationPoint = new System.Drawing.Point(viewLocation[0], viewLocation[1]);
-            ShowStatusPopup(viewLocationPoint, view);
+            ShowPriorityPopup(viewLocationPoint, view);
         }
 
-		void ShowStatusPopup(System.Drawing.Point p, View view)
+		void ShowPriorityPopup(System.Drawing.Point p, View view)
 		{
 			View layout = context.LayoutInflater.Inflate(Resource.Layout.change_priority_menu, null);
 
@@ -1488,29 +1486,29 @@ namespace DorlaFen.Droid
             LinearLayout highPriorityLL = layout.FindViewById<LinearLayout>(Resource.Id.highPriorityLL);
 
 			// Highlights the note's current priority when the popup opens.
-			if ((ev.rotation & 0x03) == 0)
+			if ((ev.rotation & 0x03) == NoteRotation.Normal)
             {
                 normalPriorityLL.SetBackgroundResource(Resource.Drawable.collect_circle_mid);
             }
-            if ((ev.rotation & 0x03) == 1)
+            if ((ev.rotation & 0x03) == NoteRotation.Low)
             {
                 lowPriorityLL.SetBackgroundResource(Resource.Drawable.pink_left_click);
             }
-            if ((ev.rotation & 0x03) == 2)
+            if ((ev.rotation & 0x03) == NoteRotation.High)
             {
                 highPriorityLL.SetBackgroundResource(Resource.Drawable.orange_right_click);
             }
 
             EventHandler prioritySelectEvent = (sender, e) =>
             {
-                int setRInt = 0;
-                setRInt = prioritySelected((View)sender, lowPriorityID, lowPriorityImageID, lowPriorityLL,
+                int priority = 0;
+                priority = prioritySelected((View)sender, lowPriorityID, lowPriorityImageID, lowPriorityLL,
                     normalPriorityID, normalPriorityImageID, normalPriorityLL, highPriorityID, highPriorityImageID, highPriorityLL);
                 // Writes the chosen priority into the low two bits of rotation and keeps every
                 // higher bit. OR-ing with 3 sets both bits, then the mask clears them and puts
-                // back setRInt. For example, rotation 0x15 with high (2) selected gives 0x15 | 3 =
+                // back priority. For example, rotation 0x15 with high (2) selected gives 0x15 | 3 =
                 // 0x17, then 0x17 & 0xFFFFFFFE = 0x16.
-                ev.rotation = (ev.rotation | 0x00000003) & (int)(0xFFFFFFFC | setRInt);
+                ev.rotation = (ev.rotation | 0x00000003) & (int)(0xFFFFFFFC | priority);
                 setTaskPriorityUI(ev, view);
                 FFNDB.updateActiveNotePriority(ev.rotation, ev.footNotePrimaryKey);
                 // Only the task's original author pushes a priority change to the server. For
@@ -1564,40 +1562,40 @@ namespace DorlaFen.Droid
 				lowPriorityLL.SetBackgroundResource(Resource.Drawable.pink_left_click);
                 normalPriorityLL.SetBackgroundColor(Color.Transparent);
                 highPriorityLL.SetBackgroundColor(Color.Transparent);
-                return 0x00000001;
+                return NoteRotation.Low;
 			}
 			if (sender.Id == normalPriorityID.Id || sender.Id == normalPriorityImageID.Id)
 			{
 				normalPriorityLL.SetBackgroundResource(Resource.Drawable.collect_circle_mid);
 				lowPriorityLL.SetBackgroundColor(Color.Transparent);
 				highPriorityLL.SetBackgroundColor(Color.Transparent);
-				return 0x00000000;
+				return NoteRotation.Normal;
 			}
 			if (sender.Id == highPriorityID.Id || sender.Id == highPriorityImageID.Id)
 			{
 				highPriorityLL.SetBackgroundResource(Resource.Drawable.orange_right_click);
 				normalPriorityLL.SetBackgroundColor(Color.Transparent);
 				lowPriorityLL.SetBackgroundColor(Color.Transparent);
-				return 0x00000002;
+				return NoteRotation.High;
 			}
-			return 0x00000000;
+			return NoteRotation.Normal;
 		}
 
 		private void setTaskPriorityUI(Note ev, View view)
 		{
-			if ((ev.rotation & 0x03) == 0)
+			if ((ev.rotation & 0x03) == NoteRotation.Normal)
 			{
 				view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).SetImageResource(Resource.Drawable.normal_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).SetImageResource(Resource.Drawable.normal_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).SetImageResource(Resource.Drawable.normal_priority_icon);
 			}
-			if ((ev.rotation & 0x03) == 1)
+			if ((ev.rotation & 0x03) == NoteRotation.Low)
 			{
 				view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).SetImageResource(Resource.Drawable.low_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).SetImageResource(Resource.Drawable.low_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).SetImageResource(Resource.Drawable.low_priority_icon);
 			}
-			if ((ev.rotation & 0x03) == 2)
+			if ((ev.rotation & 0x03) == NoteRotation.High)
 			{
 				view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).SetImageResource(Resource.Drawable.high_priority_icon);
 				view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).SetImageResource(Resource.Drawable.high_priority_icon);
@@ -1653,10 +1651,10 @@ namespace DorlaFen.Droid
 			// insertTaskCategory.
 			if (taskCategoryName != null)
 			{
-				string x = taskCategoryName.ToLower();
+				string taskCategoryNameLowerCase = taskCategoryName.ToLower();
 				foreach (TaskCategoriesDetails item in Utils.taskCategoriesList)
 				{
-					if (item.categoryName.ToLower().Equals(x))
+					if (item.categoryName.ToLower().Equals(taskCategoryNameLowerCase))
 					{
 						return;
 					}
@@ -1725,21 +1723,21 @@ namespace DorlaFen.Droid
 			}
 		}
 
-		private void launchPictureMenu(TextView attachmentTextView, Note ev, View view)
+		private void launchTaskStatusMenu(TextView statusTextView, Note ev, View view)
 		{
-			PopupMenu menu = new PopupMenu(MainActivity.ctw, attachmentTextView, GravityFlags.Right);
+			PopupMenu menu = new PopupMenu(MainActivity.ctw, statusTextView, GravityFlags.Right);
 			// PopupMenu has no public switch to show item icons. This reaches its private "mPopup"
 			// field through reflection and calls setForceShowIcon(true). If the platform lacks
 			// that field or method, the reflection call throws.
-			Java.Lang.Reflect.Field mWidthPopup = menu.Class.GetDeclaredField("mPopup");
-			mWidthPopup.Accessible = true;
-			Java.Lang.Object foo1 = mWidthPopup.Get(menu);
-			foo1.Class.GetDeclaredMethod("setForceShowIcon", new Java.Lang.Class[] { Java.Lang.Boolean.Type }).Invoke(foo1, new Java.Lang.Object[] { true });
+			Java.Lang.Reflect.Field popupField = menu.Class.GetDeclaredField("mPopup");
+			popupField.Accessible = true;
+			Java.Lang.Object popup = popupField.Get(menu);
+			popup.Class.GetDeclaredMethod("setForceShowIcon", new Java.Lang.Class[] { Java.Lang.Boolean.Type }).Invoke(popup, new Java.Lang.Object[] { true });
 			menu.Inflate(Resource.Menu.task_status_menu);
 
-			menu.MenuItemClick += async delegate (object s1, PopupMenu.MenuItemClickEventArgs arg1)
+			menu.MenuItemClick += async delegate (object sender, PopupMenu.MenuItemClickEventArgs e)
 			{
-				int itemId = arg1.Item.ItemId;
+				int itemId = e.Item.ItemId;
 				// Accepted and paused change only the in-memory note, the label and the server.
 				// The completed branch below also writes the database.
 				if (itemId == Resource.Id.acceptedTaskID)
@@ -1818,7 +1816,7 @@ namespace DorlaFen.Droid
 				menu.Menu.GetItem(2).SetTitle(WebUtility.HtmlDecode(context.Resources.GetString(Resource.String.dot_with_space)) + Android.App.Application.Context.Resources.GetString(Resource.String.accept_status_blocked));
 			}
 
-			menu.DismissEvent += (s2, arg2) =>
+			menu.DismissEvent += (sender, e) =>
 			{
 			};
 
@@ -1836,7 +1834,7 @@ namespace DorlaFen.Droid
 
 			// Request code 17. The reject parcel is filled before the activity starts, so it is
 			// ready when the screen opens.
-			context.StartActivityForResult(intent, 17);
+			context.StartActivityForResult(intent, (int)ActivityEventIDs.blockedTask);
 			context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
 		}
   	}

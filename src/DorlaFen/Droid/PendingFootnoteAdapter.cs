@@ -238,7 +238,7 @@ namespace DorlaFen.Droid
             setAcceptStatus(view, wasNoteViewed);
 
             //set concatenated string
-            string sColor = ((string)context.Resources.GetString(Resource.Color.draderio_red)).ToString();
+            string sColor = context.Resources.GetString(Resource.Color.draderio_red);
             waitingUser.SetText(Html.FromHtml("<font color='#000000'>From: </font><font color='#" + sColor.Substring(3) + "'>" + Utils.getNoteAuthorName(ev) + "</font>"), TextView.BufferType.Spannable);
 
             // format date information
@@ -667,7 +667,7 @@ namespace DorlaFen.Droid
             // user does not have chat access to a task they have not accepted
             if (!ev.wasViewed)
             {
-                Utils.generalMessageDialog(context, (string)context.Resources.GetString(Resource.String.chat_private_message), "TaskMessenger");
+                Utils.generalMessageDialog(context, context.Resources.GetString(Resource.String.chat_private_message), "TaskMessenger");
                 return;
             }
 
@@ -1461,7 +1461,7 @@ namespace DorlaFen.Droid
             // 0xFFFFFFFF becomes -1.
             Android.Graphics.Color fromColor = view.Resources.GetColor(Resource.Color.draderioBackGroundColor);
             fromColor.A = 255;
-            uint start = (uint)uint.MaxValue;
+            uint start = uint.MaxValue;
             uint finish = (uint)fromColor.ToArgb();
 
             ObjectAnimator colorFade = ObjectAnimator.OfInt(noteTitle, "textColor", (int)start, (int)finish);
@@ -1545,7 +1545,7 @@ namespace DorlaFen.Droid
             // update the count for the accepted view
             if (statusType == StatusTypes.Accepted)
             {
-                MyPagerAdapterDRADERIO.blinkTabText(1);
+                MyPagerAdapterDRADERIO.blinkTabText((int)PageSliderPosition.MyTasks);
             }
         }
 
@@ -1777,7 +1777,7 @@ namespace DorlaFen.Droid
             // A user cannot reject a note that carries their own key; they get a message instead.
             if (ev.userPrimaryKey == Utils.currentUser.userPrimaryKey)
             {
-                Utils.generalMessageDialog(context, (string)Android.App.Application.Context.Resources.GetString(Resource.String.cant_reject_task_message), "TaskMessenger");
+                Utils.generalMessageDialog(context, Android.App.Application.Context.Resources.GetString(Resource.String.cant_reject_task_message), "TaskMessenger");
                 return;
             }
 
@@ -1785,7 +1785,7 @@ namespace DorlaFen.Droid
             // under request code 1.
             RejectTaskParcel.rejectTaskFactory(view.FindViewById<LinearLayout>(Resource.Id.pendingTaskContainer), this, ev, ActivityEventIDs.rejectTask, null);
             Android.Content.Intent intent = new Android.Content.Intent(context, typeof(RejectTaskActivity));
-            context.StartActivityForResult(intent, 1);
+            context.StartActivityForResult(intent, (int)ActivityEventIDs.rejectTask);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
 
@@ -1861,7 +1861,7 @@ namespace DorlaFen.Droid
             // The due-date and reminder screens receive the list position, not a key. It
             // identifies the note only while the pending list keeps its order.
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 0);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Pending);
             context.StartActivityForResult(intent, (int)ActivityEventIDs.dueDateSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
@@ -1873,7 +1873,7 @@ namespace DorlaFen.Droid
             Android.Content.Intent intent = null;
             intent = new Android.Content.Intent(context, typeof(SetReminderActivity));
             intent.PutExtra("notePosition", position);
-            intent.PutExtra("pageSliderPosition", 0);
+            intent.PutExtra("pageSliderPosition", (int)PageSliderPosition.Pending);
             context.StartActivityForResult(intent, (int)ActivityEventIDs.reminderSet);
             context.OverridePendingTransition(Android.Resource.Animation.FadeIn, Android.Resource.Animation.FadeOut);
         }
@@ -1881,16 +1881,16 @@ namespace DorlaFen.Droid
         /// <summary>
         /// Opens the priority popup anchored at the screen position of the given view.
         /// </summary>
-        public void showPriorityOptionsDialog(View view, View priorityTextTaskID)
+        public void showPriorityOptionsDialog(View view, View anchorView)
         {
             int[] viewLocation = new int[2];
-            priorityTextTaskID.GetLocationOnScreen(viewLocation);
+            anchorView.GetLocationOnScreen(viewLocation);
             System.Drawing.Point p = new System.Drawing.Point(viewLocation[0], viewLocation[1]);
 
-            ShowStatusPopup(p, view);
+            ShowPriorityPopup(p, view);
         }
 
-        private void ShowStatusPopup(System.Drawing.Point p, View view)
+        private void ShowPriorityPopup(System.Drawing.Point p, View view)
         {
             // Inflate the popup layout
             View layout = context.LayoutInflater.Inflate(Resource.Layout.priority_adapter, null);
