@@ -689,7 +689,7 @@ namespace FFNHRLayer
             // background and its errors are discarded.
             if (currentUser.hrResponse.hex == null)
             {
-                var x = Task.Run(async () => {
+                _ = Task.Run(async () => {
                     try
                     {
                         // when a new user is registered we have to see if they have been invited
@@ -1005,7 +1005,7 @@ namespace FFNHRLayer
             // background, and the local delivery status for that email is removed.
             if (userToAdd.hrResponse.processingCode == 9)
             {
-                var x = Task.Run(async () => {
+                _ = Task.Run(async () => {
                     try
                     {
                         await postDRADERIOInvitation(addUserResponse.userEmail, addUserResponse.conversationKey);
@@ -1540,7 +1540,7 @@ namespace FFNHRLayer
                                 // The duplicate is deleted in the background by its statusPK. The
                                 // caller is told right away through result code 4 and does not
                                 // wait for the delete.
-                                var x = Task.Run(async () => {
+                                _ = Task.Run(async () => {
                                     try
                                     {
                                         await hotriot.submitKeyDeleteRecord("status", setStatus);
@@ -2287,7 +2287,7 @@ namespace FFNHRLayer
             }
 
             FFNDB.storeNoteToPendingTable(note);
-            var x = Task.Run(async () => {
+            _ = Task.Run(async () => {
                 try
                 {
                     await processPendingNotesAsync(fromUserEmail, serviceRequestOptions);
@@ -2327,7 +2327,7 @@ namespace FFNHRLayer
             FFNDB.saveReplylNote(conversationReplyResponse);
 
             FFNDB.storeNoteToPendingTable(note);
-            var x = Task.Run(async () => {
+            _ = Task.Run(async () => {
                 try
                 {
                     await processPendingNotesAsync(fromUserEmail, serviceRequestOptions);
@@ -2925,7 +2925,7 @@ namespace FFNHRLayer
             SynchronizeConversationResponse synchronizeConversationResponse = await synchronizeConversationNotes(notesToProcess);
             if (synchronizeConversationResponse.noteReadyList != null && synchronizeConversationResponse.noteReadyList.Count > 0)
             {
-                var x = Task.Run(() => {
+                _ = Task.Run(() => {
                     // Listeners are raised on a pool thread, so synchronization does not wait on
                     // UI handlers.
                     raiseNoteReadyEvent(synchronizeConversationResponse.noteReadyList);
@@ -3657,7 +3657,7 @@ namespace FFNHRLayer
                         // The key is rebuilt the same way as in updateStatus: note key followed by
                         // user key.
                         setStatus.Add("userFKNoteFKKey", fieldInfo[0] + draderioUserFK);
-                        var x = Task.Run(async () =>
+                        _ = Task.Run(async () =>
                         {
                             try
                             {
