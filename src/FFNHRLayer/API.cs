@@ -185,10 +185,10 @@ namespace FFNHRLayer
             {
                 NameValueCollection searchCriterion = new NameValueCollection();
                 searchCriterion.Add("editKey", teamMember.editKey);
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }
@@ -206,10 +206,10 @@ namespace FFNHRLayer
             {
                 NameValueCollection searchCriterion = new NameValueCollection();
                 searchCriterion.Add("editKey", team.editKey);
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("team", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("team", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }
@@ -227,10 +227,10 @@ namespace FFNHRLayer
             {
                 NameValueCollection searchCriterion = new NameValueCollection();
                 searchCriterion.Add("editKey", teamMember.editKey);
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }
@@ -2692,7 +2692,7 @@ namespace FFNHRLayer
                 // larger than the thumbnail size. A 4000x3000 image with size 200 keeps 8
                 // (500x375). A 1200x900 image drops to 4 (300x225). Anything smaller ends at 1.
                 int inSampleSize = 8;
-                double heightDisct = 0;
+                double scale = 0;
                 while (inSampleSize > 1)
                 {
                     if (height / inSampleSize > thumbnailSize && width / inSampleSize > thumbnailSize)
@@ -2720,16 +2720,16 @@ namespace FFNHRLayer
                 // 200 scales by 0.4 to 200x150.
                 if (tempBitmap.Width >= tempBitmap.Height)
                 {
-                    heightDisct = (double)(thumbnailSize) / (double)tempBitmap.Width;
+                    scale = (double)(thumbnailSize) / (double)tempBitmap.Width;
                 }
                 else
                 {
-                    heightDisct = (double)(thumbnailSize) / (double)tempBitmap.Height;
+                    scale = (double)(thumbnailSize) / (double)tempBitmap.Height;
                 }
 
                 //set the adjusted scale of the output image
                 Matrix matrix = new Matrix();
-                matrix.SetScale((float)heightDisct, (float)heightDisct);
+                matrix.SetScale((float)scale, (float)scale);
 
 
                 ExifInterface exifInterface = new ExifInterface(sourceFilePath);
@@ -4818,7 +4818,7 @@ namespace FFNHRLayer
 
         private static async void addUserToAlexaMappingTable(CurrentUser userParticipatingInConversation, long senderPrimaryKey)
         {
-            NameValueCollection userRegistration = new NameValueCollection();
+            NameValueCollection userMapping = new NameValueCollection();
             try
             {
                 // Users already in the local mapping table are skipped. Code 9 from the server
@@ -4828,13 +4828,13 @@ namespace FFNHRLayer
                     return;
                 }
 
-                userRegistration.Add("taskAssigneeFK", userParticipatingInConversation.userPrimaryKey.ToString());
-                userRegistration.Add("taskAssignerFK", senderPrimaryKey.ToString());
-                HRSearchResponse hRSearchResponse = await HotRiot.getHotRiotInstance.submitSearch("getAlexaMappingRecord", userRegistration);
+                userMapping.Add("taskAssigneeFK", userParticipatingInConversation.userPrimaryKey.ToString());
+                userMapping.Add("taskAssignerFK", senderPrimaryKey.ToString());
+                HRSearchResponse hRSearchResponse = await HotRiot.getHotRiotInstance.submitSearch("getAlexaMappingRecord", userMapping);
                 if (hRSearchResponse.getResultCode() == 9)
                 {
-                    userRegistration.Add("taskAssigneeName", userParticipatingInConversation.name);
-                    HRInsertResponse hrInsertResponse = await HotRiot.getHotRiotInstance.submitRecord("alexaUserMapping", userRegistration);
+                    userMapping.Add("taskAssigneeName", userParticipatingInConversation.name);
+                    HRInsertResponse hrInsertResponse = await HotRiot.getHotRiotInstance.submitRecord("alexaUserMapping", userMapping);
                     if (hrInsertResponse.getResultCode() == 0)
                     {
                         FFNDB.insertAlexaUserMapping(userParticipatingInConversation.userPrimaryKey, userParticipatingInConversation.userName);
@@ -5053,10 +5053,10 @@ namespace FFNHRLayer
             try
             {
                 searchCriterion.Add("alexaUserPK", alexaUser.alexaUserPK.ToString());
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("alexaUser", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("alexaUser", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }

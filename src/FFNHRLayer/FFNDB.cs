@@ -2173,11 +2173,11 @@ namespace FFNHRLayer
             }
         }
 
-        internal static void deleteAllPullNoteConversations(List<string> expiredPushNoteConversationKeys)
+        internal static void deleteAllPullNoteConversations(List<string> expiredPullNoteConversationKeys)
         {
-            foreach (string expiredPushNoteConversationKey in expiredPushNoteConversationKeys)
+            foreach (string expiredPullNoteConversationKey in expiredPullNoteConversationKeys)
             {
-                deletePullNotes(expiredPushNoteConversationKey);
+                deletePullNotes(expiredPullNoteConversationKey);
             }
         }
 
@@ -2744,10 +2744,10 @@ namespace FFNHRLayer
         {
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeInsert(action, parameterValues);
-                    NewRcp.commitTransaction();
+                    transaction.executeInsert(action, parameterValues);
+                    transaction.commitTransaction();
                 }
             }
             catch(Exception exc)
@@ -2764,10 +2764,10 @@ namespace FFNHRLayer
         {
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeDelete(action, parameterValues);
-                    NewRcp.commitTransaction();
+                    transaction.executeDelete(action, parameterValues);
+                    transaction.commitTransaction();
                 }
             }
             catch (Exception exc)
@@ -2783,10 +2783,10 @@ namespace FFNHRLayer
         {
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeUpdate(action, parameterValues);
-                    NewRcp.commitTransaction();
+                    transaction.executeUpdate(action, parameterValues);
+                    transaction.commitTransaction();
                 }
             }
             catch (Exception exc)
@@ -2804,13 +2804,13 @@ namespace FFNHRLayer
             List<Hashtable> resultList = new List<Hashtable>();
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeQuery(action, parameterValues);
+                    transaction.executeQuery(action, parameterValues);
                     // Rows come back as Hashtables keyed by column name. SQLite integer columns
                     // arrive as Int64, which is why callers cast with (int)(Int64) instead of a
                     // direct (int) unbox, which would throw InvalidCastException.
-                    resultList = NewRcp.getAllRows();
+                    resultList = transaction.getAllRows();
                 }
             }
             catch (Exception exc)

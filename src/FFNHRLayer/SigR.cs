@@ -356,8 +356,8 @@ namespace FFNHRLayer
 					int alexaType = int.Parse(data["footNoteType"]);
 					if (!FFNDB.isNoteInActiveTable(footNotePK) && alexaType == (int)FootNoteType.ZERO_USER_TYPE)
 					{
-						Note noteStatus = await API.startAlexaConversation(data);
-						if (noteStatus != null)
+						Note note = await API.startAlexaConversation(data);
+						if (note != null)
 						{
 							DataManager.LoadMyManagingData();
 							success = true;
