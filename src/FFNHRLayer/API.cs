@@ -1481,7 +1481,7 @@ namespace FFNHRLayer
                         // Readers map it back through
                         // convertWaitingDeliveredUnconfiredStatusToWaitingDelivered, so callers
                         // never see the unconfirmed value.
-                        if (allowWaitingDeliveredAlteration && note.footNoteType == 0 && statusToSave == (int)StatusTypes.WaitingDelivered)
+                        if (allowWaitingDeliveredAlteration && note.footNoteType == (int)FootNoteType.Original && statusToSave == (int)StatusTypes.WaitingDelivered)
                         {
                             statusToSave = (int)StatusTypes.WaitingDeliveredUnconfirmed;
                         }
@@ -2230,7 +2230,7 @@ namespace FFNHRLayer
             StatusTypes firstDeliveryStatus = StatusTypes.WaitingSending;
             List<AddUserResponse> participantsResponse = new List<AddUserResponse>();
 
-            primeTheNote(note, 0, StatusTypes.Owner);
+            primeTheNote(note, (int)FootNoteType.Original, StatusTypes.Owner);
 
             // update the the local DB with the conversation data stuff
             StartConversationResponse startConversationResponse = new StartConversationResponse(note);
@@ -2263,16 +2263,16 @@ namespace FFNHRLayer
                 else
                 {
                     participatingSender = true;
-                    note.footNoteSubType = 4;
+                    note.footNoteSubType = (int)FootNoteSubType.participatingSender;
                 }
             }
 
-            if (note.footNoteFileType == 1)
+            if (note.footNoteFileType == (int)FootNoteFileType.Picture)
             {
                 generateTNail(note);
             }
 
-            if (note.footNoteFileType == 3)
+            if (note.footNoteFileType == (int)FootNoteFileType.Video)
             {
                 generateVideoTNail(note);
             }
@@ -2283,7 +2283,7 @@ namespace FFNHRLayer
 
             if (participatingSender)
             {
-                FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, 1);
+                FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, (int)ParticipatingSenderStatus.Participating);
             }
 
             FFNDB.storeNoteToPendingTable(note);
@@ -2301,7 +2301,7 @@ namespace FFNHRLayer
         public static void postReply(string fromUserEmail, Note note, ServiceRequestOptions serviceRequestOptions = null)
         {
             // A reply carries the conversation's current accept status instead of Owner.
-            primeTheNote(note, 1, Utilities.getConversationAcceptStatus(note.conversationKey));
+            primeTheNote(note, (int)FootNoteType.Reply, Utilities.getConversationAcceptStatus(note.conversationKey));
             Note originalNote = FFNDB.getOriginalNote(note.conversationKey);
             // update the active note last message time
             if (originalNote != null)
@@ -2314,12 +2314,12 @@ namespace FFNHRLayer
 
             ConversationReplyResponse conversationReplyResponse = new ConversationReplyResponse(note);
 
-            if (note.footNoteFileType == 1)
+            if (note.footNoteFileType == (int)FootNoteFileType.Picture)
             {
                 generateTNail(note);
             }
 
-            if (note.footNoteFileType == 3)
+            if (note.footNoteFileType == (int)FootNoteFileType.Video)
             {
                 generateVideoTNail(note);
             }
@@ -2414,12 +2414,12 @@ namespace FFNHRLayer
                     // opted out of are dropped unless the note is subtype 1 or 5, which must still
                     // go out.
                     if (Utilities.hasThisConversationBeenTerminated(note.conversationKey) ||
-                ((note.footNoteSubType != 1 &&
-                  note.footNoteSubType != 5) &&
+                ((note.footNoteSubType != (int)FootNoteSubType.Rejected &&
+                  note.footNoteSubType != (int)FootNoteSubType.rejectAlways) &&
                                          (Utilities.amIOutOfThisConversation(note.conversationKey))))
                     {
                         FFNDB.deletePendingNotes(note.conversationKey);
-                        if (note.footNoteSubType == 5)
+                        if (note.footNoteSubType == (int)FootNoteSubType.rejectAlways)
                         {
                             // A dropped subtype 5 note still records a reject-always entry before
                             // it is skipped.
@@ -2489,7 +2489,7 @@ namespace FFNHRLayer
                                     managingNote.footNoteFile = note.footNoteFile;
                                     managingNote.fileNameFull = note.fileNameFull;
                                 }
-                                if (note.footNoteSubType == 5)
+                                if (note.footNoteSubType == (int)FootNoteSubType.rejectAlways)
                                 {
                                     insertRejectAlwaysRecord(fromUserEmail, note);
                                 }
@@ -2786,7 +2786,7 @@ namespace FFNHRLayer
             {
                 using (FileStream strm = File.Create(note.tNailPath))
                 {
-                    thumb.Compress(Bitmap.CompressFormat.Jpeg, 80, strm);
+                    thumb.Compress(Bitmap.CompressFormat.Jpeg, Utilities.jpgEncoderQualityLevel, strm);
                 }
             }
             else
@@ -2943,7 +2943,7 @@ namespace FFNHRLayer
                 // A note is fetched when the sender also receives it (participation status 1) or
                 // when it is not yet in the active table. Other notes were already received and
                 // are only cleared from the pull table below.
-                if (participationStatus == 1 ||
+                if (participationStatus == (int)ParticipatingSenderStatus.Participating ||
                     !FFNDB.isNoteInActiveTable(footNotePrimaryKey))
                 {
                     Note note = await getFootNoteByPK(footNotePrimaryKey);
@@ -2962,14 +2962,14 @@ namespace FFNHRLayer
                         // Status 0 stores the note as inbound. For a participating sender, the
                         // existing original note instead gets an accept status and moves to
                         // participation status 2, so it is not fetched again.
-                        if (participationStatus == 0)
+                        if (participationStatus == (int)ParticipatingSenderStatus.NotParticipating)
                         {
                             FFNDB.saveInboundNote(note);
                         }
                         else
                         {
                             FFNDB.insertActiveNoteAcceptStatus(note.conversationKey, note.footNotePrimaryKey, StatusTypes.WaitingDelivered);
-                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, 2);
+                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, (int)ParticipatingSenderStatus.ActiveParticipating);
                         }
 
                         await API.updateStatus(userPrimaryKey, note.footNotePrimaryKey, StatusTypes.WaitingDelivered, true);
@@ -3027,7 +3027,7 @@ namespace FFNHRLayer
 
             // get the list of users to whom the note needs to be sent to.
             bool isSenderParticipating = FFNDB.isParticipatingSender(note.footNotePrimaryKey);
-            if (note.footNoteType == 0)
+            if (note.footNoteType == (int)FootNoteType.Original)
             {
                 List<AddUserResponse> participatingUsers = FFNDB.getPendingParticipants(note.conversationKey);
                 List<AddUserResponse> addUserToConversationErrorList = await API.addUsersToConversation(participatingUsers, note.userPrimaryKey);
@@ -3071,7 +3071,7 @@ namespace FFNHRLayer
                     // A status is written only for recipients with no local delivery status or
                     // status 0, so a resend does not overwrite progress already made.
                     if (deliveryStatus == null ||
-                        deliveryStatus.Value == 0)
+                        deliveryStatus.Value == (int)StatusTypes.WaitingSending)
                     {
                         FFNDB.updateActiveNoteDeliveryStatusUserPrimaryKey(currentUser.userPrimaryKey, currentUser.name, note.conversationKey, currentUser.userName);
                         NoteStatus noteStatus = await API.updateStatus(currentUser.userPrimaryKey, note.footNotePrimaryKey, StatusTypes.WaitingSending, true);
@@ -3508,11 +3508,11 @@ namespace FFNHRLayer
             {
                 // Notes without a thumbnail URL: type 0 files are always downloaded. Type 2 files
                 // are downloaded only when smaller than 20 * 1024 = 20480 bytes.
-                if (note.footNoteFileType == 0)
+                if (note.footNoteFileType == (int)FootNoteFileType.Text)
                 {
                     await downloadNoteToFile(note, null, CancellationToken.None);
                 }
-                if (note.footNoteFileType == 2)
+                if (note.footNoteFileType == (int)FootNoteFileType.Audio)
                 {
                     FileMetadataResponse fileMetadataResponse = await API.getNoteFileMetadata(note.fileURL);
                     if (fileMetadataResponse.hrResponse.processingCode == 0 &&
@@ -3786,7 +3786,7 @@ namespace FFNHRLayer
                 {
                     // Priming gives the queued reply its keys, dates and sender now, so a later
                     // send keeps the same identifiers.
-                    primeTheNote(postNote, 1, Utilities.getConversationAcceptStatus(postNote.conversationKey));
+                    primeTheNote(postNote, (int)FootNoteType.Reply, Utilities.getConversationAcceptStatus(postNote.conversationKey));
                     FFNDB.insertRejectedReason(reason, footNotePrimaryKey);
                     FFNDB.storeNoteToPendingTable(postNote);
                 }
@@ -4026,7 +4026,7 @@ namespace FFNHRLayer
                 // Only original notes (type 0) change status here. Replies, and keys missing from
                 // the local store, return without any change.
                 int? type = FFNDB.getNoteTypeFromPrimaryKey(footNotePrimaryKey);
-                if (type == null || type.Value != 0)
+                if (type == null || type.Value != (int)FootNoteType.Original)
                 {
                     return;
                 }
@@ -4323,7 +4323,7 @@ namespace FFNHRLayer
             {
                 SigR.sendDeliveryConfirmation(new SigRDeliveryPacket(userEmail, deviceInfo.androidDeviceID, deviceInfo.iosDeviceID),
                         userEmail, Utilities.GetUniqueKey(Utilities.messageIDLength, false),
-                        footNoteFK, 0, (int)status);
+                        footNoteFK, (int)FootNoteType.Original, (int)status);
             }
         }
 
@@ -4501,7 +4501,7 @@ namespace FFNHRLayer
 
             Note note;
             if ((note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey)) != null &&
-                note.footNoteType == 0 &&
+                note.footNoteType == (int)FootNoteType.Original &&
                 FFNDB.getUserPrimaryKey() == note.userPrimaryKey)
             {
                 // A user key of 0 is resolved by email. If it stays 0, only a retry is scheduled
@@ -4748,7 +4748,7 @@ namespace FFNHRLayer
                             participantsResponse.Add(addUserResponse);
                         }
 
-                        if (note.footNoteSubType == 4)
+                        if (note.footNoteSubType == (int)FootNoteSubType.participatingSender)
                         {
                             participatingSender = true;
                         }
@@ -4771,7 +4771,7 @@ namespace FFNHRLayer
 
                         if (participatingSender)
                         {
-                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, 1);
+                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, (int)ParticipatingSenderStatus.Participating);
                         }
 
                         foreach (CurrentUser cu in participatingUserList)

@@ -1079,7 +1079,7 @@ namespace FFNHRLayer
                 if (results.Count > 0)
                 {
                     int participatingSender = Convert.ToInt32(results[0]["participatingSender"]);
-                    if (participatingSender == 1 || participatingSender == 2)
+                    if (participatingSender == (int)ParticipatingSenderStatus.Participating || participatingSender == (int)ParticipatingSenderStatus.ActiveParticipating)
                     {
                         return true;
                     }

@@ -255,7 +255,7 @@ namespace FFNHRLayer
 			if (stateChangeObj.NewState == ConnectionState.Connected)
 			{
 				DateTime connectedTime = DateTime.Now;
-				if (!everConnected || (connectedTime.Ticks - disconnectedTime.Ticks > 600000000L))
+				if (!everConnected || (connectedTime.Ticks - disconnectedTime.Ticks > TimeSpan.TicksPerMinute))
 				{
 					everConnected = true;
 					Task.Run(() => {try{new TaskResendNoteAlarm().ResendNote();}catch(Exception e){} });
