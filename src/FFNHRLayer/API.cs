@@ -1381,7 +1381,6 @@ namespace FFNHRLayer
                 HRSearchResponse hrSearchResponse = await hotriot.submitSearch("getMyStatusForFootNote", searchCriterion);
                 if ((noteStatus.hrResponse.processingCode = hrSearchResponse.getResultCode()) == 0)
                 {
-                    RecordCountDetails recordCountDetails = hrSearchResponse.getRecordCountInfo();
                     DatabaseRecord databaseRecord = hrSearchResponse.getRecord();
                     noteStatus.draderioUserFK = userFK;
                     FieldInfo fieldInfo = databaseRecord.getFieldInfo("status");
@@ -1425,7 +1424,6 @@ namespace FFNHRLayer
                 HRSearchResponse hrSearchResponse = await hotriot.submitSearch("getMyStatusForFootNoteCombined", searchCriterion);
                 if (hrSearchResponse.getResultCode() == 0)
                 {
-                    RecordCountDetails recordCountDetails = hrSearchResponse.getRecordCountInfo();
                     DatabaseRecord databaseRecord = hrSearchResponse.getRecord();
                     noteStatus.draderioUserFK = userFK;
                     FieldInfo fieldInfo = databaseRecord.getFieldInfo("status");
@@ -2341,8 +2339,6 @@ namespace FFNHRLayer
         private static void primeTheNote(Note note, int footNoteType, StatusTypes currentAcceptStatus)
         {
             DateTime nowTime = DateTime.UtcNow;
-            NameValueCollection fieldsToPost = new NameValueCollection();
-            AddNoteResponse addNoteResponse = new AddNoteResponse(note);
 
             // Dates are set only on a fresh note, where datePosted is still DateTime.MinValue. The
             // expiration is the post time plus lifetimeInMillis. A one-day lifetime of 86,400,000
@@ -3444,7 +3440,6 @@ namespace FFNHRLayer
                 !Utilities.hasThisConversationBeenTerminated(conversationKey))
             {
                 List<Note> noteList = FFNDB.getNotesFromConversationKey(conversationKey);
-                string email = FFNDB.getUserKey();
                 long userPrimaryKey = FFNDB.getUserPrimaryKey();
 
                 foreach (Note note in noteList)
@@ -4997,7 +4992,6 @@ namespace FFNHRLayer
         public static async Task<AlexaUser> updateAlexaUser(string userName, string passPhrase, long? alexaUserPK)
         {
             HRInsertResponse hrInsertResponse = null;
-            NameValueCollection fieldsToPost = new NameValueCollection();
             AlexaUser alexaUser = new AlexaUser();
             try
             {

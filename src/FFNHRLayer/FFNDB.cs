@@ -1183,7 +1183,6 @@ namespace FFNHRLayer
 
         internal static int? getUserDeliveryStatusNullable(string footNotePK, Int64 userPrimaryKey)
         {
-            int? retVal = null;
             ArrayList parameterValues = new ArrayList();
             parameterValues.Add(footNotePK);
             parameterValues.Add(userPrimaryKey);
@@ -1194,7 +1193,7 @@ namespace FFNHRLayer
             foreach (Hashtable result in results)
                 return (int)(Int64)result["statusValue"];
 
-            return retVal;
+            return null;
         }
 
         internal static List<UserStatus> getParticipantDeliveryStatuseForNote(string footNotePrimaryKey)
