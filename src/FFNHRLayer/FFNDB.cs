@@ -2273,7 +2273,7 @@ namespace FFNHRLayer
         {
             DorlaFen.Droid.SetReminderActivity.removeFromAlarmManager(Android.App.Application.Context, conversationKey);
             deleteReminder(conversationKey);
-            DorlaFen.Droid.Notifications.clearNotification(conversationKey.ToString().GetHashCode());
+            DorlaFen.Droid.Notifications.clearNotification(conversationKey.GetHashCode());
             // The shared task-assignment notification is cleared only when at most one unviewed
             // note is left, which is assumed to be the conversation being deleted now.
             if (DorlaFen.Droid.DataManager.getNumberOfUnviewedNotes() <= 1)
@@ -2684,7 +2684,7 @@ namespace FFNHRLayer
             string formattedExpirationDate = note.expirationDate.ToString(API.dateTimeFormat, API.dateTimeCultureInfo);
             parameterValues.Add(formattedExpirationDate);
             parameterValues.Add(note.expirationDate.Ticks);
-            parameterValues.Add(note.footNotePrimaryKey.ToString());
+            parameterValues.Add(note.footNotePrimaryKey);
             parameterValues.Add(note.footNoteFile);
             parameterValues.Add(note.footNoteFileType.ToString());
             parameterValues.Add(note.footNoteName);

@@ -56,7 +56,7 @@ namespace FFNHRLayer
 		public static string constructNotificationMessage(string fromUserEmail, string toUserEmail, Note note, string action, long toUserPK, out string jsonString)
 		{
 			DRADERIOPush draderioPush = new DRADERIOPush(fromUserEmail, toUserEmail, note.conversationKey, note.footNotePrimaryKey, note.footNoteName, action,
-			                                             (int)note.footNoteType, toUserPK, note.expirationDate.Ticks, note.caption, GetUniqueKey(messageIDLength, false));
+			                                             note.footNoteType, toUserPK, note.expirationDate.Ticks, note.caption, GetUniqueKey(messageIDLength, false));
 			jsonString = JsonConvert.SerializeObject(draderioPush);
 
 			JObject master = new JObject();
