@@ -3532,13 +3532,13 @@ namespace FFNHRLayer
             return tNailByteArray;
         }
 
-        internal static void getMyWaitingInTransitNotesAsync()
+        internal static void getMyWaitingInTransitNotes()
         {
             if (Monitor.TryEnter(getMyWaitingInTransitNotesLock))
             {
                 try
                 {
-                    getMyWaitingInTransitNotes().Wait();
+                    getMyWaitingInTransitNotesAsync().Wait();
                 }
                 catch (Exception) { }
                 finally
@@ -3548,7 +3548,7 @@ namespace FFNHRLayer
             }
         }
 
-        private static async Task getMyWaitingInTransitNotes()
+        private static async Task getMyWaitingInTransitNotesAsync()
         {
             CurrentUserSubSet currentUserSubSet = FFNDB.getCurrentUserSubSet();
             List<string> footNoteFKList = null;

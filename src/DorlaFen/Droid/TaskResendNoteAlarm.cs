@@ -18,7 +18,7 @@ namespace DorlaFen.Droid
                 API.processIncompleteNoteStatusChange();
                 await API.updateTerminationStatusAsync();
                 API.processIncompleteCompletionRejectionStatus();
-                API.getMyWaitingInTransitNotesAsync();
+                API.getMyWaitingInTransitNotes();
             });
         }
     }
