@@ -3314,12 +3314,12 @@ namespace FFNHRLayer
 
         public static async Task<List<NoteDetails>> getConversationDetailsFromServer(string conversationKey)
         {
-            List<string> footNoteList = await getAllFootNotePKForConversation(conversationKey);
+            List<string> footNotePKList = await getAllFootNotePKForConversation(conversationKey);
             List<NoteDetails> conversationList = new List<NoteDetails>();
             long userPrimaryKey = FFNDB.getUserPrimaryKey();
-            foreach (string footNote in footNoteList)
+            foreach (string footNotePK in footNotePKList)
             {
-                Note note = await API.getFootNoteByPK(footNote);
+                Note note = await API.getFootNoteByPK(footNotePK);
                 if (note.hrResponse.processingCode == 0 &&
                     note.hrResponse.hex == null)
                 {
