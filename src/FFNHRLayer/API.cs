@@ -185,10 +185,10 @@ namespace FFNHRLayer
             {
                 NameValueCollection searchCriterion = new NameValueCollection();
                 searchCriterion.Add("editKey", teamMember.editKey);
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }
@@ -206,10 +206,10 @@ namespace FFNHRLayer
             {
                 NameValueCollection searchCriterion = new NameValueCollection();
                 searchCriterion.Add("editKey", team.editKey);
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("team", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("team", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }
@@ -227,10 +227,10 @@ namespace FFNHRLayer
             {
                 NameValueCollection searchCriterion = new NameValueCollection();
                 searchCriterion.Add("editKey", teamMember.editKey);
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("teamMembers", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }
@@ -689,7 +689,7 @@ namespace FFNHRLayer
             // background and its errors are discarded.
             if (currentUser.hrResponse.hex == null)
             {
-                var x = Task.Run(async () => {
+                _ = Task.Run(async () => {
                     try
                     {
                         // when a new user is registered we have to see if they have been invited
@@ -1005,7 +1005,7 @@ namespace FFNHRLayer
             // background, and the local delivery status for that email is removed.
             if (userToAdd.hrResponse.processingCode == 9)
             {
-                var x = Task.Run(async () => {
+                _ = Task.Run(async () => {
                     try
                     {
                         await postDRADERIOInvitation(addUserResponse.userEmail, addUserResponse.conversationKey);
@@ -1381,7 +1381,6 @@ namespace FFNHRLayer
                 HRSearchResponse hrSearchResponse = await hotriot.submitSearch("getMyStatusForFootNote", searchCriterion);
                 if ((noteStatus.hrResponse.processingCode = hrSearchResponse.getResultCode()) == 0)
                 {
-                    RecordCountDetails recordCountDetails = hrSearchResponse.getRecordCountInfo();
                     DatabaseRecord databaseRecord = hrSearchResponse.getRecord();
                     noteStatus.draderioUserFK = userFK;
                     FieldInfo fieldInfo = databaseRecord.getFieldInfo("status");
@@ -1425,7 +1424,6 @@ namespace FFNHRLayer
                 HRSearchResponse hrSearchResponse = await hotriot.submitSearch("getMyStatusForFootNoteCombined", searchCriterion);
                 if (hrSearchResponse.getResultCode() == 0)
                 {
-                    RecordCountDetails recordCountDetails = hrSearchResponse.getRecordCountInfo();
                     DatabaseRecord databaseRecord = hrSearchResponse.getRecord();
                     noteStatus.draderioUserFK = userFK;
                     FieldInfo fieldInfo = databaseRecord.getFieldInfo("status");
@@ -1481,7 +1479,7 @@ namespace FFNHRLayer
                         // Readers map it back through
                         // convertWaitingDeliveredUnconfiredStatusToWaitingDelivered, so callers
                         // never see the unconfirmed value.
-                        if (allowWaitingDeliveredAlteration && note.footNoteType == 0 && statusToSave == (int)StatusTypes.WaitingDelivered)
+                        if (allowWaitingDeliveredAlteration && note.footNoteType == (int)FootNoteType.Original && statusToSave == (int)StatusTypes.WaitingDelivered)
                         {
                             statusToSave = (int)StatusTypes.WaitingDeliveredUnconfirmed;
                         }
@@ -1540,7 +1538,7 @@ namespace FFNHRLayer
                                 // The duplicate is deleted in the background by its statusPK. The
                                 // caller is told right away through result code 4 and does not
                                 // wait for the delete.
-                                var x = Task.Run(async () => {
+                                _ = Task.Run(async () => {
                                     try
                                     {
                                         await hotriot.submitKeyDeleteRecord("status", setStatus);
@@ -2230,7 +2228,7 @@ namespace FFNHRLayer
             StatusTypes firstDeliveryStatus = StatusTypes.WaitingSending;
             List<AddUserResponse> participantsResponse = new List<AddUserResponse>();
 
-            primeTheNote(note, 0, StatusTypes.Owner);
+            primeTheNote(note, (int)FootNoteType.Original, StatusTypes.Owner);
 
             // update the the local DB with the conversation data stuff
             StartConversationResponse startConversationResponse = new StartConversationResponse(note);
@@ -2263,16 +2261,16 @@ namespace FFNHRLayer
                 else
                 {
                     participatingSender = true;
-                    note.footNoteSubType = 4;
+                    note.footNoteSubType = (int)FootNoteSubType.participatingSender;
                 }
             }
 
-            if (note.footNoteFileType == 1)
+            if (note.footNoteFileType == (int)FootNoteFileType.Picture)
             {
                 generateTNail(note);
             }
 
-            if (note.footNoteFileType == 3)
+            if (note.footNoteFileType == (int)FootNoteFileType.Video)
             {
                 generateVideoTNail(note);
             }
@@ -2283,11 +2281,11 @@ namespace FFNHRLayer
 
             if (participatingSender)
             {
-                FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, 1);
+                FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, (int)ParticipatingSenderStatus.Participating);
             }
 
             FFNDB.storeNoteToPendingTable(note);
-            var x = Task.Run(async () => {
+            _ = Task.Run(async () => {
                 try
                 {
                     await processPendingNotesAsync(fromUserEmail, serviceRequestOptions);
@@ -2301,7 +2299,7 @@ namespace FFNHRLayer
         public static void postReply(string fromUserEmail, Note note, ServiceRequestOptions serviceRequestOptions = null)
         {
             // A reply carries the conversation's current accept status instead of Owner.
-            primeTheNote(note, 1, Utilities.getConversationAcceptStatus(note.conversationKey));
+            primeTheNote(note, (int)FootNoteType.Reply, Utilities.getConversationAcceptStatus(note.conversationKey));
             Note originalNote = FFNDB.getOriginalNote(note.conversationKey);
             // update the active note last message time
             if (originalNote != null)
@@ -2314,12 +2312,12 @@ namespace FFNHRLayer
 
             ConversationReplyResponse conversationReplyResponse = new ConversationReplyResponse(note);
 
-            if (note.footNoteFileType == 1)
+            if (note.footNoteFileType == (int)FootNoteFileType.Picture)
             {
                 generateTNail(note);
             }
 
-            if (note.footNoteFileType == 3)
+            if (note.footNoteFileType == (int)FootNoteFileType.Video)
             {
                 generateVideoTNail(note);
             }
@@ -2327,7 +2325,7 @@ namespace FFNHRLayer
             FFNDB.saveReplylNote(conversationReplyResponse);
 
             FFNDB.storeNoteToPendingTable(note);
-            var x = Task.Run(async () => {
+            _ = Task.Run(async () => {
                 try
                 {
                     await processPendingNotesAsync(fromUserEmail, serviceRequestOptions);
@@ -2341,8 +2339,6 @@ namespace FFNHRLayer
         private static void primeTheNote(Note note, int footNoteType, StatusTypes currentAcceptStatus)
         {
             DateTime nowTime = DateTime.UtcNow;
-            NameValueCollection fieldsToPost = new NameValueCollection();
-            AddNoteResponse addNoteResponse = new AddNoteResponse(note);
 
             // Dates are set only on a fresh note, where datePosted is still DateTime.MinValue. The
             // expiration is the post time plus lifetimeInMillis. A one-day lifetime of 86,400,000
@@ -2414,12 +2410,12 @@ namespace FFNHRLayer
                     // opted out of are dropped unless the note is subtype 1 or 5, which must still
                     // go out.
                     if (Utilities.hasThisConversationBeenTerminated(note.conversationKey) ||
-                ((note.footNoteSubType != 1 &&
-                  note.footNoteSubType != 5) &&
+                ((note.footNoteSubType != (int)FootNoteSubType.Rejected &&
+                  note.footNoteSubType != (int)FootNoteSubType.rejectAlways) &&
                                          (Utilities.amIOutOfThisConversation(note.conversationKey))))
                     {
                         FFNDB.deletePendingNotes(note.conversationKey);
-                        if (note.footNoteSubType == 5)
+                        if (note.footNoteSubType == (int)FootNoteSubType.rejectAlways)
                         {
                             // A dropped subtype 5 note still records a reject-always entry before
                             // it is skipped.
@@ -2489,7 +2485,7 @@ namespace FFNHRLayer
                                     managingNote.footNoteFile = note.footNoteFile;
                                     managingNote.fileNameFull = note.fileNameFull;
                                 }
-                                if (note.footNoteSubType == 5)
+                                if (note.footNoteSubType == (int)FootNoteSubType.rejectAlways)
                                 {
                                     insertRejectAlwaysRecord(fromUserEmail, note);
                                 }
@@ -2692,7 +2688,7 @@ namespace FFNHRLayer
                 // larger than the thumbnail size. A 4000x3000 image with size 200 keeps 8
                 // (500x375). A 1200x900 image drops to 4 (300x225). Anything smaller ends at 1.
                 int inSampleSize = 8;
-                double heightDisct = 0;
+                double scale = 0;
                 while (inSampleSize > 1)
                 {
                     if (height / inSampleSize > thumbnailSize && width / inSampleSize > thumbnailSize)
@@ -2720,16 +2716,16 @@ namespace FFNHRLayer
                 // 200 scales by 0.4 to 200x150.
                 if (tempBitmap.Width >= tempBitmap.Height)
                 {
-                    heightDisct = (double)(thumbnailSize) / (double)tempBitmap.Width;
+                    scale = (double)(thumbnailSize) / (double)tempBitmap.Width;
                 }
                 else
                 {
-                    heightDisct = (double)(thumbnailSize) / (double)tempBitmap.Height;
+                    scale = (double)(thumbnailSize) / (double)tempBitmap.Height;
                 }
 
                 //set the adjusted scale of the output image
                 Matrix matrix = new Matrix();
-                matrix.SetScale((float)heightDisct, (float)heightDisct);
+                matrix.SetScale((float)scale, (float)scale);
 
 
                 ExifInterface exifInterface = new ExifInterface(sourceFilePath);
@@ -2786,7 +2782,7 @@ namespace FFNHRLayer
             {
                 using (FileStream strm = File.Create(note.tNailPath))
                 {
-                    thumb.Compress(Bitmap.CompressFormat.Jpeg, 80, strm);
+                    thumb.Compress(Bitmap.CompressFormat.Jpeg, Utilities.jpgEncoderQualityLevel, strm);
                 }
             }
             else
@@ -2925,7 +2921,7 @@ namespace FFNHRLayer
             SynchronizeConversationResponse synchronizeConversationResponse = await synchronizeConversationNotes(notesToProcess);
             if (synchronizeConversationResponse.noteReadyList != null && synchronizeConversationResponse.noteReadyList.Count > 0)
             {
-                var x = Task.Run(() => {
+                _ = Task.Run(() => {
                     // Listeners are raised on a pool thread, so synchronization does not wait on
                     // UI handlers.
                     raiseNoteReadyEvent(synchronizeConversationResponse.noteReadyList);
@@ -2943,7 +2939,7 @@ namespace FFNHRLayer
                 // A note is fetched when the sender also receives it (participation status 1) or
                 // when it is not yet in the active table. Other notes were already received and
                 // are only cleared from the pull table below.
-                if (participationStatus == 1 ||
+                if (participationStatus == (int)ParticipatingSenderStatus.Participating ||
                     !FFNDB.isNoteInActiveTable(footNotePrimaryKey))
                 {
                     Note note = await getFootNoteByPK(footNotePrimaryKey);
@@ -2962,14 +2958,14 @@ namespace FFNHRLayer
                         // Status 0 stores the note as inbound. For a participating sender, the
                         // existing original note instead gets an accept status and moves to
                         // participation status 2, so it is not fetched again.
-                        if (participationStatus == 0)
+                        if (participationStatus == (int)ParticipatingSenderStatus.NotParticipating)
                         {
                             FFNDB.saveInboundNote(note);
                         }
                         else
                         {
                             FFNDB.insertActiveNoteAcceptStatus(note.conversationKey, note.footNotePrimaryKey, StatusTypes.WaitingDelivered);
-                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, 2);
+                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, (int)ParticipatingSenderStatus.ActiveParticipating);
                         }
 
                         await API.updateStatus(userPrimaryKey, note.footNotePrimaryKey, StatusTypes.WaitingDelivered, true);
@@ -3027,7 +3023,7 @@ namespace FFNHRLayer
 
             // get the list of users to whom the note needs to be sent to.
             bool isSenderParticipating = FFNDB.isParticipatingSender(note.footNotePrimaryKey);
-            if (note.footNoteType == 0)
+            if (note.footNoteType == (int)FootNoteType.Original)
             {
                 List<AddUserResponse> participatingUsers = FFNDB.getPendingParticipants(note.conversationKey);
                 List<AddUserResponse> addUserToConversationErrorList = await API.addUsersToConversation(participatingUsers, note.userPrimaryKey);
@@ -3071,7 +3067,7 @@ namespace FFNHRLayer
                     // A status is written only for recipients with no local delivery status or
                     // status 0, so a resend does not overwrite progress already made.
                     if (deliveryStatus == null ||
-                        deliveryStatus.Value == 0)
+                        deliveryStatus.Value == (int)StatusTypes.WaitingSending)
                     {
                         FFNDB.updateActiveNoteDeliveryStatusUserPrimaryKey(currentUser.userPrimaryKey, currentUser.name, note.conversationKey, currentUser.userName);
                         NoteStatus noteStatus = await API.updateStatus(currentUser.userPrimaryKey, note.footNotePrimaryKey, StatusTypes.WaitingSending, true);
@@ -3318,12 +3314,12 @@ namespace FFNHRLayer
 
         public static async Task<List<NoteDetails>> getConversationDetailsFromServer(string conversationKey)
         {
-            List<string> footNoteList = await getAllFootNotePKForConversation(conversationKey);
+            List<string> footNotePKList = await getAllFootNotePKForConversation(conversationKey);
             List<NoteDetails> conversationList = new List<NoteDetails>();
             long userPrimaryKey = FFNDB.getUserPrimaryKey();
-            foreach (string footNote in footNoteList)
+            foreach (string footNotePK in footNotePKList)
             {
-                Note note = await API.getFootNoteByPK(footNote);
+                Note note = await API.getFootNoteByPK(footNotePK);
                 if (note.hrResponse.processingCode == 0 &&
                     note.hrResponse.hex == null)
                 {
@@ -3444,7 +3440,6 @@ namespace FFNHRLayer
                 !Utilities.hasThisConversationBeenTerminated(conversationKey))
             {
                 List<Note> noteList = FFNDB.getNotesFromConversationKey(conversationKey);
-                string email = FFNDB.getUserKey();
                 long userPrimaryKey = FFNDB.getUserPrimaryKey();
 
                 foreach (Note note in noteList)
@@ -3508,11 +3503,11 @@ namespace FFNHRLayer
             {
                 // Notes without a thumbnail URL: type 0 files are always downloaded. Type 2 files
                 // are downloaded only when smaller than 20 * 1024 = 20480 bytes.
-                if (note.footNoteFileType == 0)
+                if (note.footNoteFileType == (int)FootNoteFileType.Text)
                 {
                     await downloadNoteToFile(note, null, CancellationToken.None);
                 }
-                if (note.footNoteFileType == 2)
+                if (note.footNoteFileType == (int)FootNoteFileType.Audio)
                 {
                     FileMetadataResponse fileMetadataResponse = await API.getNoteFileMetadata(note.fileURL);
                     if (fileMetadataResponse.hrResponse.processingCode == 0 &&
@@ -3537,13 +3532,13 @@ namespace FFNHRLayer
             return tNailByteArray;
         }
 
-        internal static void getMyWaitingInTransitNotesAsync()
+        internal static void getMyWaitingInTransitNotes()
         {
             if (Monitor.TryEnter(getMyWaitingInTransitNotesLock))
             {
                 try
                 {
-                    getMyWaitingInTransitNotes().Wait();
+                    getMyWaitingInTransitNotesAsync().Wait();
                 }
                 catch (Exception) { }
                 finally
@@ -3553,7 +3548,7 @@ namespace FFNHRLayer
             }
         }
 
-        private static async Task getMyWaitingInTransitNotes()
+        private static async Task getMyWaitingInTransitNotesAsync()
         {
             CurrentUserSubSet currentUserSubSet = FFNDB.getCurrentUserSubSet();
             List<string> footNoteFKList = null;
@@ -3657,7 +3652,7 @@ namespace FFNHRLayer
                         // The key is rebuilt the same way as in updateStatus: note key followed by
                         // user key.
                         setStatus.Add("userFKNoteFKKey", fieldInfo[0] + draderioUserFK);
-                        var x = Task.Run(async () =>
+                        _ = Task.Run(async () =>
                         {
                             try
                             {
@@ -3786,7 +3781,7 @@ namespace FFNHRLayer
                 {
                     // Priming gives the queued reply its keys, dates and sender now, so a later
                     // send keeps the same identifiers.
-                    primeTheNote(postNote, 1, Utilities.getConversationAcceptStatus(postNote.conversationKey));
+                    primeTheNote(postNote, (int)FootNoteType.Reply, Utilities.getConversationAcceptStatus(postNote.conversationKey));
                     FFNDB.insertRejectedReason(reason, footNotePrimaryKey);
                     FFNDB.storeNoteToPendingTable(postNote);
                 }
@@ -4026,7 +4021,7 @@ namespace FFNHRLayer
                 // Only original notes (type 0) change status here. Replies, and keys missing from
                 // the local store, return without any change.
                 int? type = FFNDB.getNoteTypeFromPrimaryKey(footNotePrimaryKey);
-                if (type == null || type.Value != 0)
+                if (type == null || type.Value != (int)FootNoteType.Original)
                 {
                     return;
                 }
@@ -4323,7 +4318,7 @@ namespace FFNHRLayer
             {
                 SigR.sendDeliveryConfirmation(new SigRDeliveryPacket(userEmail, deviceInfo.androidDeviceID, deviceInfo.iosDeviceID),
                         userEmail, Utilities.GetUniqueKey(Utilities.messageIDLength, false),
-                        footNoteFK, 0, (int)status);
+                        footNoteFK, (int)FootNoteType.Original, (int)status);
             }
         }
 
@@ -4501,7 +4496,7 @@ namespace FFNHRLayer
 
             Note note;
             if ((note = FFNDB.getNoteFromPrimaryKey(footNotePrimaryKey)) != null &&
-                note.footNoteType == 0 &&
+                note.footNoteType == (int)FootNoteType.Original &&
                 FFNDB.getUserPrimaryKey() == note.userPrimaryKey)
             {
                 // A user key of 0 is resolved by email. If it stays 0, only a retry is scheduled
@@ -4748,7 +4743,7 @@ namespace FFNHRLayer
                             participantsResponse.Add(addUserResponse);
                         }
 
-                        if (note.footNoteSubType == 4)
+                        if (note.footNoteSubType == (int)FootNoteSubType.participatingSender)
                         {
                             participatingSender = true;
                         }
@@ -4771,7 +4766,7 @@ namespace FFNHRLayer
 
                         if (participatingSender)
                         {
-                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, 1);
+                            FFNDB.setSenderParticipationStatus(note.footNotePrimaryKey, (int)ParticipatingSenderStatus.Participating);
                         }
 
                         foreach (CurrentUser cu in participatingUserList)
@@ -4818,7 +4813,7 @@ namespace FFNHRLayer
 
         private static async void addUserToAlexaMappingTable(CurrentUser userParticipatingInConversation, long senderPrimaryKey)
         {
-            NameValueCollection userRegistration = new NameValueCollection();
+            NameValueCollection userMapping = new NameValueCollection();
             try
             {
                 // Users already in the local mapping table are skipped. Code 9 from the server
@@ -4828,13 +4823,13 @@ namespace FFNHRLayer
                     return;
                 }
 
-                userRegistration.Add("taskAssigneeFK", userParticipatingInConversation.userPrimaryKey.ToString());
-                userRegistration.Add("taskAssignerFK", senderPrimaryKey.ToString());
-                HRSearchResponse hRSearchResponse = await HotRiot.getHotRiotInstance.submitSearch("getAlexaMappingRecord", userRegistration);
+                userMapping.Add("taskAssigneeFK", userParticipatingInConversation.userPrimaryKey.ToString());
+                userMapping.Add("taskAssignerFK", senderPrimaryKey.ToString());
+                HRSearchResponse hRSearchResponse = await HotRiot.getHotRiotInstance.submitSearch("getAlexaMappingRecord", userMapping);
                 if (hRSearchResponse.getResultCode() == 9)
                 {
-                    userRegistration.Add("taskAssigneeName", userParticipatingInConversation.name);
-                    HRInsertResponse hrInsertResponse = await HotRiot.getHotRiotInstance.submitRecord("alexaUserMapping", userRegistration);
+                    userMapping.Add("taskAssigneeName", userParticipatingInConversation.name);
+                    HRInsertResponse hrInsertResponse = await HotRiot.getHotRiotInstance.submitRecord("alexaUserMapping", userMapping);
                     if (hrInsertResponse.getResultCode() == 0)
                     {
                         FFNDB.insertAlexaUserMapping(userParticipatingInConversation.userPrimaryKey, userParticipatingInConversation.userName);
@@ -4997,7 +4992,6 @@ namespace FFNHRLayer
         public static async Task<AlexaUser> updateAlexaUser(string userName, string passPhrase, long? alexaUserPK)
         {
             HRInsertResponse hrInsertResponse = null;
-            NameValueCollection fieldsToPost = new NameValueCollection();
             AlexaUser alexaUser = new AlexaUser();
             try
             {
@@ -5053,10 +5047,10 @@ namespace FFNHRLayer
             try
             {
                 searchCriterion.Add("alexaUserPK", alexaUser.alexaUserPK.ToString());
-                HRDeleteResponse hrInsertResponse = await hotriot.submitKeyDeleteRecord("alexaUser", searchCriterion);
-                if ((hrResponse.processingCode = hrInsertResponse.getResultCode()) != 0)
+                HRDeleteResponse hrDeleteResponse = await hotriot.submitKeyDeleteRecord("alexaUser", searchCriterion);
+                if ((hrResponse.processingCode = hrDeleteResponse.getResultCode()) != 0)
                 {
-                    ResultDetails resultDetails = hrInsertResponse.getResultDetails();
+                    ResultDetails resultDetails = hrDeleteResponse.getResultDetails();
                     hrResponse.resultText = resultDetails.ResultText;
                     hrResponse.resultMessage = resultDetails.ResultMessage;
                 }

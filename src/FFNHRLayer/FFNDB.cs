@@ -1079,7 +1079,7 @@ namespace FFNHRLayer
                 if (results.Count > 0)
                 {
                     int participatingSender = Convert.ToInt32(results[0]["participatingSender"]);
-                    if (participatingSender == 1 || participatingSender == 2)
+                    if (participatingSender == (int)ParticipatingSenderStatus.Participating || participatingSender == (int)ParticipatingSenderStatus.ActiveParticipating)
                     {
                         return true;
                     }
@@ -1183,7 +1183,6 @@ namespace FFNHRLayer
 
         internal static int? getUserDeliveryStatusNullable(string footNotePK, Int64 userPrimaryKey)
         {
-            int? retVal = null;
             ArrayList parameterValues = new ArrayList();
             parameterValues.Add(footNotePK);
             parameterValues.Add(userPrimaryKey);
@@ -1194,7 +1193,7 @@ namespace FFNHRLayer
             foreach (Hashtable result in results)
                 return (int)(Int64)result["statusValue"];
 
-            return retVal;
+            return null;
         }
 
         internal static List<UserStatus> getParticipantDeliveryStatuseForNote(string footNotePrimaryKey)
@@ -2173,11 +2172,11 @@ namespace FFNHRLayer
             }
         }
 
-        internal static void deleteAllPullNoteConversations(List<string> expiredPushNoteConversationKeys)
+        internal static void deleteAllPullNoteConversations(List<string> expiredPullNoteConversationKeys)
         {
-            foreach (string expiredPushNoteConversationKey in expiredPushNoteConversationKeys)
+            foreach (string expiredPullNoteConversationKey in expiredPullNoteConversationKeys)
             {
-                deletePullNotes(expiredPushNoteConversationKey);
+                deletePullNotes(expiredPullNoteConversationKey);
             }
         }
 
@@ -2274,7 +2273,7 @@ namespace FFNHRLayer
         {
             DorlaFen.Droid.SetReminderActivity.removeFromAlarmManager(Android.App.Application.Context, conversationKey);
             deleteReminder(conversationKey);
-            DorlaFen.Droid.Notifications.clearNotification(conversationKey.ToString().GetHashCode());
+            DorlaFen.Droid.Notifications.clearNotification(conversationKey.GetHashCode());
             // The shared task-assignment notification is cleared only when at most one unviewed
             // note is left, which is assumed to be the conversation being deleted now.
             if (DorlaFen.Droid.DataManager.getNumberOfUnviewedNotes() <= 1)
@@ -2685,7 +2684,7 @@ namespace FFNHRLayer
             string formattedExpirationDate = note.expirationDate.ToString(API.dateTimeFormat, API.dateTimeCultureInfo);
             parameterValues.Add(formattedExpirationDate);
             parameterValues.Add(note.expirationDate.Ticks);
-            parameterValues.Add(note.footNotePrimaryKey.ToString());
+            parameterValues.Add(note.footNotePrimaryKey);
             parameterValues.Add(note.footNoteFile);
             parameterValues.Add(note.footNoteFileType.ToString());
             parameterValues.Add(note.footNoteName);
@@ -2744,10 +2743,10 @@ namespace FFNHRLayer
         {
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeInsert(action, parameterValues);
-                    NewRcp.commitTransaction();
+                    transaction.executeInsert(action, parameterValues);
+                    transaction.commitTransaction();
                 }
             }
             catch(Exception exc)
@@ -2764,10 +2763,10 @@ namespace FFNHRLayer
         {
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeDelete(action, parameterValues);
-                    NewRcp.commitTransaction();
+                    transaction.executeDelete(action, parameterValues);
+                    transaction.commitTransaction();
                 }
             }
             catch (Exception exc)
@@ -2783,10 +2782,10 @@ namespace FFNHRLayer
         {
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeUpdate(action, parameterValues);
-                    NewRcp.commitTransaction();
+                    transaction.executeUpdate(action, parameterValues);
+                    transaction.commitTransaction();
                 }
             }
             catch (Exception exc)
@@ -2804,13 +2803,13 @@ namespace FFNHRLayer
             List<Hashtable> resultList = new List<Hashtable>();
             try
             {
-                using (SxmTransaction NewRcp = new SxmTransaction((string)null))
+                using (SxmTransaction transaction = new SxmTransaction((string)null))
                 {
-                    NewRcp.executeQuery(action, parameterValues);
+                    transaction.executeQuery(action, parameterValues);
                     // Rows come back as Hashtables keyed by column name. SQLite integer columns
                     // arrive as Int64, which is why callers cast with (int)(Int64) instead of a
                     // direct (int) unbox, which would throw InvalidCastException.
-                    resultList = NewRcp.getAllRows();
+                    resultList = transaction.getAllRows();
                 }
             }
             catch (Exception exc)

@@ -255,7 +255,7 @@ namespace FFNHRLayer
 			if (stateChangeObj.NewState == ConnectionState.Connected)
 			{
 				DateTime connectedTime = DateTime.Now;
-				if (!everConnected || (connectedTime.Ticks - disconnectedTime.Ticks > 600000000L))
+				if (!everConnected || (connectedTime.Ticks - disconnectedTime.Ticks > TimeSpan.TicksPerMinute))
 				{
 					everConnected = true;
 					Task.Run(() => {try{new TaskResendNoteAlarm().ResendNote();}catch(Exception e){} });
@@ -356,8 +356,8 @@ namespace FFNHRLayer
 					int alexaType = int.Parse(data["footNoteType"]);
 					if (!FFNDB.isNoteInActiveTable(footNotePK) && alexaType == (int)FootNoteType.ZERO_USER_TYPE)
 					{
-						Note noteStatus = await API.startAlexaConversation(data);
-						if (noteStatus != null)
+						Note note = await API.startAlexaConversation(data);
+						if (note != null)
 						{
 							DataManager.LoadMyManagingData();
 							success = true;
