@@ -8,7 +8,6 @@ using Android.Support.V4.View;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using StringResources;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

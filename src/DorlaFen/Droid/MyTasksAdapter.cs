@@ -20,7 +20,6 @@ using Java.Lang.Reflect;
 using static Android.App.AlertDialog;
 using Environment = Android.OS.Environment;
 using Math = System.Math;
-using Engine = FFNHRLayer.Engine;
 using AndroidHUD;
 using WebUtility = System.Net.WebUtility;
 using System.Collections.Generic;
