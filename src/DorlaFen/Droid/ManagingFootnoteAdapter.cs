@@ -1137,12 +1137,12 @@ namespace DorlaFen.Droid
             changeStatusPopUp.Height = ViewGroup.LayoutParams.WrapContent;
             changeStatusPopUp.Focusable = true;
             // Popup transitions and elevation are only available from API 23.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.SetEnterTransition(new Android.Transitions.Slide());
                 changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
             }
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.Elevation = 40f;
             }
@@ -1220,7 +1220,7 @@ namespace DorlaFen.Droid
             normalPriorityImageID.SetImageResource(Resource.Drawable.priority_icon_0);
             highPriorityImageID.SetImageResource(Resource.Drawable.priority_icon_2);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
             }

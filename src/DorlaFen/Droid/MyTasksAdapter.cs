@@ -1463,12 +1463,12 @@ namespace DorlaFen.Droid
             changeStatusPopUp.Focusable = true;
             // PopupWindow transitions and elevation exist only from API 23. Older devices get no
             // animation and a light gray background instead of white.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.SetEnterTransition(new Slide());
                 changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
             }
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.Elevation = 40;
             }
@@ -1539,7 +1539,7 @@ namespace DorlaFen.Droid
             normalPriorityImageID.SetImageResource(Resource.Drawable.normal_priority_icon);
             highPriorityImageID.SetImageResource(Resource.Drawable.high_priority_icon);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
 				changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Color.White));
             }

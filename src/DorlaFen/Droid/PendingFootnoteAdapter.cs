@@ -1906,13 +1906,13 @@ namespace DorlaFen.Droid
             changeStatusPopUp.Focusable = true;
 
             // PopupWindow enter and exit transitions are set only on API 23 and later.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.SetEnterTransition(new Android.Transitions.Slide());
                 changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.Elevation = 40f;
             }
@@ -1983,7 +1983,7 @@ namespace DorlaFen.Droid
             normalPriorityImageID.SetImageResource(Resource.Drawable.priority_normal_icon);
             highPriorityImageID.SetImageResource(Resource.Drawable.priority_high_icon);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
             }
