@@ -97,20 +97,20 @@ namespace DorlaFen.Droid
 			}
 
 			//Declare a new PopupWindow 
-			PopupWindow changeStatusPopUp = new PopupWindow(activity);
-			changeStatusPopUp.ContentView = layout;
-			changeStatusPopUp.Width = ViewGroup.LayoutParams.WrapContent;
-			changeStatusPopUp.Height = ViewGroup.LayoutParams.WrapContent;
-			changeStatusPopUp.Focusable = true;
+			PopupWindow categoryPopup = new PopupWindow(activity);
+			categoryPopup.ContentView = layout;
+			categoryPopup.Width = ViewGroup.LayoutParams.WrapContent;
+			categoryPopup.Height = ViewGroup.LayoutParams.WrapContent;
+			categoryPopup.Focusable = true;
 			if (Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
 			{
-				changeStatusPopUp.SetEnterTransition(new Android.Transitions.Fade());
-				changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
+				categoryPopup.SetEnterTransition(new Android.Transitions.Fade());
+				categoryPopup.SetExitTransition(new Android.Transitions.Fade());
 			}
 
 			// Reloads names on the main screen only when categoryListUpdated ran while the popup
 			// was open.
-			changeStatusPopUp.DismissEvent += delegate
+			categoryPopup.DismissEvent += delegate
 			{
 				if (taskcategorieUpdated == true)
 				{
@@ -120,16 +120,16 @@ namespace DorlaFen.Droid
 			};
 
 			//Since API 21 popup have background because of its elevation, that's why we need to add other two lines
-			changeStatusPopUp.InputMethodMode = InputMethod.NotNeeded;
+			categoryPopup.InputMethodMode = InputMethod.NotNeeded;
 
 			if (Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
 			{
-				changeStatusPopUp.Elevation = 40;
-				changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
+				categoryPopup.Elevation = 40;
+				categoryPopup.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
 			}
 			else
 			{
-				changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Rgb(238, 238, 238)));
+				categoryPopup.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Rgb(238, 238, 238)));
 			}
 
 			layout.FindViewById<TextView>(Resource.Id.TaskCategoryPopupCancel).Click += delegate
@@ -163,12 +163,12 @@ namespace DorlaFen.Droid
 					iTaskCategoriesManager.categoryUpdated();
 				}
 
-				changeStatusPopUp.Dismiss();
+				categoryPopup.Dismiss();
 			};
 
 			layout.FindViewById<TextView>(Resource.Id.TaskCategoryPopupOK).Click += delegate
 			{
-				changeStatusPopUp.Dismiss();
+				categoryPopup.Dismiss();
 			};
 
 			// Size is read before dismissing so it can be passed to the add dialog.
@@ -180,15 +180,15 @@ namespace DorlaFen.Droid
 				{
 					// Closes with an AutoTransition this once, then restores Fade for later
 					// dismissals.
-					changeStatusPopUp.SetExitTransition(new Android.Transitions.AutoTransition());
+					categoryPopup.SetExitTransition(new Android.Transitions.AutoTransition());
 
 				}
 
-				changeStatusPopUp.Dismiss();
+				categoryPopup.Dismiss();
 
 				if (Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
 				{
-					changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
+					categoryPopup.SetExitTransition(new Android.Transitions.Fade());
 				}
 
 				// Waits 75 ms off the UI thread, then opens the add dialog back on the UI thread
@@ -198,7 +198,7 @@ namespace DorlaFen.Droid
 					System.Threading.Thread.Sleep(75);
 				}).ContinueWith(task =>
 				{
-					defineCategoryName(iTaskCategoriesManager, activity, changeStatusPopUp, MeasuredHeight, MeasuredWidth, layout);
+					defineCategoryName(iTaskCategoriesManager, activity, categoryPopup, MeasuredHeight, MeasuredWidth, layout);
 				}, TaskScheduler.FromCurrentSynchronizationContext());
 			};
 
@@ -212,13 +212,13 @@ namespace DorlaFen.Droid
 
 			if (view == null)
 			{
-				changeStatusPopUp.ShowAtLocation(layout, GravityFlags.Top | GravityFlags.CenterHorizontal, 0, popupYPosition);
+				categoryPopup.ShowAtLocation(layout, GravityFlags.Top | GravityFlags.CenterHorizontal, 0, popupYPosition);
 			}
 			else
 			{
 				// Places the popup below the anchor view, raised by 20 px (not dp) for each extra
 				// row.
-				changeStatusPopUp.ShowAtLocation(layout, GravityFlags.Top | GravityFlags.CenterHorizontal, 0, p.Y + view.Height - ((listItemCount-1)*20));
+				categoryPopup.ShowAtLocation(layout, GravityFlags.Top | GravityFlags.CenterHorizontal, 0, p.Y + view.Height - ((listItemCount-1)*20));
 			}
 		}
 

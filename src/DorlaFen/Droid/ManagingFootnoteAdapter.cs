@@ -1131,22 +1131,22 @@ namespace DorlaFen.Droid
 
             Note ev = DataManager.getManagingData(position);
 
-            PopupWindow changeStatusPopUp = new PopupWindow(context);
-            changeStatusPopUp.ContentView = layout;
-            changeStatusPopUp.Width = ViewGroup.LayoutParams.WrapContent;
-            changeStatusPopUp.Height = ViewGroup.LayoutParams.WrapContent;
-            changeStatusPopUp.Focusable = true;
+            PopupWindow priorityPopup = new PopupWindow(context);
+            priorityPopup.ContentView = layout;
+            priorityPopup.Width = ViewGroup.LayoutParams.WrapContent;
+            priorityPopup.Height = ViewGroup.LayoutParams.WrapContent;
+            priorityPopup.Focusable = true;
             // Popup transitions and elevation are only available from API 23.
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.SetEnterTransition(new Android.Transitions.Slide());
-                changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
+                priorityPopup.SetEnterTransition(new Android.Transitions.Slide());
+                priorityPopup.SetExitTransition(new Android.Transitions.Fade());
             }
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.Elevation = 40f;
+                priorityPopup.Elevation = 40f;
             }
-            changeStatusPopUp.InputMethodMode = InputMethod.NotNeeded;
+            priorityPopup.InputMethodMode = InputMethod.NotNeeded;
 
             TextView lowPriorityID = layout.FindViewById<TextView>(Resource.Id.lowPriorityID);
             ImageView lowPriorityImageID = layout.FindViewById<ImageView>(Resource.Id.lowPriorityImageID);
@@ -1198,7 +1198,7 @@ namespace DorlaFen.Droid
                 }
 
                 FFNDB.updateActiveNotePriority(ev.rotation, ev.footNotePrimaryKey);
-                changeStatusPopUp.Dismiss();
+                priorityPopup.Dismiss();
                 // When the list is sorted by priority, a change can move the row, so the user is
                 // asked whether to resort.
                 if (DataManager.sortBy == DataManager.SortBy.Priority)
@@ -1222,17 +1222,17 @@ namespace DorlaFen.Droid
 
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
+                priorityPopup.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
             }
             else
             {
-                changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Rgb(238, 238, 238)));
+                priorityPopup.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Rgb(238, 238, 238)));
 
             }
 
             // The popup is placed at a fixed left inset, 25dp below the tapped priority area's top
             // edge on screen.
-            changeStatusPopUp.ShowAtLocation(layout, GravityFlags.Left | GravityFlags.Top, Utils.pxFromDP(10), p.Y + Utils.pxFromDP(25));
+            priorityPopup.ShowAtLocation(layout, GravityFlags.Left | GravityFlags.Top, Utils.pxFromDP(10), p.Y + Utils.pxFromDP(25));
         }
 
         private int prioritySelected(View sender, TextView lowPriorityID, ImageView lowPriorityImageID, LinearLayout lowPriorityLL, TextView normalPriorityID, ImageView normalPriorityImageID,

@@ -1455,25 +1455,25 @@ namespace DorlaFen.Droid
             int listItemPosition = ((ViewTagHolder)view.Tag).listItemPosition;
             Note ev = DataManager.getMyTasksData(listItemPosition);
 
-			PopupWindow changeStatusPopUp = new PopupWindow(context);
-            changeStatusPopUp.ContentView = layout;
+			PopupWindow priorityPopup = new PopupWindow(context);
+            priorityPopup.ContentView = layout;
 
-            changeStatusPopUp.Width = ViewGroup.LayoutParams.WrapContent;
-            changeStatusPopUp.Height = ViewGroup.LayoutParams.WrapContent;
-            changeStatusPopUp.Focusable = true;
+            priorityPopup.Width = ViewGroup.LayoutParams.WrapContent;
+            priorityPopup.Height = ViewGroup.LayoutParams.WrapContent;
+            priorityPopup.Focusable = true;
             // PopupWindow transitions and elevation exist only from API 23. Older devices get no
             // animation and a light gray background instead of white.
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.SetEnterTransition(new Slide());
-                changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
+                priorityPopup.SetEnterTransition(new Slide());
+                priorityPopup.SetExitTransition(new Android.Transitions.Fade());
             }
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.Elevation = 40;
+                priorityPopup.Elevation = 40;
             }
             
-            changeStatusPopUp.InputMethodMode = InputMethod.NotNeeded;
+            priorityPopup.InputMethodMode = InputMethod.NotNeeded;
             TextView lowPriorityID = layout.FindViewById<TextView>(Resource.Id.lowPriorityID);
             ImageView lowPriorityImageID = layout.FindViewById<ImageView>(Resource.Id.lowPriorityImageID);
             LinearLayout lowPriorityLL = layout.FindViewById<LinearLayout>(Resource.Id.lowPriorityLL);
@@ -1519,7 +1519,7 @@ namespace DorlaFen.Droid
                         API.postTaskPriorityChangeFromTaskAuthor(ev);
                     });
                 }
-                changeStatusPopUp.Dismiss();
+                priorityPopup.Dismiss();
 				// When the list is sorted by priority, the user is asked whether to re-sort after
 				// the change.
 				if (DataManager.sortBy == DataManager.SortBy.Priority)
@@ -1541,12 +1541,12 @@ namespace DorlaFen.Droid
 
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-				changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Color.White));
+				priorityPopup.SetBackgroundDrawable(new ColorDrawable(Color.White));
             }
 			else
-				changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Color.Rgb(238,238,238)));
+				priorityPopup.SetBackgroundDrawable(new ColorDrawable(Color.Rgb(238,238,238)));
 			// Pinned 10 dp from the left edge and 25 dp below the top of the tapped control.
-			changeStatusPopUp.ShowAtLocation(layout, GravityFlags.Left | GravityFlags.Top, Utils.pxFromDP(10), p.Y + Utils.pxFromDP(25));
+			priorityPopup.ShowAtLocation(layout, GravityFlags.Left | GravityFlags.Top, Utils.pxFromDP(10), p.Y + Utils.pxFromDP(25));
 		}
 
 		/// <summary>

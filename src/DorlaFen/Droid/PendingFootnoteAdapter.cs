@@ -1899,24 +1899,24 @@ namespace DorlaFen.Droid
             var ev = DataManager.getPendingData(position);
 
             // Creating the PopupWindow
-            PopupWindow changeStatusPopUp = new PopupWindow(context);
-            changeStatusPopUp.ContentView = layout;
-            changeStatusPopUp.Width = LinearLayout.LayoutParams.WrapContent;
-            changeStatusPopUp.Height = LinearLayout.LayoutParams.WrapContent;
-            changeStatusPopUp.Focusable = true;
+            PopupWindow priorityPopup = new PopupWindow(context);
+            priorityPopup.ContentView = layout;
+            priorityPopup.Width = LinearLayout.LayoutParams.WrapContent;
+            priorityPopup.Height = LinearLayout.LayoutParams.WrapContent;
+            priorityPopup.Focusable = true;
 
             // PopupWindow enter and exit transitions are set only on API 23 and later.
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.SetEnterTransition(new Android.Transitions.Slide());
-                changeStatusPopUp.SetExitTransition(new Android.Transitions.Fade());
+                priorityPopup.SetEnterTransition(new Android.Transitions.Slide());
+                priorityPopup.SetExitTransition(new Android.Transitions.Fade());
             }
 
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.Elevation = 40f;
+                priorityPopup.Elevation = 40f;
             }
-            changeStatusPopUp.InputMethodMode = InputMethod.NotNeeded;
+            priorityPopup.InputMethodMode = InputMethod.NotNeeded;
 
             TextView lowPriorityID = layout.FindViewById<TextView>(Resource.Id.priorityLowID);
             ImageView lowPriorityImageID = layout.FindViewById<ImageView>(Resource.Id.priorityLowImageID);
@@ -1964,7 +1964,7 @@ namespace DorlaFen.Droid
                     });
                 }
                 FFNDB.updateActiveNotePriority(ev.rotation, ev.footNotePrimaryKey);
-                changeStatusPopUp.Dismiss();
+                priorityPopup.Dismiss();
                 // With priority sorting active the order may now be out of date, so the user is
                 // asked whether to resort.
                 if (DataManager.sortBy == DataManager.SortBy.Priority)
@@ -1985,16 +1985,16 @@ namespace DorlaFen.Droid
 
             if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
-                changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
+                priorityPopup.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
             }
             else
             {
-                changeStatusPopUp.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Rgb(238, 238, 238)));
+                priorityPopup.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Rgb(238, 238, 238)));
             }
 
             // The popup is placed 10 dp from the left edge and 25 dp below the top of the anchor
             // view.
-            changeStatusPopUp.ShowAtLocation(layout, GravityFlags.Left | GravityFlags.Top, Utils.pxFromDP(10), p.Y + Utils.pxFromDP(25));
+            priorityPopup.ShowAtLocation(layout, GravityFlags.Left | GravityFlags.Top, Utils.pxFromDP(10), p.Y + Utils.pxFromDP(25));
         }
 
         int prioritySelected(View sender, TextView lowPriorityID, ImageView lowPriorityImageID, LinearLayout lowPriorityLL, TextView normalPriorityID, 
