@@ -513,13 +513,13 @@ namespace DorlaFen.Droid
         
         private void removeDownloadTaskFileEventHandlers(View view)
         {
-            EventHandler downloadTaskFileEvent = ((ViewTagHolder)view.Tag).downloadTaskFileEventHandler;
-            if (downloadTaskFileEvent != null)
+            EventHandler eventHandler = ((ViewTagHolder)view.Tag).downloadTaskFileEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.imgStatus).Click -= downloadTaskFileEvent;
-                view.FindViewById<TextView>(Resource.Id.txtNoteTitle).Click -= downloadTaskFileEvent;
-                view.FindViewById<ImageView>(Resource.Id.imgAudioWaveform).Click -= downloadTaskFileEvent;
-                view.FindViewById<TextView>(Resource.Id.selectedImageID).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.imgStatus).Click -= eventHandler;
+                view.FindViewById<TextView>(Resource.Id.txtNoteTitle).Click -= eventHandler;
+                view.FindViewById<ImageView>(Resource.Id.imgAudioWaveform).Click -= eventHandler;
+                view.FindViewById<TextView>(Resource.Id.selectedImageID).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).downloadTaskFileEventHandler = null;
             }
 
@@ -531,34 +531,34 @@ namespace DorlaFen.Droid
             }
 
             // The stored handler is not cleared afterwards.
-            downloadTaskFileEvent = ((ViewTagHolder)view.Tag).downloadPriorityEventHandler;
-            if (downloadTaskFileEvent != null)
+            eventHandler = ((ViewTagHolder)view.Tag).downloadPriorityEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= downloadTaskFileEvent;
-                view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= downloadTaskFileEvent;
-                view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= eventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= eventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= eventHandler;
             }
 
 
-            downloadTaskFileEvent = ((ViewTagHolder)view.Tag).completedTaskFileEventHandler;
-            if (downloadTaskFileEvent != null)
+            eventHandler = ((ViewTagHolder)view.Tag).completedTaskFileEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.completed_task_file_non).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.completed_task_file_non).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).completedTaskFileEventHandler = null;
             }
 
-            downloadTaskFileEvent = ((ViewTagHolder)view.Tag).getInformationEventHandler;
-            if (downloadTaskFileEvent != null)
+            eventHandler = ((ViewTagHolder)view.Tag).getInformationEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.imgTaskInfo).Click -= downloadTaskFileEvent;
-                view.FindViewById<TextView>(Resource.Id.tv_status).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.imgTaskInfo).Click -= eventHandler;
+                view.FindViewById<TextView>(Resource.Id.tv_status).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).getInformationEventHandler = null;
             }
 
-            downloadTaskFileEvent = ((ViewTagHolder)view.Tag).getChatEventHandler;
-            if (downloadTaskFileEvent != null)
+            eventHandler = ((ViewTagHolder)view.Tag).getChatEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.iv_Chat).Click -= downloadTaskFileEvent;
+                view.FindViewById<ImageView>(Resource.Id.iv_Chat).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).getChatEventHandler = null;
             }
 

@@ -804,13 +804,13 @@ namespace DorlaFen.Droid
 
 		private void removeDownloadTaskFileEventHandlers(View view)
         {
-            EventHandler downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).downloadTaskFileEventHandler;
-            if (downloadTaskFileEventHandler != null)
+            EventHandler eventHandler = ((ViewTagHolder)view.Tag).downloadTaskFileEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.imgStatus).Click -= downloadTaskFileEventHandler;
-                view.FindViewById<TextView>(Resource.Id.noteTitle).Click -= downloadTaskFileEventHandler;
-                view.FindViewById<TextView>(Resource.Id.pendingTaskCaption).Click -= downloadTaskFileEventHandler;
-                view.FindViewById<ImageView>(Resource.Id.imgRecording).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.imgStatus).Click -= eventHandler;
+                view.FindViewById<TextView>(Resource.Id.noteTitle).Click -= eventHandler;
+                view.FindViewById<TextView>(Resource.Id.pendingTaskCaption).Click -= eventHandler;
+                view.FindViewById<ImageView>(Resource.Id.imgRecording).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).downloadTaskFileEventHandler = null;
             }
 
@@ -820,78 +820,78 @@ namespace DorlaFen.Droid
                 Bitmap bm = ((BitmapDrawable)iv.Drawable).Bitmap;
             }
 
-            downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).downloadPriorityEventHandler;
-            if (downloadTaskFileEventHandler != null)
+            eventHandler = ((ViewTagHolder)view.Tag).downloadPriorityEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= downloadTaskFileEventHandler;
-                view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= downloadTaskFileEventHandler;
-                view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityTextTaskID).Click -= eventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityImageTaskID).Click -= eventHandler;
+                view.FindViewById<ImageView>(Resource.Id.priorityAudioTaskID).Click -= eventHandler;
             }
 
-            downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).completedTaskFileEventHandler;
-			if (downloadTaskFileEventHandler != null)
+            eventHandler = ((ViewTagHolder)view.Tag).completedTaskFileEventHandler;
+			if (eventHandler != null)
 			{
-				view.FindViewById<TextView>(Resource.Id.taskStatus).Click -= downloadTaskFileEventHandler;
+				view.FindViewById<TextView>(Resource.Id.taskStatus).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).completedTaskFileEventHandler = null;
             }
 
-            downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).getInformationEventHandler;
-            if (downloadTaskFileEventHandler != null)
+            eventHandler = ((ViewTagHolder)view.Tag).getInformationEventHandler;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.iconEmail).Click -= downloadTaskFileEventHandler;
-				view.FindViewById<TextView>(Resource.Id.taskDate).Click -= downloadTaskFileEventHandler;
-				view.FindViewById<ImageView>(Resource.Id.chatIV).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.iconEmail).Click -= eventHandler;
+				view.FindViewById<TextView>(Resource.Id.taskDate).Click -= eventHandler;
+				view.FindViewById<ImageView>(Resource.Id.chatIV).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).getInformationEventHandler = null;
             }
 
-            downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).getChatEventHandler;
-			if (downloadTaskFileEventHandler != null)
+            eventHandler = ((ViewTagHolder)view.Tag).getChatEventHandler;
+			if (eventHandler != null)
 			{
-				view.FindViewById<ImageView>(Resource.Id.attachmentArrowRight).Click -= downloadTaskFileEventHandler;
+				view.FindViewById<ImageView>(Resource.Id.attachmentArrowRight).Click -= eventHandler;
 				((ViewTagHolder)view.Tag).getChatEventHandler = null;
 			}
 
-			downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).getMyTaskHambugerMenuEventHandler;
-			if (downloadTaskFileEventHandler != null)
+			eventHandler = ((ViewTagHolder)view.Tag).getMyTaskHambugerMenuEventHandler;
+			if (eventHandler != null)
 			{
-				view.FindViewById<ImageView>(Resource.Id.iconTaskHambugerMenu).Click -= downloadTaskFileEventHandler;
-				view.FindViewById<ImageView>(Resource.Id.iconChat).Click -= downloadTaskFileEventHandler;
-				view.FindViewById<ImageView>(Resource.Id.iconTaskReminderHambugerMenu).Click -= downloadTaskFileEventHandler;
+				view.FindViewById<ImageView>(Resource.Id.iconTaskHambugerMenu).Click -= eventHandler;
+				view.FindViewById<ImageView>(Resource.Id.iconChat).Click -= eventHandler;
+				view.FindViewById<ImageView>(Resource.Id.iconTaskReminderHambugerMenu).Click -= eventHandler;
 				((ViewTagHolder)view.Tag).getMyTaskHambugerMenuEventHandler = null;
 			}
 
-			downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).waitingTaskCreated;
-            if (downloadTaskFileEventHandler != null)
+			eventHandler = ((ViewTagHolder)view.Tag).waitingTaskCreated;
+            if (eventHandler != null)
             {
-                view.FindViewById<TextView>(Resource.Id.userName).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<TextView>(Resource.Id.userName).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).waitingTaskCreated = null;
             }
 
-            downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).iconWaitingTaskCreated;
-            if (downloadTaskFileEventHandler != null)
+            eventHandler = ((ViewTagHolder)view.Tag).iconWaitingTaskCreated;
+            if (eventHandler != null)
             {
-                view.FindViewById<ImageView>(Resource.Id.iconWaitingTaskCreated).Click -= downloadTaskFileEventHandler;
+                view.FindViewById<ImageView>(Resource.Id.iconWaitingTaskCreated).Click -= eventHandler;
                 ((ViewTagHolder)view.Tag).iconWaitingTaskCreated = null;
             }
 
-			downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).taskCategory;
-			if (downloadTaskFileEventHandler != null)
+			eventHandler = ((ViewTagHolder)view.Tag).taskCategory;
+			if (eventHandler != null)
 			{
-				view.FindViewById<TextView>(Resource.Id.doingTaskCategory).Click -= downloadTaskFileEventHandler;
+				view.FindViewById<TextView>(Resource.Id.doingTaskCategory).Click -= eventHandler;
 				((ViewTagHolder)view.Tag).taskCategory = null;
 			}
 
-			downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).iconTaskCategory;
-			if (downloadTaskFileEventHandler != null)
+			eventHandler = ((ViewTagHolder)view.Tag).iconTaskCategory;
+			if (eventHandler != null)
 			{
-				view.FindViewById<ImageView>(Resource.Id.iconTaskCategory).Click -= downloadTaskFileEventHandler;
+				view.FindViewById<ImageView>(Resource.Id.iconTaskCategory).Click -= eventHandler;
 				((ViewTagHolder)view.Tag).iconTaskCategory = null;
 			}
 
-			downloadTaskFileEventHandler = ((ViewTagHolder)view.Tag).iconAddTaskCategory;
-			if (downloadTaskFileEventHandler != null)
+			eventHandler = ((ViewTagHolder)view.Tag).iconAddTaskCategory;
+			if (eventHandler != null)
 			{
-				view.FindViewById<ImageView>(Resource.Id.iconAddTaskCategory).Click -= downloadTaskFileEventHandler;
+				view.FindViewById<ImageView>(Resource.Id.iconAddTaskCategory).Click -= eventHandler;
 				((ViewTagHolder)view.Tag).iconAddTaskCategory = null;
 			}
 		}
